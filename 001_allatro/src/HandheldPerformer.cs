@@ -1520,6 +1520,8 @@ namespace allatro
             float min_yg = float.MaxValue;
             float my_g = float.MinValue;
 
+            summaryData.fileName = fileTextLabel.Text;
+            summaryData.vehicleID = Setting.vehicleId;
             summaryData.mode = currentMode;
             summaryData.isEnglishUnit = Setting.isEnglishUnit;
             // Reads from slot 0 onwards and assumes sampleStartPos is 0.
@@ -3695,7 +3697,7 @@ namespace allatro
         {
             switch (type)
             {
-                case TG_CALLBACKTYPE.shift_change:
+                case TG_CALLBACKTYPE.MOUSE_DOWN:
                     marker1X = timeGraph.marker1;
                     marker2X = timeGraph.marker2;
                     isShowAverage = timeGraph.isMarker1Set;

@@ -13,6 +13,13 @@ namespace allatro
         ENABLE_GPS_BT,
     }
 
+    /// <summary>
+    /// Invoked on the UI thread by the worker threads: the GPS indicator colour and the queued
+    /// user-interface actions.
+    /// </summary>
+    delegate void updateDelegate(System.Drawing.Color color);
+    delegate void newUpdateDelegate(AsyncActionEnum action);
+
     enum VIEW
     {
         MAIN,

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace allatro
 {
-    static class PInvoke
+    public partial class PInvoke
     {
         const int SW_SHOW = 5;
 
@@ -36,23 +36,6 @@ namespace allatro
                 IntPtr hWnd,
                 int nCmdShow
                 );
-
-        /// <summary>
-        /// Starts the browser with the given address as its command line. Returns 0 if the process
-        /// could not be created; otherwise returns ShowWindow's result. The title argument is not
-        /// used.
-        /// </summary>
-        public static int invokeBrowser( string url,  string title)
-        {
-            PROCESS_INFORMATION processInfo = new PROCESS_INFORMATION();
-            if (!CreateProcess(@"\Windows\iexplore.exe", url,
-                IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref processInfo))
-            {
-                return 0;
-            }
-            // ShowWindow is given the process handle, not a window handle.
-            return ShowWindow(processInfo.hProcess, SW_SHOW);
-        }
     }
 
 }

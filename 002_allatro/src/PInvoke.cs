@@ -6,7 +6,7 @@ namespace allatro
     /// <summary>
     /// Reverences to coredll.dll methods
     /// </summary>
-    public class PInvoke
+    public partial class PInvoke
     {
         // see http://www.pinvoke.net/
 

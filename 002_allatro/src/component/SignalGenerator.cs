@@ -7,13 +7,6 @@ using Microsoft.WindowsCE.Forms;
 
 namespace allatro.component
 {
-    #region enum SIGNAL_TYPE
-
-    // Define signal types used.
-    enum SIGNAL_TYPE { Rectangular, Triangular, Sinuniod, White_Noise }
-
-    #endregion
-
     public class SignalGenerator : UserControl
     {
         #region designer fields

@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+// The program keeps its state in statics, so all tests share one main window and run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace allatro.Tests
+{
+    /// <summary>
+    /// The program as a user starts it: the shipped install files in place, then one main window
+    /// on its own thread with a message loop. Tests act through that thread, the way clicks arrive,
+    /// and answer the program's message boxes and dialogs as a user would.
+    /// </summary>
+    static class App
+    {
+        public const string InstallDir = "/Program Files/Handheld Performer/";
+        const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        static HandheldPerformer main;
+
+        public static HandheldPerformer Main
+        {
+            get
+            {
+                if (main == null)
+                    Start();
+                return main;
+            }
+        }
+
+        static void Start()
+        {
+            string root = Environment.GetEnvironmentVariable("HP_ROOT") + "/";
+            Directory.CreateDirectory(InstallDir);
+            Directory.CreateDirectory("/My Documents/Personal");
+            foreach (string f in Directory.GetFiles(root + "001_allatro/install", "*.txt"))
+                File.Copy(f, InstallDir + Path.GetFileName(f), true);
+            Profile("0 0 1 0\n");
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                main = new HandheldPerformer();
+                main.Load += (s, e) => ready.Set();
+                Application.Run(main);
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(ready.WaitOne(30000), "main window did not start");
+        }
+
+        /// <summary>Writes the card stand-in's acceleration profile; the card restarts it at once.</summary>
+        public static void Profile(string lines)
+        {
+            File.WriteAllText(Environment.GetEnvironmentVariable("HP_CARD_PROFILE"), lines);
+        }
+
+        public static void Run(Action a) { Main.Invoke(a); }
+        public static T Get<T>(Func<T> f) { return (T)Main.Invoke(f); }
+        public static void Post(Action a) { Main.BeginInvoke(a); }
+
+        public static object Field(object target, string name)
+        {
+            Type t = target as Type ?? target.GetType();
+            for (; t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, All);
+                if (f != null)
+                    return f.GetValue(target is Type ? null : target);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        public static T Field<T>(object target, string name) { return (T)Field(target, name); }
+
+        public static void SetField(object target, string name, object value)
+        {
+            Type t = target as Type ?? target.GetType();
+            t.GetField(name, All).SetValue(target is Type ? null : target, value);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            Type t = target as Type ?? target.GetType();
+            return t.GetMethod(name, All).Invoke(target is Type ? null : target, args);
+        }
+
+        /// <summary>Clicks a menu item or button of the main window on its thread, without waiting.</summary>
+        public static void Click(string control)
+        {
+            object c = Field(Main, control);
+            Post(() =>
+            {
+                if (c is MenuItem) ((MenuItem)c).PerformClick();
+                else ((Button)c).PerformClick();
+            });
+        }
+
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (DateTime.Now < end)
+            {
+                if (Get(condition))
+                    return true;
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        /// <summary>Waits for a shown window other than the main one that matches.</summary>
+        public static Form WaitForForm(Func<Form, bool> match, int timeoutMs = 10000)
+        {
+            Form found = null;
+            Assert.True(WaitUntil(() => (found = Application.OpenForms.Cast<Form>()
+                .FirstOrDefault(f => f != main && f.Visible && match(f))) != null, timeoutMs), "no such window appeared");
+            return found;
+        }
+
+        public static Form WaitForMessage(string contains, int timeoutMs = 10000)
+        {
+            return WaitForForm(f => MessageText(f) != null && MessageText(f).Contains(contains), timeoutMs);
+        }
+
+        /// <summary>The text of a message box, or null for other windows.</summary>
+        public static string MessageText(Form f)
+        {
+            FieldInfo text = f.GetType().GetField("msgbox_text", All);
+            return text == null ? null : (string)text.GetValue(f);
+        }
+
+        /// <summary>Presses the button with this text on a dialog.</summary>
+        public static void Answer(Form dialog, string button)
+        {
+            Run(() => dialog.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick());
+        }
+    }
+}
