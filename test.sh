@@ -12,10 +12,12 @@ export LD_LIBRARY_PATH="$ROOT/bin/Debug/net48${LD_LIBRARY_PATH:+:$LD_LIBRARY_PAT
 export HP_CARD_PROFILE="$ROOT/run/test/profile.txt" HP_ROOT="$ROOT"
 unset HP_CARD_NAME HP_CARD_ABSENT
 if [ -z "$DISPLAY" ]; then
-    Xvfb :97 -screen 0 800x600x24 -nolisten tcp >/dev/null 2>&1 &
+    N=97
+    while [ -e /tmp/.X$N-lock ]; do N=$((N + 1)); done
+    Xvfb :$N -screen 0 800x600x24 -nolisten tcp >/dev/null 2>&1 &
     XVFB=$!
     trap 'kill $XVFB' EXIT
-    export DISPLAY=:97
+    export DISPLAY=:$N
     sleep 1
 fi
 set +e
