@@ -12,13 +12,12 @@ export LD_LIBRARY_PATH="$ROOT/bin/Debug/net48${LD_LIBRARY_PATH:+:$LD_LIBRARY_PAT
 export HP_CARD_PROFILE="$ROOT/run/test/profile.txt" HP_ROOT="$ROOT"
 unset HP_CARD_NAME HP_CARD_ABSENT
 if [ -z "$DISPLAY" ]; then
-    N=97
-    while [ -e /tmp/.X$N-lock ]; do N=$((N + 1)); done
-    Xvfb :$N -screen 0 800x600x24 -nolisten tcp >/dev/null 2>&1 &
+    rm -f display
+    Xvfb -displayfd 3 -screen 0 800x600x24 -nolisten tcp 3>display 2>/dev/null &
     XVFB=$!
     trap 'kill $XVFB' EXIT
-    export DISPLAY=:$N
-    sleep 1
+    for i in $(seq 100); do [ -s display ] && break; sleep 0.1; done
+    export DISPLAY=":$(cat display)"
 fi
 set +e
 set -o pipefail

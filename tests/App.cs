@@ -133,6 +133,25 @@ namespace allatro.Tests
             return text == null ? null : (string)text.GetValue(f);
         }
 
+        public static T Static<T>(string name) { return Field<T>(typeof(HandheldPerformer), name); }
+
+        public static string Text(object owner, string control)
+        {
+            object c = Field(owner, control);
+            return Get(() => ((Control)c).Text);
+        }
+
+        /// <summary>Types a path into the open or save file dialog that is showing and confirms it.</summary>
+        public static void ChooseFile(string path)
+        {
+            Form dialog = WaitForForm(f => f.GetType().Name == "DialogForm");
+            Run(() =>
+            {
+                dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                dialog.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+            });
+        }
+
         /// <summary>Presses the button with this text on a dialog.</summary>
         public static void Answer(Form dialog, string button)
         {

@@ -95,7 +95,7 @@ namespace allatro
             this.verifyCB.Size = new System.Drawing.Size(172, 20);
             this.verifyCB.TabIndex = 0;
             this.verifyCB.Text = "Verify calibration";
-            this.verifyCB.CheckStateChanged += new System.EventHandler(this.verifyCB_CheckStateChanged);
+            this.verifyCB.CheckedChanged += new System.EventHandler(this.verifyCB_CheckedChanged);
             // 
             // CaliShowData
             // 
@@ -120,7 +120,7 @@ namespace allatro
             valueLabels = new Label[] { xValueLabel, yValueLabel, zValueLabel };
         }
 
-        private void verifyCB_CheckStateChanged(object sender, EventArgs e)
+        private void verifyCB_CheckedChanged(object sender, EventArgs e)
         {
             if (_callBackFunc != null)
                 _callBackFunc(CSD_CALLBACKTYPE.VERIFY_MODE_CHANGED, null);

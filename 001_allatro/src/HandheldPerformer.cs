@@ -1462,8 +1462,9 @@ namespace allatro
                     break;
 
                 case VIEW.TABLE:
-                    // Braking mode uses the 0.1 s averaged table. The other recording modes use
-                    // the continuous table. Inclinometer and calibration show nothing.
+                    // Braking mode uses the 0.1 s averaged table, the acceleration modes the times
+                    // at set distances, continuous mode the continuous table. Inclinometer and
+                    // calibration show nothing.
                     if (currentMode == MODE.BRAKE)
                     {
                         if (brakeDataWnd == null)
@@ -1476,7 +1477,10 @@ namespace allatro
                     {
                         if (tblWnd == null)
                             tblWnd = new TblWnd();
-                        updateContModeTable();
+                        if (currentMode == MODE.CONT)
+                            updateContModeTable();
+                        else
+                            updateAcceModeTable();
                         tblWnd.ShowDialog();
                     }
                     currentView = VIEW.MAIN;
@@ -1584,7 +1588,7 @@ namespace allatro
                 }
                 dr[0] = DIS_NAMES[j];
                 dr[1] = String.Format("{0:.00}", timeStamp[i]);
-                dr[2] = String.Format("{0:.00}", speedData[i]);
+                dr[2] = String.Format("{0:.00}", (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * speedData[i]);
                 dr[3] = String.Format("{0:0.00}", gGdata[i]);
                 dr[4] = String.Format("{0:0.00}", gYdata[i]);
                 dataTable.Rows.Add(dr);
@@ -2446,7 +2450,7 @@ namespace allatro
             t.Start();
         }
 
-        static string saveDataFileName;
+        static string saveDataFileName = "";
 
         private string askFileNameDialog(string fileName)
         {
@@ -2537,7 +2541,7 @@ namespace allatro
             // The next default file number moves on after every successful save.
             fileNameIndex++;
             waitBoxMessage = savedSampleCount + " data have been saved as \r\n\r\n" +
-                saveDataFileName + saveFileExtension;
+                saveDataFileName;
             Invoke(asyncActionFunc, AsyncActionEnum.SHOW_WAITBOX);
             Thread.Sleep(2000);
             Invoke(asyncActionFunc, AsyncActionEnum.DISMISS_WAITBOX);

@@ -881,12 +881,12 @@ namespace allatro
 			// 
 			// browseBT
 			// 
-			this.browseBT.Enabled = false;
 			this.browseBT.Location = new System.Drawing.Point(182, 121);
 			this.browseBT.Name = "browseBT";
 			this.browseBT.Size = new System.Drawing.Size(52, 18);
 			this.browseBT.TabIndex = 5;
 			this.browseBT.Text = "Browse";
+			this.browseBT.Click += new System.EventHandler(this.browseBT_Click);
 			// 
 			// label4
 			// 
@@ -2333,6 +2333,17 @@ namespace allatro
 
 		private void browseBT_Click(object sender, System.EventArgs e)
 		{
+			if( dirSelector == null )
+			{
+				dirSelector = new DirSelector();
+			}
+			// The selector walks paths with '/' separators.
+			dirSelector.dir = settingDefaultDir.Text.Replace('\\', '/');
+			dirSelector.ShowDialog();
+			if( dirSelector.dir != null )
+			{
+				settingDefaultDir.Text = _fileFolder = dirSelector.dir;
+			}
 		}
 
 		private void gsp1HelpLink_Click(object sender, System.EventArgs e)

@@ -1,0 +1,325 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using allatro.component;
+using Xunit;
+
+namespace allatro.Tests
+{
+    /// <summary>
+    /// Jobs 2 to 12: the recording modes and the data jobs of the main window, driven through its
+    /// menu items, buttons and the card stand-in.
+    /// </summary>
+    public class MainWindowTests : IDisposable
+    {
+        readonly HandheldPerformer main = App.Main;
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "hp-data-" + Guid.NewGuid().ToString("N"));
+
+        public MainWindowTests()
+        {
+            Directory.CreateDirectory(dataDir);
+            Setting.fileFolder = dataDir;
+            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
+        }
+
+        public void Dispose()
+        {
+            if (App.Text(main, "startBtn") != "Start")
+                App.Click("startBtn");
+            App.WaitUntil(() => State == "STOPPED");
+            App.Click("modeContMenu");
+            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
+            Setting.fileFolder = "\\My Documents\\Personal";
+            Directory.Delete(dataDir, true);
+        }
+
+        long SampleCount { get { return App.Static<long>("sampleCount"); } }
+        string State { get { return App.Get(() => App.Field(main, "currentState").ToString()); } }
+        float[] Data(string name) { return App.Static<float[]>(name); }
+        WaitBox WaitBox { get { return App.Static<WaitBox>("waitBox"); } }
+
+        static void ApplySettings()
+        {
+            App.Run(() => App.Call(App.Main, "updateSettingData"));
+        }
+
+        void Run(string modeMenu, string profile)
+        {
+            App.Profile(profile);
+            App.Click(modeMenu);
+            App.Click("startBtn");
+        }
+
+        [Fact]
+        public void AutoStartWaitsForTriggerAndStopsAtDistanceLimit()
+        {
+            float limit = Setting.distLimit;
+            Setting.distLimit = 10;
+            ApplySettings();
+            try
+            {
+                Run("modeAcceAutoMenu", "0 0 1 0\n3 0 1 -0.5\n");
+                Assert.True(App.WaitUntil(() => State == "READY"));
+                Assert.Contains("Please accelerate", App.Get(() => WaitBox.Visible ? WaitBox.message : ""));
+                App.Answer(App.WaitForMessage("distance limit", 15000), "OK");
+                Assert.Equal("STOPPED", State);
+                float[] g = Data("gGdata"), d = Data("distanceData");
+                long n = SampleCount;
+                Assert.True(g[0] > Setting.acceTrigger);
+                // The sample past the limit ends the run and is not counted.
+                Assert.True(d[n - 1] <= 10f && d[n] > 10f);
+                Assert.Equal("Unsaved", App.Text(main, "fileStatusLabel"));
+            }
+            finally
+            {
+                Setting.distLimit = limit;
+                ApplySettings();
+            }
+        }
+
+        [Fact]
+        public void TimeLimitStopsTheRunWithItsMessage()
+        {
+            float limit = Setting.timeLimit;
+            Setting.timeLimit = 1;
+            ApplySettings();
+            try
+            {
+                Run("modeContMenu", "0 0 1 0\n");
+                App.Answer(App.WaitForMessage("time limit", 15000), "OK");
+                Assert.Equal(100, SampleCount);
+            }
+            finally
+            {
+                Setting.timeLimit = limit;
+                ApplySettings();
+            }
+        }
+
+        [Fact]
+        public void CountdownShowsTwoThenOneThenSamples()
+        {
+            Run("modeAcceCTMenu", "0 0 1 0\n");
+            Assert.True(App.WaitUntil(() => WaitBox.Visible && WaitBox.message.EndsWith("TWO")));
+            Assert.True(App.WaitUntil(() => WaitBox.Visible && WaitBox.message.EndsWith("ONE")));
+            Assert.True(App.WaitUntil(() => State == "SAMPLING" && SampleCount > 10));
+            Assert.False(App.Get(() => WaitBox.Visible));
+        }
+
+        [Fact]
+        public void BrakingRecordsFromTheBrakeUntilItEnds()
+        {
+            // Zeroing, 0.3 g forward for 2.5 s, then 0.5 g of braking for 1 s.
+            Run("modeBrakeMenu", "0 0 1 0\n2.5 0 1 -0.3\n5 0 1 0.5\n6 0 1 0\n");
+            Assert.True(App.WaitUntil(() => State == "READY"));
+            Assert.Contains("hit the brake", App.Get(() => WaitBox.message));
+            Assert.True(App.WaitUntil(() => State == "STOPPED", 15000));
+            float[] g = Data("gGdata"), v = Data("speedData");
+            long n = SampleCount;
+            // Recording starts on the brake with the speed reached, ends about 0.1 s after it.
+            Assert.True(g[0] < Setting.brakingTrigger);
+            Assert.InRange(v[0], 6.5f, 7.5f);
+            Assert.InRange(n, 100, 140);
+            Assert.True(g[n - 1] > -0.025f);
+            Assert.Equal(-0.5f, g.Take((int)n).Min(), 1);
+            Assert.InRange(v[n - 1], 2f, 3f);
+        }
+
+        [Fact]
+        public void InclinometerShowsTheTiltOfTheCard()
+        {
+            App.Profile("0 0 0.866 -0.5\n");
+            App.Click("modeIncliMenu");
+            InclinoSlide slide = null;
+            Assert.True(App.WaitUntil(() => (slide = App.Field<InclinoSlide>(main, "inclinoSlide")) != null
+                && Math.Abs(App.Field<float>(slide, "_incline") - 120) < 1
+                && App.Field<Label>(main, "timeLabel").Text == "0.87"));
+            Assert.InRange(float.Parse(App.Text(main, "gXValueLabel")), 0.48f, 0.52f);
+            Assert.True(App.Get(() => slide.Parent != null));
+            App.Click("modeContMenu");
+            Assert.True(App.WaitUntil(() => slide.Parent == null && State == "STOPPED"));
+        }
+
+        [Fact]
+        public void CalibrationShowsAxesAndItsSwitchAppliesCardCalibration()
+        {
+            // X (forward) calibrated as A = 2, B = 0.1 in the card EEPROM.
+            Assert.True(CFCardSource.saveCaliCoeff(2, 2f, 0.1f));
+            App.Run(() => App.Field<CFCardSource>(main, "cfCardSource1").reloadCaliCoeff());
+            try
+            {
+                App.Profile("0 0 1 -0.5\n");
+                App.Click("modeCaliMenu");
+                CaliShowData cali = null;
+                Assert.True(App.WaitUntil(() => (cali = App.Field<CaliShowData>(main, "caliShowData")) != null
+                    && Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.5f) < 0.005f));
+                Assert.InRange(float.Parse(App.Get(() => App.Field<Label>(cali, "zValueLabel").Text)), 0.99f, 1.01f);
+                App.Run(() => App.Call(App.Field<CheckBox>(cali, "verifyCB"), "OnClick", EventArgs.Empty));
+                Assert.True(App.WaitUntil(() => Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.2f) < 0.005f));
+                App.Run(() => App.Call(App.Field<CheckBox>(cali, "verifyCB"), "OnClick", EventArgs.Empty));
+                Assert.True(App.WaitUntil(() => Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.5f) < 0.005f));
+                App.Click("modeContMenu");
+            }
+            finally
+            {
+                CFCardSource.saveCaliCoeff(2, 1f, 0f);
+                App.Run(() => App.Field<CFCardSource>(main, "cfCardSource1").reloadCaliCoeff());
+            }
+        }
+
+        [Fact]
+        public void ClearRestartsARunAndDiscardsStoppedDataAfterAsking()
+        {
+            Run("modeContMenu", "0 0 1 0\n");
+            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Click("clearBtn");
+            Assert.True(App.WaitUntil(() => SampleCount < 50));
+            Assert.Equal("SAMPLING", State);
+            App.Click("startBtn");
+            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+
+            App.Click("clearBtn");
+            App.Answer(App.WaitForMessage("un-saved data"), "Cancel");
+            Assert.True(SampleCount > 0);
+            App.Click("clearBtn");
+            App.Answer(App.WaitForMessage("un-saved data"), "OK");
+            Assert.True(App.WaitUntil(() => SampleCount == 0));
+            Assert.Equal("", App.Text(main, "fileStatusLabel"));
+        }
+
+        /// <summary>A stopped Continuous run of about 1.5 s at 0.2 g, then saved.</summary>
+        string RecordAndSave()
+        {
+            Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
+            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Click("startBtn");
+            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+            string name = App.Static<string>("saveDataFileName");
+            App.Click("fileSaveMenu");
+            Assert.True(App.WaitUntil(() => App.Static<DataStatus>("dataStatus") == DataStatus.SAVED));
+            Assert.True(App.WaitUntil(() => !WaitBox.Visible, 5000));
+            return name;
+        }
+
+        [Fact]
+        public void SaveWritesHeaderNoteAndOneRowPerSampleThenLoadReadsItBack()
+        {
+            Setting.note = "round trip";
+            Setting.outputRawData = true;
+            string first;
+            try
+            {
+                first = RecordAndSave();
+            }
+            finally
+            {
+                Setting.outputRawData = false;
+            }
+            first = first.Replace('\\', '/');
+            Assert.Equal(dataDir, Path.GetDirectoryName(first));
+            Assert.Equal("Saved", App.Text(main, "fileStatusLabel"));
+            string[] lines = File.ReadAllLines(first);
+            long n = SampleCount;
+            Assert.Contains("# Mode:\tCONT", lines);
+            Assert.Contains("# Note:\tround trip", lines);
+            Assert.Contains("# time\tG\tlat. G\tmph\tft\tGx\tGy\tGz", lines);
+            string[] rows = lines.Where(l => l.Length > 0 && !l.StartsWith("#")).ToArray();
+            Assert.Equal(n, rows.Length);
+            Assert.Equal(8, rows[0].Split('\t').Length);
+            float[] v = Data("speedData");
+            float lastMph = v[n - 1] * 2.2369318f;
+            Assert.Equal(lastMph, float.Parse(rows[n - 1].Split('\t')[3]), 2);
+
+            // The next run takes the next free number.
+            int number = int.Parse(Path.GetFileNameWithoutExtension(first));
+            Assert.Equal(string.Format("{0}/{1:000}.txt", dataDir, number + 1), RecordAndSave().Replace('\\', '/'));
+
+            // Loading the first file restores its samples, settings lines and mode.
+            Setting.note = "changed";
+            App.Click("modeBrakeMenu");
+            App.Click("fileLoadDataMenu");
+            App.ChooseFile(first);
+            Assert.True(App.WaitUntil(() => App.Text(main, "fileStatusLabel") == "Loaded"));
+            Assert.Equal(n, SampleCount);
+            Assert.Equal(lastMph / 2.2369318f, Data("speedData")[n - 1], 2);
+            Assert.Equal("round trip", Setting.note);
+            Assert.Equal("Mode: Continuous", App.Text(main, "modeLabel"));
+            Setting.note = "";
+        }
+
+        [Fact]
+        public void SummaryAndTableShowTheFiguresOfTheSamples()
+        {
+            Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
+            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Click("startBtn");
+            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+            long n = SampleCount;
+            float[] g = Data("gGdata"), v = Data("speedData");
+
+            App.Click("viewSummaryMenu");
+            Form summary = App.WaitForForm(f => f is SummaryWnd);
+            string[] values = App.Get(() => App.Field<Label>(summary, "valuesLabel").Text).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            Assert.Equal("CONT", values[2]);
+            Assert.Equal(string.Format("{0:0.0} mph", v.Take((int)n).Max() * 2.2369318f), values[5]);
+            Assert.Equal(string.Format("{0:0.00}", g.Take((int)n).Average()), values[7]);
+            App.Run(() => summary.Close());
+
+            // One row every 0.1 s: averages of 10 samples.
+            App.Click("viewTableMenu");
+            TblWnd table = (TblWnd)App.WaitForForm(f => f is TblWnd);
+            DataTable rows = App.Get(() => table.dataTabel);
+            Assert.Equal(n / 10, rows.Rows.Count);
+            Assert.Equal(string.Format("{0:.00}", g.Skip(50).Take(10).Average()), (string)rows.Rows[5][1]);
+            Assert.Equal("Continuous Mode Data Table", App.Get(() => table.title));
+            App.Run(() => table.Close());
+        }
+
+        [Fact]
+        public void GraphMarkersShowASampleThenAveragesBetweenMarkers()
+        {
+            Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
+            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Click("startBtn");
+            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+            TimeGraph graph = App.Field<TimeGraph>(main, "timeGraph");
+            float[] g = Data("gGdata");
+            Action<int> tap = x => App.Run(() => App.Call(graph, "graphBox_MouseDown", null,
+                new MouseEventArgs(MouseButtons.Left, 1, x, 50, 0)));
+
+            tap(40);
+            Assert.Equal(40, App.Static<long>("marker1X"));
+            Assert.Equal(string.Format("{0:0.00}", g[40]), App.Text(main, "gXValueLabel"));
+
+            App.Run(() => App.Call(graph, "setMarkerMenu_Click", null, EventArgs.Empty));
+            tap(120);
+            Assert.Equal("avg G", App.Text(main, "gXTextLabel"));
+            Assert.Equal(string.Format("{0:0.00}", g.Skip(40).Take(80).Average()), App.Text(main, "gXValueLabel"));
+        }
+
+        [Fact]
+        public void ValueLabelMenuHidesAndShowsItsCurve()
+        {
+            Label speed = App.Field<Label>(main, "speedValueLabel");
+            ContextMenu menu = App.Field<ContextMenu>(main, "showHideCntMenu");
+            MenuItem item = App.Field<MenuItem>(main, "gShowMenu");
+            System.Collections.Generic.List<int> curves = App.Field<System.Collections.Generic.List<int>>(typeof(TimeGraph), "displayList");
+            App.Run(() =>
+            {
+                App.SetField(menu, "src_control", speed);
+                App.Call(menu, "OnPopup", EventArgs.Empty);
+            });
+            Assert.Equal("Hide", App.Get(() => item.Text));
+            App.Run(() => item.PerformClick());
+            Assert.Equal(System.Drawing.Color.Black, App.Get(() => speed.ForeColor));
+            Assert.DoesNotContain(1, curves);
+            App.Run(() => App.Call(menu, "OnPopup", EventArgs.Empty));
+            Assert.Equal("Show", App.Get(() => item.Text));
+            App.Run(() => item.PerformClick());
+            Assert.Equal(System.Drawing.Color.Green, App.Get(() => speed.ForeColor));
+            Assert.Contains(1, curves);
+        }
+    }
+}
