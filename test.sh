@@ -10,6 +10,7 @@ cd "$ROOT/run/test"
 export MONO_IOMAP=all FONTCONFIG_FILE="$ROOT/stubs/fonts/fonts.conf"
 export LD_LIBRARY_PATH="$ROOT/bin/Debug/net48${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 export HP_CARD_PROFILE="$ROOT/run/test/profile.txt" HP_ROOT="$ROOT"
+export PATH="$ROOT/stubs/browser:$PATH" HP_BROWSER_LOG="$ROOT/run/test/browser.log"
 unset HP_CARD_NAME HP_CARD_ABSENT
 if [ -z "$DISPLAY" ]; then
     N=97

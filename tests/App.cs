@@ -39,6 +39,9 @@ namespace allatro.Tests
             Directory.CreateDirectory("/My Documents/Personal");
             foreach (string f in Directory.GetFiles(root + "001_allatro/install", "*.txt"))
                 File.Copy(f, InstallDir + Path.GetFileName(f), true);
+            Directory.CreateDirectory(InstallDir + "doc");
+            foreach (string f in Directory.GetFiles(root + "001_allatro/install/doc"))
+                File.Copy(f, InstallDir + "doc/" + Path.GetFileName(f), true);
             Profile("0 0 1 0\n");
             var ready = new ManualResetEvent(false);
             var thread = new Thread(() =>

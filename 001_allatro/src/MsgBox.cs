@@ -133,6 +133,7 @@ namespace allatro {
         }
         void MsgBox_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
         {
+            moving = false;
             this.Location = new System.Drawing.Point(this.Location.X+e.X-Xdif, this.Location.Y+e.Y-Ydif);
         }
         /// <summary>

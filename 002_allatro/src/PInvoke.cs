@@ -23,6 +23,7 @@ namespace allatro
         /// Passed by reference as a class, so CreateProcess fills these fields in place; field
         /// order must match the native PROCESS_INFORMATION layout.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
         public class ProcessInfo
         {
             public IntPtr hProcess;
