@@ -174,7 +174,8 @@ namespace allatro.component
             }
 
             // Save the image
-            img.Save(fileName, ImageFormat.Bmp);
+            using (Stream s = File.Create(fileName))
+                img.Save(s, ImageFormat.Bmp);
 
             // Restore the default cursor
             Cursor.Current = Cursors.Default;
