@@ -1,0 +1,67 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace allatro.Tests
+{
+    public class CaptureTests
+    {
+        /// <summary>The capture file the program names after fileNameIndex.</summary>
+        static string CaptureFile()
+        {
+            return String.Format("/My Documents/Personal/{0:000}.bmp", App.Field<int>(typeof(HandheldPerformer), "fileNameIndex"));
+        }
+
+        [Fact]
+        public void CaptureScreenFromTheMenuSavesTheScreenWithTheMainWindow()
+        {
+            HandheldPerformer main = App.Main;
+            string file = CaptureFile();
+            File.Delete(file);
+            Button start = App.Field<Button>(main, "startBtn");
+            Point at = App.Get(() => start.PointToScreen(new Point(start.Width / 2, 3)));
+            Color green = App.Get(() => start.BackColor);
+            try
+            {
+                App.Click("menuCaptureScreen");
+                App.Answer(App.WaitForMessage("Captured screen has been saved as"), "OK");
+                using (Bitmap bmp = new Bitmap(file))
+                {
+                    Assert.Equal(Screen.PrimaryScreen.Bounds.Size, bmp.Size);
+                    Assert.Equal(green.ToArgb(), bmp.GetPixel(at.X, at.Y).ToArgb());
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ApplicationKeyFourCapturesAndOtherKeysShowTheirMessage()
+        {
+            HandheldPerformer main = App.Main;
+            string file = CaptureFile();
+            App.Post(() => App.Call(main, "OnKeyDown", new KeyEventArgs((Keys)193)));
+            App.Answer(App.WaitForMessage("button 1"), "OK");
+            App.Post(() => App.Call(main, "OnKeyDown", new KeyEventArgs(Keys.A)));
+            App.Answer(App.WaitForMessage("button 65"), "OK");
+
+            // Key 4 captures; an existing file is replaced only when the user agrees.
+            File.WriteAllText(file, "");
+            try
+            {
+                App.Post(() => App.Call(main, "OnKeyDown", new KeyEventArgs((Keys)196)));
+                App.Answer(App.WaitForMessage("This file already exists"), "Yes");
+                App.Answer(App.WaitForMessage("Captured screen has been saved as"), "OK");
+                Assert.True(new FileInfo(file).Length > 0);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
