@@ -30,6 +30,7 @@ namespace allatro.Tests
                 App.Click("startBtn");
             App.WaitUntil(() => State == "STOPPED");
             App.Click("modeContMenu");
+            App.WaitUntil(() => App.Field<Label>(main, "modeLabel").Text == "Mode: Continuous" && State == "STOPPED");
             App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
             Setting.fileFolder = "\\My Documents\\Personal";
             Directory.Delete(dataDir, true);
