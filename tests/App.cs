@@ -22,6 +22,9 @@ namespace allatro.Tests
         const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         static HandheldPerformer main;
 
+        /// <summary>Samples the buffers held when the program had started.</summary>
+        public static int StartupBufferLength;
+
         public static HandheldPerformer Main
         {
             get
@@ -54,6 +57,7 @@ namespace allatro.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             Assert.True(ready.WaitOne(30000), "main window did not start");
+            StartupBufferLength = Field<float[]>(typeof(HandheldPerformer), "timeStamp").Length;
         }
 
         /// <summary>Writes the card stand-in's acceleration profile; the card restarts it at once.</summary>
@@ -115,12 +119,27 @@ namespace allatro.Tests
             return false;
         }
 
+        /// <summary>Waits for the condition; a failure tells what the screen shows.</summary>
+        public static void Expect(Func<bool> condition, int timeoutMs = 10000)
+        {
+            Assert.True(WaitUntil(condition, timeoutMs), "condition not met; " + Screen());
+        }
+
+        static string Screen()
+        {
+            return "open: " + Get(() => string.Join(" | ", Application.OpenForms.Cast<Form>()
+                .Where(f => f.Visible).Select(f => f.GetType().Name + " " + (MessageText(f) ?? f.Text)))
+                + "; " + Field<Label>(main, "modeLabel").Text + ", " + Field(main, "currentState")
+                + ", samples " + Field(typeof(HandheldPerformer), "sampleCount"));
+        }
+
         /// <summary>Waits for a shown window other than the main one that matches.</summary>
         public static Form WaitForForm(Func<Form, bool> match, int timeoutMs = 10000)
         {
             Form found = null;
             Assert.True(WaitUntil(() => (found = Application.OpenForms.Cast<Form>()
-                .FirstOrDefault(f => f != main && f.Visible && match(f))) != null, timeoutMs), "no such window appeared");
+                .FirstOrDefault(f => f != main && f.Visible && match(f))) != null, timeoutMs),
+                "no such window appeared; " + Screen());
             return found;
         }
 

@@ -29,9 +29,9 @@ namespace allatro.Tests
             if (App.Text(main, "startBtn") != "Start")
                 App.Click("startBtn");
             App.WaitUntil(() => State == "STOPPED");
+            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
             App.Click("modeContMenu");
             App.WaitUntil(() => App.Field<Label>(main, "modeLabel").Text == "Mode: Continuous" && State == "STOPPED");
-            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
             Setting.fileFolder = "\\My Documents\\Personal";
             Directory.Delete(dataDir, true);
         }
@@ -62,7 +62,7 @@ namespace allatro.Tests
             try
             {
                 Run("modeAcceAutoMenu", "0 0 1 0\n3 0 1 -0.5\n");
-                Assert.True(App.WaitUntil(() => State == "READY"));
+                App.Expect(() => State == "READY");
                 Assert.Contains("Please accelerate", App.Get(() => WaitBox.Visible ? WaitBox.message : ""));
                 App.Answer(App.WaitForMessage("distance limit", 15000), "OK");
                 Assert.Equal("STOPPED", State);
@@ -103,9 +103,9 @@ namespace allatro.Tests
         public void CountdownShowsTwoThenOneThenSamples()
         {
             Run("modeAcceCTMenu", "0 0 1 0\n");
-            Assert.True(App.WaitUntil(() => WaitBox.Visible && WaitBox.message.EndsWith("TWO")));
-            Assert.True(App.WaitUntil(() => WaitBox.Visible && WaitBox.message.EndsWith("ONE")));
-            Assert.True(App.WaitUntil(() => State == "SAMPLING" && SampleCount > 10));
+            App.Expect(() => WaitBox.Visible && WaitBox.message.EndsWith("TWO"));
+            App.Expect(() => WaitBox.Visible && WaitBox.message.EndsWith("ONE"));
+            App.Expect(() => State == "SAMPLING" && SampleCount > 10);
             Assert.False(App.Get(() => WaitBox.Visible));
         }
 
@@ -114,9 +114,9 @@ namespace allatro.Tests
         {
             // Zeroing, 0.3 g forward for 2.5 s, then 0.5 g of braking for 1 s.
             Run("modeBrakeMenu", "0 0 1 0\n2.5 0 1 -0.3\n5 0 1 0.5\n6 0 1 0\n");
-            Assert.True(App.WaitUntil(() => State == "READY"));
+            App.Expect(() => State == "READY");
             Assert.Contains("hit the brake", App.Get(() => WaitBox.message));
-            Assert.True(App.WaitUntil(() => State == "STOPPED", 15000));
+            App.Expect(() => State == "STOPPED", 15000);
             float[] g = Data("gGdata"), v = Data("speedData");
             long n = SampleCount;
             // Recording starts on the brake with the speed reached, ends about 0.1 s after it.
@@ -134,13 +134,13 @@ namespace allatro.Tests
             App.Profile("0 0 0.866 -0.5\n");
             App.Click("modeIncliMenu");
             InclinoSlide slide = null;
-            Assert.True(App.WaitUntil(() => (slide = App.Field<InclinoSlide>(main, "inclinoSlide")) != null
+            App.Expect(() => (slide = App.Field<InclinoSlide>(main, "inclinoSlide")) != null
                 && Math.Abs(App.Field<float>(slide, "_incline") - 120) < 1
-                && App.Field<Label>(main, "timeLabel").Text == "0.87"));
+                && App.Field<Label>(main, "timeLabel").Text == "0.87");
             Assert.InRange(float.Parse(App.Text(main, "gXValueLabel")), 0.48f, 0.52f);
             Assert.True(App.Get(() => slide.Parent != null));
             App.Click("modeContMenu");
-            Assert.True(App.WaitUntil(() => slide.Parent == null && State == "STOPPED"));
+            App.Expect(() => slide.Parent == null && State == "STOPPED");
         }
 
         [Fact]
@@ -154,13 +154,13 @@ namespace allatro.Tests
                 App.Profile("0 0 1 -0.5\n");
                 App.Click("modeCaliMenu");
                 CaliShowData cali = null;
-                Assert.True(App.WaitUntil(() => (cali = App.Field<CaliShowData>(main, "caliShowData")) != null
-                    && Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.5f) < 0.005f));
+                App.Expect(() => (cali = App.Field<CaliShowData>(main, "caliShowData")) != null
+                    && Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.5f) < 0.005f);
                 Assert.InRange(float.Parse(App.Get(() => App.Field<Label>(cali, "zValueLabel").Text)), 0.99f, 1.01f);
                 App.Run(() => App.Call(App.Field<CheckBox>(cali, "verifyCB"), "OnClick", EventArgs.Empty));
-                Assert.True(App.WaitUntil(() => Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.2f) < 0.005f));
+                App.Expect(() => Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.2f) < 0.005f);
                 App.Run(() => App.Call(App.Field<CheckBox>(cali, "verifyCB"), "OnClick", EventArgs.Empty));
-                Assert.True(App.WaitUntil(() => Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.5f) < 0.005f));
+                App.Expect(() => Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.5f) < 0.005f);
                 App.Click("modeContMenu");
             }
             finally
@@ -174,19 +174,19 @@ namespace allatro.Tests
         public void ClearRestartsARunAndDiscardsStoppedDataAfterAsking()
         {
             Run("modeContMenu", "0 0 1 0\n");
-            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Expect(() => SampleCount > 150, 15000);
             App.Click("clearBtn");
-            Assert.True(App.WaitUntil(() => SampleCount < 50));
+            App.Expect(() => SampleCount < 50);
             Assert.Equal("SAMPLING", State);
             App.Click("startBtn");
-            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+            App.Expect(() => State == "STOPPED");
 
             App.Click("clearBtn");
             App.Answer(App.WaitForMessage("un-saved data"), "Cancel");
             Assert.True(SampleCount > 0);
             App.Click("clearBtn");
             App.Answer(App.WaitForMessage("un-saved data"), "OK");
-            Assert.True(App.WaitUntil(() => SampleCount == 0));
+            App.Expect(() => SampleCount == 0);
             Assert.Equal("", App.Text(main, "fileStatusLabel"));
         }
 
@@ -194,13 +194,13 @@ namespace allatro.Tests
         string RecordAndSave()
         {
             Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
-            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Expect(() => SampleCount > 150, 15000);
             App.Click("startBtn");
-            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+            App.Expect(() => State == "STOPPED");
             string name = App.Static<string>("saveDataFileName");
             App.Click("fileSaveMenu");
-            Assert.True(App.WaitUntil(() => App.Static<DataStatus>("dataStatus") == DataStatus.SAVED));
-            Assert.True(App.WaitUntil(() => !WaitBox.Visible, 5000));
+            App.Expect(() => App.Static<DataStatus>("dataStatus") == DataStatus.SAVED);
+            App.Expect(() => !WaitBox.Visible, 5000);
             return name;
         }
 
@@ -242,7 +242,7 @@ namespace allatro.Tests
             App.Click("modeBrakeMenu");
             App.Click("fileLoadDataMenu");
             App.ChooseFile(first);
-            Assert.True(App.WaitUntil(() => App.Text(main, "fileStatusLabel") == "Loaded"));
+            App.Expect(() => App.Text(main, "fileStatusLabel") == "Loaded");
             Assert.Equal(n, SampleCount);
             Assert.Equal(lastMph / 2.2369318f, Data("speedData")[n - 1], 2);
             Assert.Equal("round trip", Setting.note);
@@ -254,9 +254,9 @@ namespace allatro.Tests
         public void SummaryAndTableShowTheFiguresOfTheSamples()
         {
             Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
-            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Expect(() => SampleCount > 150, 15000);
             App.Click("startBtn");
-            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+            App.Expect(() => State == "STOPPED");
             long n = SampleCount;
             float[] g = Data("gGdata"), v = Data("speedData");
 
@@ -282,9 +282,9 @@ namespace allatro.Tests
         public void GraphMarkersShowASampleThenAveragesBetweenMarkers()
         {
             Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
-            Assert.True(App.WaitUntil(() => SampleCount > 150, 15000));
+            App.Expect(() => SampleCount > 150, 15000);
             App.Click("startBtn");
-            Assert.True(App.WaitUntil(() => State == "STOPPED"));
+            App.Expect(() => State == "STOPPED");
             TimeGraph graph = App.Field<TimeGraph>(main, "timeGraph");
             float[] g = Data("gGdata");
             Action<int> tap = x => App.Run(() => App.Call(graph, "graphBox_MouseDown", null,

@@ -46,7 +46,7 @@ namespace allatro.Tests
         {
             App.Post(() => dialog.Close());
             // The menu handler hands key 4 back to the main window once the dialog has returned.
-            Assert.True(App.WaitUntil(() => App.Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main));
+            App.Expect(() => App.Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main);
         }
 
         T Control<T>(string name) where T : Control { return App.Field<T>(dialog, name); }
@@ -167,7 +167,7 @@ namespace allatro.Tests
                 Assert.Equal(top + "/a", App.Text(selector, "dirTB"));
                 pick("b");
                 App.Post(() => App.Field<Button>(selector, "okBT").PerformClick());
-                Assert.True(App.WaitUntil(() => App.Field<TextBox>(dialog, "settingDefaultDir").Text == top + "/a/b"));
+                App.Expect(() => App.Field<TextBox>(dialog, "settingDefaultDir").Text == top + "/a/b");
                 Close();
                 Assert.Equal(top + "/a/b", Setting.fileFolder);
 
@@ -175,7 +175,7 @@ namespace allatro.Tests
                 Type("settingDefaultDir", top + "/new");
                 App.Post(() => dialog.Close());
                 App.Answer(App.WaitForMessage("does not exist"), "Yes");
-                Assert.True(App.WaitUntil(() => App.Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main));
+                App.Expect(() => App.Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main);
                 Assert.True(Directory.Exists(top + "/new"));
                 Assert.Equal(top + "/new", Setting.fileFolder);
             }
@@ -202,7 +202,7 @@ namespace allatro.Tests
                 Type("minTB", "-0.98");
                 Type("maxTB", "1.02");
                 Press("computeBtn");
-                Assert.True(App.WaitUntil(() => Control<TextBox>("coeffATB").Text == "1.000"));
+                App.Expect(() => Control<TextBox>("coeffATB").Text == "1.000");
                 Assert.Equal(".020", App.Text(dialog, "coeffBTB"));
 
                 Tick("allowAdvCB");
@@ -234,13 +234,13 @@ namespace allatro.Tests
             // Changing units resets the limits to that system's maxima.
             Assert.Equal("200", App.Text(dialog, "limitSpeedTB"));
             Assert.Equal("150", App.Text(dialog, "limitDistTB"));
+            Assert.Equal("(km/h)", App.Text(dialog, "speedUnitLabel"));
             Type("vehicleWeightTB", "1000");
             Close();
             Assert.False(Setting.isEnglishUnit);
             Assert.Equal(1000f, Setting.vehicleWeight);
             Assert.Equal(200 * 0.2777778f, Setting.speedLimit, 3);
             Assert.Equal(150f, Setting.distLimit);
-            Assert.Equal("kph", App.Text(main, "speedTextLabel"));
 
             // A stored factor equal to a preset selects it; any other selects the custom entry.
             Setting.pitchFactor = 0.94f;

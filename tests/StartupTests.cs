@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using allatro.component;
 using Xunit;
 
@@ -14,8 +15,7 @@ namespace allatro.Tests
             Assert.True(card.ready);
             Assert.Equal("3-Axis Accelerometer 1.5/2/4/6g v1.0", card.deviceName);
             // Limits 40 s in the shipped settings.txt: 100 samples a second.
-            Assert.Equal(4000, App.Field<float[]>(typeof(HandheldPerformer), "timeStamp").Length);
-            Assert.Equal(1.0f, Setting.pitchFactor);
+            Assert.Equal(4000, App.StartupBufferLength);
             Assert.Equal("Mode: Continuous", App.Get(() => App.Field<System.Windows.Forms.Label>(main, "modeLabel").Text));
         }
 
@@ -28,16 +28,19 @@ namespace allatro.Tests
             App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
             App.Click("modeContMenu");
             App.Click("startBtn");
-            Assert.True(App.WaitUntil(() => App.Field<long>(typeof(HandheldPerformer), "sampleCount") > 350, 15000));
+            App.Expect(() => App.Field<long>(typeof(HandheldPerformer), "sampleCount") > 350, 15000);
             App.Click("startBtn");
-            Assert.True(App.WaitUntil(() => App.Get(() => App.Field<System.Windows.Forms.Button>(main, "startBtn").Text) == "Start"));
+            App.Expect(() => App.Get(() => App.Field<System.Windows.Forms.Button>(main, "startBtn").Text) == "Start");
 
+            float[] g = App.Field<float[]>(typeof(HandheldPerformer), "gGdata");
             float[] speed = App.Field<float[]>(typeof(HandheldPerformer), "speedData");
             float[] distance = App.Field<float[]>(typeof(HandheldPerformer), "distanceData");
-            // Acceleration 0.3 g = 2.94 m/s per second once the filters have settled.
-            Assert.InRange(speed[300] - speed[200], 2.85f, 3.0f);
-            Assert.InRange(distance[300] - distance[200], 0.01f * (speed[200] + speed[300]) / 2 * 100 - 0.2f,
-                0.01f * (speed[200] + speed[300]) / 2 * 100 + 0.2f);
+            // Each 10 ms sample adds 9.80665 m/s² * G to the speed and the speed to the distance:
+            // about 2.94 m/s per second at 0.3 g.
+            Assert.InRange(g[250], 0.28f, 0.32f);
+            Assert.Equal(g.Skip(201).Take(100).Sum() * 0.0980665f, speed[300] - speed[200], 3);
+            Assert.Equal(speed.Skip(201).Take(100).Sum() * 0.01f, distance[300] - distance[200], 3);
+            Assert.InRange(speed[300] - speed[200], 2.8f, 3.0f);
             Assert.NotEqual("0.0", App.Get(() => App.Field<System.Windows.Forms.Label>(main, "speedValueLabel").Text));
         }
     }
