@@ -485,7 +485,7 @@ namespace allatro.component
             channelCB_SelectedIndexChanged(null, null);
 
             // Select the recently added or modified signal.
-            signalLB.SelectedIndex = addNow ? _signals[chIdx].Count - 1 : signIdx;
+            signalLB.SelectedIndex = _signals[chIdx].Count - 1;
             signalLB.Focus(); // Place the focus of the control back on the list box.
         }
 
@@ -546,7 +546,7 @@ namespace allatro.component
             // Display signal data to the seleca signal in Signal listbox.
             ampTB.Text = String.Format("{0:0.00}", sigTmp.amplitude);
             freqTB.Text = String.Format("{0:0.0}", sigTmp.freq);
-            paraTB.Text = String.Format("{0:0}", sigTmp.phase);
+            paraTB.Text = String.Format("{0:0.00}", sigTmp.phase);
             // Puts addBT_Click into modify mode for the selected signal.
             addBT.Text = "Modify";
             addBT.Enabled = true;
