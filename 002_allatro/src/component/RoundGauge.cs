@@ -225,9 +225,8 @@ namespace allatro.component
             }
             int r = (int)(.1 * radius);
             g.FillEllipse(redBrush, centerP.X - r, centerP.Y - r, 2 * r, 2 * r);
-            // Redraws the needle at minValue, so after every rebuild of the scale the needle and
-            // label read the minimum rather than the last input.
-            redraw(setting.minValue);
+            // Redraws the needle at the last input over the rebuilt scale.
+            redraw(_input);
 
         }
 
@@ -313,8 +312,7 @@ namespace allatro.component
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            // Painting rebuilds the fixed scale, which also resets the needle to minValue through
-            // redraw.
+            // Painting rebuilds the fixed scale, which also redraws the needle at the last input.
             drawFixPart(gaugeGraphBase);
         }
         /// <summary>
