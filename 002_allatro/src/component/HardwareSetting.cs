@@ -613,8 +613,8 @@ namespace allatro.component {
             // A fit needs at least two points.
             compBT.Enabled = (data[currentChannel].Count >= 2);
             //update the A, B fields
-            aTB.Text = String.Format("{0:0.00}",_coeff[currentChannel][0]);
-            bTB.Text = String.Format("{0:0.00}",_coeff[currentChannel][1]);
+            aTB.Text = String.Format("{0}",_coeff[currentChannel][0]);
+            bTB.Text = String.Format("{0}",_coeff[currentChannel][1]);
         }
 
         //user can delete a data but chaging dataLB value
@@ -661,8 +661,8 @@ namespace allatro.component {
             }
             // The fit changes _coeff but not the text boxes, so the selected channel's fields are
             // refreshed here.
-            aTB.Text = String.Format("{0:0.00}", _coeff[channelCB.SelectedIndex][0]);
-            bTB.Text = String.Format("{0:0.00}", _coeff[channelCB.SelectedIndex][1]);
+            aTB.Text = String.Format("{0}", _coeff[channelCB.SelectedIndex][0]);
+            bTB.Text = String.Format("{0}", _coeff[channelCB.SelectedIndex][1]);
         }
 
         //add a sample data pair to list
