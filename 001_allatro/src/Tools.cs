@@ -340,9 +340,12 @@ namespace allatro {
         }
 
         /// <summary>
-        /// Applies the chosen gains and input modes to the card.
+        /// Applies the chosen gains and input modes to the card. The GPS is closed: its readings
+        /// come to this dialog, whose window goes when it closes.
         /// </summary>
         private void Tools_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
+            if (gpsReceiver1.isPortOpen)
+                gpsBT_Click(null, null);
             for (int i = 0; i < gainControl1.gainIndexes.Length; i++)
                 CFCardSource.setGain((byte)(i + 1), (byte)gainControl1.gainIndexes[i]);
             cfCardSource1.singleEndded = gainControl1.isSingleEnded;
@@ -369,10 +372,11 @@ namespace allatro {
         }
 
         /// <summary>
-        /// Called on the receiver's threads; the display is updated on the UI thread.
+        /// Called on the receiver's threads; the display is updated on the UI thread while the
+        /// dialog has its window.
         /// </summary>
         private void gpsCallBack(GR_CALLBACKTYPE type, object paras) {
-            if (type == GR_CALLBACKTYPE.END_OPEN || type == GR_CALLBACKTYPE.DATA_UPDATE)
+            if ((type == GR_CALLBACKTYPE.END_OPEN || type == GR_CALLBACKTYPE.DATA_UPDATE) && IsHandleCreated)
                 Invoke(new GpsReceiverCallBack(gpsUpdate), new object[] { type, paras });
         }
 
