@@ -22,7 +22,8 @@ namespace allatro.Tests
 
         public ToolsTests()
         {
-            var main = App.Main;
+            // The main window opens the card.
+            Assert.NotNull(App.Main);
             singleEnded = App.Field<bool[]>(typeof(CFCardSource), "_singleEndded");
             uniPolar = App.Field<bool[]>(typeof(CFCardSource), "_uniPolar");
         }
@@ -30,8 +31,8 @@ namespace allatro.Tests
         /// <summary>Closes the dialog, even after a failure, and puts the card's input modes back.</summary>
         public void Dispose()
         {
-            foreach (Form tools in App.Get(() => Application.OpenForms.OfType<Tools>().Where(f => f.Visible).ToArray()))
-                Close((Tools)tools);
+            foreach (Tools tools in App.Get(() => Application.OpenForms.OfType<Tools>().Where(f => f.Visible).ToArray()))
+                Close(tools);
             App.SetField(typeof(CFCardSource), "_singleEndded", singleEnded);
             App.SetField(typeof(CFCardSource), "_uniPolar", uniPolar);
         }
@@ -102,13 +103,15 @@ namespace allatro.Tests
         [Fact]
         public void GpsTabShowsTheReceiversReadings()
         {
+            // Heading east at 10 knots.
             File.WriteAllText("track.txt", "48.1173 11.5167\n0 10 90\n");
-            var sim = Process.Start(new ProcessStartInfo(
-                Environment.GetEnvironmentVariable("HP_ROOT") + "/bin/Debug/net48/gpssim", "COM7 track.txt")
-                { UseShellExecute = false, WorkingDirectory = Directory.GetCurrentDirectory() });
-            Tools tools = Open("gpsTab");
+            Process sim = null;
             try
             {
+                sim = Process.Start(new ProcessStartInfo(
+                    Environment.GetEnvironmentVariable("HP_ROOT") + "/bin/Debug/net48/gpssim", "COM7 track.txt")
+                    { UseShellExecute = false, WorkingDirectory = Directory.GetCurrentDirectory() });
+                Tools tools = Open("gpsTab");
                 Assert.True(App.WaitUntil(() => File.Exists("COM7")), "no COM7");
                 App.Run(() => F<ComboBox>(F<SerialConfig>(tools, "serialConfig1"), "portCB").SelectedIndex = 7);
                 Press(tools, "gpsBT");
@@ -126,8 +129,11 @@ namespace allatro.Tests
             }
             finally
             {
-                sim.Kill();
-                sim.WaitForExit();
+                if (sim != null)
+                {
+                    sim.Kill();
+                    sim.WaitForExit();
+                }
                 File.Delete("track.txt");
                 File.Delete("COM7");
             }

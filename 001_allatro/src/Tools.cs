@@ -406,7 +406,7 @@ namespace allatro {
             if (okay)
                 MessageBox.Show("Coefficients have been saved to the card's memory.", "OK");
             else
-                MessageBox.Show("One or more of the operatings was not completed. Data may not have been saved.", "Error");
+                MessageBox.Show("One or more of the operations was not completed. Data may not have been saved.", "Error");
         }
 
         private void connectBT_Click(object sender, EventArgs e) {
