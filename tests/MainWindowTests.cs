@@ -28,16 +28,18 @@ namespace allatro.Tests
         {
             if (App.Text(main, "startBtn") != "Start")
                 App.Click("startBtn");
-            App.WaitUntil(() => State == "STOPPED");
+            App.WaitUntil(() => Stopped);
             App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
             App.Click("modeContMenu");
-            App.WaitUntil(() => App.Field<Label>(main, "modeLabel").Text == "Mode: Continuous" && State == "STOPPED");
+            App.WaitUntil(() => App.Field<Label>(main, "modeLabel").Text == "Mode: Continuous" && Stopped);
             Setting.fileFolder = "\\My Documents\\Personal";
             Directory.Delete(dataDir, true);
         }
 
         long SampleCount { get { return App.Static<long>("sampleCount"); } }
         string State { get { return App.Get(() => App.Field(main, "currentState").ToString()); } }
+        /// <summary>Stopped, and the window has finished stopping (the reader may stop first).</summary>
+        bool Stopped { get { return State == "STOPPED" && App.Text(main, "startBtn") == "Start"; } }
         float[] Data(string name) { return App.Static<float[]>(name); }
         WaitBox WaitBox { get { return App.Static<WaitBox>("waitBox"); } }
 
@@ -116,7 +118,7 @@ namespace allatro.Tests
             Run("modeBrakeMenu", "0 0 1 0\n2.5 0 1 -0.3\n5 0 1 0.5\n6 0 1 0\n");
             App.Expect(() => State == "READY");
             Assert.Contains("hit the brake", App.Get(() => WaitBox.message));
-            App.Expect(() => State == "STOPPED", 15000);
+            App.Expect(() => Stopped, 15000);
             float[] g = Data("gGdata"), v = Data("speedData");
             long n = SampleCount;
             // Recording starts on the brake with the speed reached, ends about 0.1 s after it.
@@ -140,7 +142,7 @@ namespace allatro.Tests
             Assert.InRange(float.Parse(App.Text(main, "gXValueLabel")), 0.48f, 0.52f);
             Assert.True(App.Get(() => slide.Parent != null));
             App.Click("modeContMenu");
-            App.Expect(() => slide.Parent == null && State == "STOPPED");
+            App.Expect(() => slide.Parent == null && Stopped);
         }
 
         [Fact]
@@ -179,7 +181,7 @@ namespace allatro.Tests
             App.Expect(() => SampleCount < 50);
             Assert.Equal("SAMPLING", State);
             App.Click("startBtn");
-            App.Expect(() => State == "STOPPED");
+            App.Expect(() => Stopped);
 
             App.Click("clearBtn");
             App.Answer(App.WaitForMessage("un-saved data"), "Cancel");
@@ -196,7 +198,7 @@ namespace allatro.Tests
             Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
             App.Expect(() => SampleCount > 150, 15000);
             App.Click("startBtn");
-            App.Expect(() => State == "STOPPED");
+            App.Expect(() => Stopped);
             string name = App.Static<string>("saveDataFileName");
             App.Click("fileSaveMenu");
             App.Expect(() => App.Static<DataStatus>("dataStatus") == DataStatus.SAVED);
@@ -256,7 +258,7 @@ namespace allatro.Tests
             Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
             App.Expect(() => SampleCount > 150, 15000);
             App.Click("startBtn");
-            App.Expect(() => State == "STOPPED");
+            App.Expect(() => Stopped);
             long n = SampleCount;
             float[] g = Data("gGdata"), v = Data("speedData");
 
@@ -284,7 +286,7 @@ namespace allatro.Tests
             Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
             App.Expect(() => SampleCount > 150, 15000);
             App.Click("startBtn");
-            App.Expect(() => State == "STOPPED");
+            App.Expect(() => Stopped);
             TimeGraph graph = App.Field<TimeGraph>(main, "timeGraph");
             float[] g = Data("gGdata");
             Action<int> tap = x => App.Run(() => App.Call(graph, "graphBox_MouseDown", null,
@@ -298,6 +300,46 @@ namespace allatro.Tests
             tap(120);
             Assert.Equal("avg G", App.Text(main, "gXTextLabel"));
             Assert.Equal(string.Format("{0:0.00}", g.Skip(40).Take(80).Average()), App.Text(main, "gXValueLabel"));
+        }
+
+        [Fact]
+        public void ExitConfirmsThenSavesSettingsAndClosesTheCard()
+        {
+            Run("modeContMenu", "0 0 1 0\n");
+            App.Expect(() => SampleCount > 20, 15000);
+            App.Click("startBtn");
+            App.Expect(() => Stopped);
+            var closing = new System.ComponentModel.CancelEventArgs();
+            App.Post(() => App.Call(main, "OnClosing", closing));
+            App.Answer(App.WaitForMessage("Do you really want to exit?"), "Cancel");
+            App.Expect(() => closing.Cancel);
+
+            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.SAVED);
+            Setting.saveConfigOnExit = true;
+            Setting.vehicleId = "Exit car";
+            try
+            {
+                closing = new System.ComponentModel.CancelEventArgs();
+                App.Post(() => App.Call(main, "OnClosing", closing));
+                App.Answer(App.WaitForMessage("Are you sure you want to exit?"), "No");
+                App.Expect(() => closing.Cancel);
+                closing = new System.ComponentModel.CancelEventArgs(true);
+                App.Post(() => App.Call(main, "OnClosing", closing));
+                App.Answer(App.WaitForMessage("Are you sure you want to exit?"), "Yes");
+                App.Expect(() => !closing.Cancel);
+                Assert.Contains("# Vehicle ID:\tExit car", File.ReadAllLines(App.InstallDir + "settings.txt"));
+                Assert.False(App.Field<Stream>(typeof(CFCardSource), "deviceStream").CanRead);
+            }
+            finally
+            {
+                Setting.saveConfigOnExit = false;
+                Setting.vehicleId = "";
+                File.Copy(Environment.GetEnvironmentVariable("HP_ROOT") + "/001_allatro/install/settings.txt",
+                    App.InstallDir + "settings.txt", true);
+            }
+            // The next run opens the card again.
+            Run("modeContMenu", "0 0 1 0\n");
+            App.Expect(() => SampleCount > 20, 15000);
         }
 
         [Fact]
