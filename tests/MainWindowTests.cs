@@ -249,6 +249,7 @@ namespace allatro.Tests
             Assert.Equal(lastMph / 2.2369318f, Data("speedData")[n - 1], 2);
             Assert.Equal("round trip", Setting.note);
             Assert.Equal("Mode: Continuous", App.Text(main, "modeLabel"));
+            Assert.Equal(Path.GetFileName(first), App.Text(main, "fileTextLabel"));
             Setting.note = "";
         }
 

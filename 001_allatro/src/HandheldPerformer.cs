@@ -638,6 +638,8 @@ namespace allatro
         static char[] spaceSeperator = { ' ' };
         static char[] slashSeperator = { '/' };
         static char[] commaSeperator = { ',' };
+        // File dialogs give '/' paths under Mono, the device '\' paths.
+        static char[] pathSeperators = { '\\', '/' };
         /// <summary>
         /// Sample index at which GPS took over speed and distance, or -1 when GPS never engaged.
         /// The file stores it in seconds as index / 100.
@@ -1259,8 +1261,8 @@ namespace allatro
 				sr.Close();
                 // Settings read from "#" lines take effect only after this call.
                 updateSettingData();
-				int i = ofd.FileName.LastIndexOf('\\');
-				// Shows just the file name after the last backslash.
+				int i = ofd.FileName.LastIndexOfAny(pathSeperators);
+				// Shows just the file name after the last backslash or slash.
 				fileTextLabel.Text = (i >= 0 && i + 1 < ofd.FileName.Length) ? ofd.FileName.Substring(i + 1) : ofd.FileName;
 			}
 			catch
@@ -2440,7 +2442,7 @@ namespace allatro
             waitBoxMessage = "Please Wait...\r\n\r\nSaving data to file";
             fileStatusLabel.ForeColor = Color.Black;
             fileStatusLabel.Text = "Saved";
-            int i = saveDataFileName.LastIndexOf('\\');
+            int i = saveDataFileName.LastIndexOfAny(pathSeperators);
             fileTextLabel.Text = (i >= 0 && i < saveDataFileName.Length) ? saveDataFileName.Substring(i + 1) : saveDataFileName;
             // The file is written on a worker thread. The wait box shows until it finishes.
             Invoke(asyncActionFunc, AsyncActionEnum.SHOW_WAITBOX);
@@ -2561,7 +2563,7 @@ namespace allatro
 
             sw.Write("# Time:\t{0}/{1}/{2} {3:00}:{4:00}:{5:00}\r\n", at.Year, at.Month, at.Day, at.Hour, at.Minute, at.Second);
 
-            i = saveDataFileName.LastIndexOf('\\');
+            i = saveDataFileName.LastIndexOfAny(pathSeperators);
             sw.Write("# File Name:\t{0}\r\n", (i >= 0 && i < saveDataFileName.Length) ? saveDataFileName.Substring(i + 1) : saveDataFileName);
 
             sw.Write("# Software Version:\t{0}.{1:0}\r\n", majorVersion, minorVersion);
