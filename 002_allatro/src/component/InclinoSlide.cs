@@ -106,6 +106,7 @@ namespace allatro.component
             InitializeComponent();
             pts = new System.Drawing.Point[5];
             basePts = new System.Drawing.Point[4];
+            getSize();
         }
 
         /// <summary>
