@@ -13,4 +13,5 @@ for f in "$ROOT"/001_allatro/install/*.txt; do
 done
 cd "$ROOT/run"
 export MONO_IOMAP=all FONTCONFIG_FILE="$ROOT/stubs/fonts/fonts.conf"
+export LD_PRELOAD="$ROOT/bin/Debug/net48/libttyshim.so"
 exec mono "$ROOT/bin/Debug/net48/HandheldPerformer.exe" "$@"

@@ -22,6 +22,7 @@ if [ -z "$DISPLAY" ]; then
 fi
 set +e
 set -o pipefail
+export LD_PRELOAD="$ROOT/bin/Debug/net48/libttyshim.so"
 mono "$RUNNER" "$ROOT/tests/bin/Debug/net48/Tests.dll" -noshadow "$@" | tee "$ROOT/run/test/result.log"
 RC=$?
 # The closing line, counted from the runner's summary.
