@@ -1,0 +1,293 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace allatro.Tests
+{
+    /// <summary>
+    /// The GPS indicator, GPS speed and distance, the GPS file and the Setting dialog's GPS Test,
+    /// with the receiver stand-in (stubs/gps/gpssim) on COM7 in the working directory.
+    /// </summary>
+    public class GpsTests
+    {
+        const string Port = "COM7";
+        static readonly Type HP = typeof(HandheldPerformer);
+
+        [DllImport("libc")] static extern int posix_openpt(int flags);
+        [DllImport("libc")] static extern int grantpt(int fd);
+        [DllImport("libc")] static extern int unlockpt(int fd);
+        [DllImport("libc")] static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] static extern int symlink(string target, string link);
+        [DllImport("libc")] static extern IntPtr write(int fd, byte[] buf, IntPtr n);
+        [DllImport("libc")] static extern int close(int fd);
+        [DllImport("libc")] static extern int kill(int pid, int sig);
+
+        static Process StartReceiver(string track)
+        {
+            File.WriteAllText("track.txt", track);
+            var p = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("HP_ROOT") + "/bin/Debug/net48/gpssim",
+                Port + " track.txt") { UseShellExecute = false, WorkingDirectory = Environment.CurrentDirectory });
+            Assert.True(App.WaitUntil(() => File.Exists(Port)), "no receiver link");
+            return p;
+        }
+
+        /// <summary>Leaves the program as found even after a failure: run stopped, GPS closed, receiver gone.</summary>
+        static void Finish(Process receiver)
+        {
+            if (App.Get(() => App.Field<Button>(App.Main, "startBtn").Text) == "Stop")
+                App.Click("startBtn");
+            Assert.True(App.WaitUntil(() => App.Field<Button>(App.Main, "startBtn").Text == "Start"));
+            if (App.Field<bool>(HP, "gpsThreadRunning"))
+                CloseGps();
+            if (receiver != null && !receiver.HasExited)
+            {
+                kill(receiver.Id, 15);
+                receiver.WaitForExit(5000);
+                File.Delete("track.txt");
+            }
+        }
+
+        /// <summary>Taps the GPS indicator, as the stylus does, without waiting.</summary>
+        static void TapIndicator()
+        {
+            Control pb = App.Field<Control>(App.Main, "gpsLegendPB");
+            App.Post(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(pb, new object[] { EventArgs.Empty }));
+        }
+
+        static Color Indicator()
+        {
+            return App.Get(() => App.Field<Bitmap>(App.Main, "gpsLegendMap").GetPixel(1, 1));
+        }
+
+        static bool Is(Color c, Color expected) { return c.ToArgb() == expected.ToArgb(); }
+
+        static void OpenGps()
+        {
+            TapIndicator();
+            Assert.True(App.WaitUntil(() => Is(Indicator(), Color.Yellow)), "indicator did not turn yellow");
+        }
+
+        static void CloseGps()
+        {
+            TapIndicator();
+            App.Answer(App.WaitForMessage("stop using GPS"), "Yes");
+            Assert.True(App.WaitUntil(() => Is(Indicator(), Color.Red) && !HandheldPerformer.gpsPort.IsOpen));
+        }
+
+        static void SetKickin(int seconds)
+        {
+            Setting.gpsKickinThreshold = seconds;
+            App.Run(() => App.Call(App.Main, "updateSettingData"));
+            App.Run(() => App.Field<Setting>(App.Main, "hsSettings").setAllSettings());
+        }
+
+        /// <summary>A Continuous run that stops after the reader has taken the given number of engaged fixes.</summary>
+        static void RunUntilEngagedFixes(int fixes)
+        {
+            HandheldPerformer main = App.Main;
+            App.SetField(HP, "dataStatus", DataStatus.NO_DATA);
+            App.Profile("0 0 1 0\n");
+            App.Click("modeContMenu");
+            int loops = App.Field<int>(main, "gpsLoopCount");
+            App.Click("startBtn");
+            bool green = false;
+            Assert.True(App.WaitUntil(() => (green |= Is(Indicator(), Color.Green))
+                && App.Field<int>(main, "gpsLoopCount") >= loops + fixes, 15000), "GPS did not engage");
+            App.Click("startBtn");
+            Assert.True(App.WaitUntil(() => App.Field<Button>(main, "startBtn").Text == "Start"));
+        }
+
+        [Fact]
+        public void IndicatorOpensGpsAndAfterKickinSpeedAndDistanceFollowGps()
+        {
+            HandheldPerformer main = App.Main;
+            Process gps = StartReceiver("48.1173 11.5167\n0 20 0\n");  // 20 knots due north
+            try
+            {
+                TapIndicator();
+                WaitBox waitBox = App.Field<WaitBox>(HP, "waitBox");
+                Assert.True(App.WaitUntil(() => waitBox.Visible && waitBox.message.Contains("Turning on GPS")));
+                Assert.True(App.WaitUntil(() => Is(Indicator(), Color.Yellow)));
+                Assert.True(HandheldPerformer.gpsPort.IsOpen);
+                Assert.Equal("COM7", HandheldPerformer.gpsPort.PortName);
+
+                SetKickin(1);
+                // At rest on the card, so speed and distance can only come from GPS; the indicator
+                // blinks green/yellow on engaged fixes.
+                RunUntilEngagedFixes(2);
+                long engaged = App.Field<long>(HP, "sampleCountGPSStart");
+                long count = App.Field<long>(HP, "sampleCount");
+                Assert.InRange(engaged, 100, count - 50);
+                float[] speed = App.Field<float[]>(HP, "speedData");
+                float[] distance = App.Field<float[]>(HP, "distanceData");
+                Assert.True(speed[engaged - 1] < 0.01f && distance[engaged - 1] < 0.01f);
+                // 20 knots = 10.29 m/s; distance from the first fix grows by that each second.
+                Assert.InRange(speed[count - 1], 10.285f, 10.292f);
+                // The program keeps latitude as a float: about 0.4 m resolution.
+                float steps = distance[count - 1] / 10.289f;
+                Assert.True(Math.Round(steps) >= 2 && Math.Abs(steps - Math.Round(steps)) < 0.1, "distance " + distance[count - 1]);
+
+                CloseGps();
+            }
+            finally
+            {
+                Finish(gps);
+                SetKickin(20);
+                App.SetField(HP, "dataStatus", DataStatus.NO_DATA);
+            }
+        }
+
+        [Fact]
+        public void SaveDataWithGpsOutputWritesTheGpsFile()
+        {
+            HandheldPerformer main = App.Main;
+            // Turn on GPS output and a 1 s kick-in on the Setting dialog.
+            App.SetField(HP, "dataStatus", DataStatus.NO_DATA);
+            App.Click("mainSettingMenu");
+            Form dialog = App.WaitForForm(f => f is Setting);
+            App.Run(() =>
+            {
+                App.Field<CheckBox>(dialog, "outputGPSCB").Checked = true;
+                App.Field<TextBox>(dialog, "gpsKickinTB").Text = "1";
+                dialog.Close();
+            });
+            Assert.True(App.WaitUntil(() => !dialog.Visible && App.Field(HP, "gpsTimeData") != null));
+            string folder = Path.Combine(Path.GetTempPath(), "hp-gps-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Setting.fileFolder = folder;
+            Process gps = StartReceiver("48.1173 11.5167\n0 20 0\n");
+            try
+            {
+                OpenGps();
+                RunUntilEngagedFixes(3);
+                CloseGps();
+                long records = App.Field<long>(HP, "gpsRecordCount");
+                Assert.InRange(records, 3, 5);
+
+                int index = App.Field<int>(HP, "fileNameIndex");
+                App.Click("fileSaveMenu");
+                string gpsFile = string.Format("{0}/{1:000}_gps.txt", folder, index);
+                Assert.True(App.WaitUntil(() => App.Field<DataStatus>(HP, "dataStatus") == DataStatus.SAVED));
+                string[] rows = File.ReadAllLines(gpsFile).Where(l => l.Length > 0 && !l.StartsWith("#")).ToArray();
+                Assert.Equal(records, rows.Length);
+                float lastTime = 0;
+                foreach (string row in rows)
+                {
+                    // time, longitude, latitude, speed in mph: due north, so longitude stays.
+                    double[] v = row.Split('\t').Select(double.Parse).ToArray();
+                    Assert.Equal(4, v.Length);
+                    Assert.True(v[0] >= 1 && v[0] > lastTime);
+                    lastTime = (float)v[0];
+                    Assert.InRange(v[1], 11.51669, 11.51671);
+                    Assert.InRange(v[2], 48.1173, 48.1190);
+                    Assert.InRange(v[3], 23.0, 23.03);
+                }
+                WaitBox waitBox = App.Field<WaitBox>(HP, "waitBox");
+                Assert.True(App.WaitUntil(() => !waitBox.Visible));
+            }
+            finally
+            {
+                Finish(gps);
+                Setting.outputGps = false;
+                SetKickin(20);
+                Setting.fileFolder = "\\My Documents\\Personal";
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void TappingTheIndicatorWithNoReceiverShowsFailedToOpen()
+        {
+            HandheldPerformer main = App.Main;
+            Assert.False(File.Exists(Port));
+            TapIndicator();
+            MsgBox msgBox = App.Field<MsgBox>(main, "msgBox");
+            Assert.True(App.WaitUntil(() => msgBox.Visible
+                && App.Field<Label>(msgBox, "captionLabel").Text == "Failed to open GPS Port"));
+            Assert.True(Is(Indicator(), Color.Red));
+            Assert.False(App.Field<bool>(HP, "gpsThreadRunning"));
+            App.Run(() => App.Field<Button>(msgBox, "dismissBtn").PerformClick());
+        }
+
+        [Fact]
+        public void GpsTestButtonReportsWhetherGprmcArrives()
+        {
+            App.SetField(HP, "dataStatus", DataStatus.NO_DATA);
+            App.Click("mainSettingMenu");
+            Form dialog = App.WaitForForm(f => f is Setting);
+            Button test = App.Field<Button>(dialog, "gpsTestBT");
+            App.Run(() => App.Field<TabControl>(dialog, "settingTabs").SelectedTab = App.Field<TabPage>(dialog, "gpsTab"));
+            Process gps = StartReceiver("48.1173 11.5167\n");
+            try
+            {
+                App.Post(test.PerformClick);
+                App.Answer(App.WaitForMessage("GPS Test Succeeded!"), "OK");
+                Finish(gps);
+                Assert.False(File.Exists(Port));
+                App.Post(test.PerformClick);
+                App.Answer(App.WaitForMessage("cannot open port"), "OK");
+            }
+            finally
+            {
+                Finish(gps);
+                App.Run(dialog.Close);
+            }
+            Assert.True(App.WaitUntil(() => !dialog.Visible));
+        }
+
+        /// <summary>
+        /// $GPRMC rules, with sentences written by the test into a pseudo-terminal on COM7: a
+        /// sentence without a fix is skipped, the first fix after a start is the origin, ddmm.mmmm
+        /// turns into degrees, knots into m/s, and distance is flat-earth from the origin.
+        /// </summary>
+        [Fact]
+        public void GprmcFixesGiveDegreesSpeedAndDistanceFromTheFirstFix()
+        {
+            HandheldPerformer main = App.Main;
+            int master = posix_openpt(0x102);  // O_RDWR | O_NOCTTY
+            Assert.True(master >= 0 && grantpt(master) == 0 && unlockpt(master) == 0);
+            Assert.Equal(0, symlink(Marshal.PtrToStringAnsi(ptsname(master)), Port));
+            try
+            {
+                App.SetField(HP, "lastDataFromGPS", new SampleData());
+                TapIndicator();
+                Assert.True(App.WaitUntil(() => HandheldPerformer.gpsPort != null && HandheldPerformer.gpsPort.IsOpen));
+                App.SetField(typeof(HandheldPerformer).Assembly.GetType("allatro.ProgState"), "gpsJustStart", true);
+                byte[] lines = Encoding.ASCII.GetBytes(
+                    "$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n" +  // read by the open
+                    "$GPRMC,123519,V,,,,,,,230394,,,N*51\r\n" +
+                    "$GPRMC,123520,A,4807.038,N,01131.000,E,000.0,000.0,230394,,,A*7A\r\n" +
+                    "$GPRMC,123521,A,4807.098,N,01131.090,E,020.0,045.0,230394,,,A*7B\r\n");
+                write(master, lines, (IntPtr)lines.Length);
+                Assert.True(App.WaitUntil(() => App.Field<SampleData>(HP, "lastDataFromGPS").distance > 0));
+
+                object origin = App.Field(main, "gpsStartReading");
+                Assert.Equal(48.1173, App.Field<double>(origin, "latitude"), 5);      // 48° 07.038'
+                Assert.Equal(11.516667, App.Field<double>(origin, "longitude"), 5);   // 11° 31.000'
+                Assert.Equal(1L, App.Field<long>(HP, "gpsSampleCount"));
+                SampleData last = App.Field<SampleData>(HP, "lastDataFromGPS");
+                Assert.Equal(10.2888f, last.speed, 3);
+                // 0.001° north and 0.0015° east at 48.1173° N: 69.1 mi × 0.001 = 0.0691 mi and
+                // 69.1 mi × 0.0015 × cos(48.1173°) = 0.0692 mi, together 0.0978 mi = 157.4 m
+                // (latitude is kept as a float: about 0.4 m resolution).
+                Assert.InRange(last.distance, 156.9f, 157.9f);
+                CloseGps();
+            }
+            finally
+            {
+                Finish(null);
+                close(master);
+                File.Delete(Port);
+            }
+        }
+    }
+}
