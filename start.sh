@@ -15,4 +15,5 @@ done
 cp "$ROOT"/001_allatro/install/doc/* "$INSTALL/doc/"
 cd "$ROOT/run"
 export MONO_IOMAP=all FONTCONFIG_FILE="$ROOT/stubs/fonts/fonts.conf" PATH="$ROOT/stubs/browser:$PATH"
+export LD_PRELOAD="$ROOT/bin/Debug/net48/libttyshim.so"
 exec mono "$ROOT/bin/Debug/net48/HandheldPerformer.exe" "$@"
