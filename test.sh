@@ -21,11 +21,28 @@ if [ -z "$DISPLAY" ]; then
     export DISPLAY=":$(cat display)"
 fi
 set +e
-set -o pipefail
 export LD_PRELOAD="$ROOT/bin/Debug/net48/libttyshim.so"
-mono "$RUNNER" "$ROOT/tests/bin/Debug/net48/Tests.dll" -noshadow "$@" | tee "$ROOT/run/test/result.log"
-RC=$?
+# Mono may hang on shutdown with the program's window thread still in a message loop, so once
+# the runner has printed its summary it gets a few seconds and is then stopped; a run that never
+# finishes is stopped after 40 minutes.
+mono "$RUNNER" "$ROOT/tests/bin/Debug/net48/Tests.dll" -noshadow -noappdomain "$@" > result.log 2>&1 &
+PID=$!
+unset LD_PRELOAD
+tail -n +1 -f --pid=$PID result.log &
+for i in $(seq 2400); do
+    kill -0 $PID 2>/dev/null || break
+    if grep -q "=== TEST EXECUTION SUMMARY ===" result.log; then
+        sleep 5
+        break
+    fi
+    sleep 1
+done
+kill -9 $PID 2>/dev/null
+wait $PID 2>/dev/null
+sleep 1
 # The closing line, counted from the runner's summary.
-sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$ROOT/run/test/result.log" |
-    awk '{ print $1 - $2 - $3 - $4 " passed, " $2 + $3 " failed, " $4 " skipped" }'
-exit $RC
+SUMMARY="$(sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' result.log)"
+[ -n "$SUMMARY" ] || { echo "the test runner did not finish"; exit 1; }
+set -- $SUMMARY
+echo "$(($1 - $2 - $3 - $4)) passed, $(($2 + $3)) failed, $4 skipped"
+[ "$2" = 0 ] && [ "$3" = 0 ]

@@ -107,6 +107,24 @@ namespace allatro.Tests
             });
         }
 
+        /// <summary>
+        /// Clicks, in one go on the window's thread, as a user who has let go of the last run's
+        /// data (so no "not saved" prompt comes between).
+        /// </summary>
+        public static void ClickDiscarding(params string[] controls)
+        {
+            object[] c = controls.Select(n => Field(Main, n)).ToArray();
+            Post(() =>
+            {
+                SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
+                foreach (object o in c)
+                {
+                    if (o is MenuItem) ((MenuItem)o).PerformClick();
+                    else ((Button)o).PerformClick();
+                }
+            });
+        }
+
         public static bool WaitUntil(Func<bool> condition, int timeoutMs = 10000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);

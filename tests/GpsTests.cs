@@ -94,11 +94,9 @@ namespace allatro.Tests
         static void RunUntilEngagedFixes(int fixes)
         {
             HandheldPerformer main = App.Main;
-            App.SetField(HP, "dataStatus", DataStatus.NO_DATA);
             App.Profile("0 0 1 0\n");
-            App.Click("modeContMenu");
             int loops = App.Field<int>(main, "gpsLoopCount");
-            App.Click("startBtn");
+            App.ClickDiscarding("modeContMenu", "startBtn");
             bool green = false;
             Assert.True(App.WaitUntil(() => (green |= Is(Indicator(), Color.Green))
                 && App.Field<int>(main, "gpsLoopCount") >= loops + fixes, 15000), "GPS did not engage");

@@ -29,8 +29,7 @@ namespace allatro.Tests
             if (App.Text(main, "startBtn") != "Start")
                 App.Click("startBtn");
             App.WaitUntil(() => Stopped);
-            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
-            App.Click("modeContMenu");
+            App.ClickDiscarding("modeContMenu");
             App.WaitUntil(() => App.Field<Label>(main, "modeLabel").Text == "Mode: Continuous" && Stopped);
             Setting.fileFolder = "\\My Documents\\Personal";
             Directory.Delete(dataDir, true);
@@ -51,8 +50,7 @@ namespace allatro.Tests
         void Run(string modeMenu, string profile)
         {
             App.Profile(profile);
-            App.Click(modeMenu);
-            App.Click("startBtn");
+            App.ClickDiscarding(modeMenu, "startBtn");
         }
 
         [Fact]
@@ -67,6 +65,7 @@ namespace allatro.Tests
                 App.Expect(() => State == "READY");
                 Assert.Contains("Please accelerate", App.Get(() => WaitBox.Visible ? WaitBox.message : ""));
                 App.Answer(App.WaitForMessage("distance limit", 15000), "OK");
+                App.Expect(() => App.Static<DataStatus>("dataStatus") == DataStatus.NOT_SAVED);
                 Assert.Equal("STOPPED", State);
                 float[] g = Data("gGdata"), d = Data("distanceData");
                 long n = SampleCount;
@@ -92,6 +91,7 @@ namespace allatro.Tests
             {
                 Run("modeContMenu", "0 0 1 0\n");
                 App.Answer(App.WaitForMessage("time limit", 15000), "OK");
+                App.Expect(() => App.Static<DataStatus>("dataStatus") == DataStatus.NOT_SAVED);
                 Assert.Equal(100, SampleCount);
             }
             finally
@@ -134,7 +134,7 @@ namespace allatro.Tests
         public void InclinometerShowsTheTiltOfTheCard()
         {
             App.Profile("0 0 0.866 -0.5\n");
-            App.Click("modeIncliMenu");
+            App.ClickDiscarding("modeIncliMenu");
             InclinoSlide slide = null;
             App.Expect(() => (slide = App.Field<InclinoSlide>(main, "inclinoSlide")) != null
                 && Math.Abs(App.Field<float>(slide, "_incline") - 120) < 1
@@ -154,7 +154,7 @@ namespace allatro.Tests
             try
             {
                 App.Profile("0 0 1 -0.5\n");
-                App.Click("modeCaliMenu");
+                App.ClickDiscarding("modeCaliMenu");
                 CaliShowData cali = null;
                 App.Expect(() => (cali = App.Field<CaliShowData>(main, "caliShowData")) != null
                     && Math.Abs(float.Parse(App.Field<Label>(cali, "xValueLabel").Text) - 0.5f) < 0.005f);

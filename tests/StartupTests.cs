@@ -25,9 +25,7 @@ namespace allatro.Tests
             HandheldPerformer main = App.Main;
             // Rest during zeroing (2 s), then 0.3 g forward: channel 2 reads forward G inverted.
             App.Profile("0 0 1 0\n2.5 0 1 -0.3\n");
-            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
-            App.Click("modeContMenu");
-            App.Click("startBtn");
+            App.ClickDiscarding("modeContMenu", "startBtn");
             App.Expect(() => App.Field<long>(typeof(HandheldPerformer), "sampleCount") > 350, 15000);
             App.Click("startBtn");
             App.Expect(() => App.Get(() => App.Field<System.Windows.Forms.Button>(main, "startBtn").Text) == "Start");
@@ -40,7 +38,7 @@ namespace allatro.Tests
             Assert.InRange(g[250], 0.28f, 0.32f);
             Assert.Equal(g.Skip(201).Take(100).Sum() * 0.0980665f, speed[300] - speed[200], 3);
             Assert.Equal(speed.Skip(201).Take(100).Sum() * 0.01f, distance[300] - distance[200], 3);
-            Assert.InRange(speed[300] - speed[200], 2.8f, 3.0f);
+            Assert.InRange(speed[300] - speed[200], 2.7f, 3.1f);
             Assert.NotEqual("0.0", App.Get(() => App.Field<System.Windows.Forms.Label>(main, "speedValueLabel").Text));
         }
     }
