@@ -73,6 +73,18 @@ namespace allatro.Tests
                 // The sample past the limit ends the run and is not counted.
                 Assert.True(d[n - 1] <= 10f && d[n] > 10f);
                 Assert.Equal("Unsaved", App.Text(main, "fileStatusLabel"));
+
+                // The acceleration table: time and speed at the first sample past each distance.
+                App.Click("viewTableMenu");
+                TblWnd table = (TblWnd)App.WaitForForm(f => f is TblWnd);
+                DataTable rows = App.Get(() => table.dataTabel);
+                Assert.Equal("Acceleration Mode Data Table", App.Get(() => table.title));
+                int i = Array.FindIndex(d, x => x >= 4.572015f);
+                Assert.Equal(new object[] { "15 feet", string.Format("{0:.00}", Data("timeStamp")[i]),
+                    string.Format("{0:.00}", 2.2369318f * Data("speedData")[i]) }, rows.Rows[0].ItemArray.Take(3).ToArray());
+                Assert.Equal("30 feet", rows.Rows[1][0]);
+                Assert.Equal(2, rows.Rows.Count);
+                App.Run(() => table.Close());
             }
             finally
             {
