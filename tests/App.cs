@@ -148,7 +148,9 @@ namespace allatro.Tests
             return "open: " + Get(() => string.Join(" | ", Application.OpenForms.Cast<Form>()
                 .Where(f => f.Visible).Select(f => f.GetType().Name + " " + (MessageText(f) ?? f.Text)))
                 + "; " + Field<Label>(main, "modeLabel").Text + ", " + Field(main, "currentState")
-                + ", samples " + Field(typeof(HandheldPerformer), "sampleCount"));
+                + ", samples " + Field(typeof(HandheldPerformer), "sampleCount")
+                + ", menus " + Field<MenuItem>(main, "mainSettingMenu").Enabled
+                + ", setting " + Field<Form>(typeof(HandheldPerformer), "hsSettings").Visible + "/" + Field<Form>(typeof(HandheldPerformer), "hsSettings").Modal);
         }
 
         /// <summary>Waits for a shown window other than the main one that matches.</summary>
@@ -190,6 +192,16 @@ namespace allatro.Tests
                 dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
                 dialog.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
             });
+        }
+
+        /// <summary>
+        /// Closes the Setting dialog and waits until the Setting menu has applied it: the menu
+        /// hands key 4 back to the main window once the dialog has returned.
+        /// </summary>
+        public static void CloseSetting(Form dialog)
+        {
+            Post(() => dialog.Close());
+            Expect(() => Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main);
         }
 
         /// <summary>Presses the button with this text on a dialog.</summary>

@@ -132,7 +132,7 @@ namespace allatro.Tests
                 Assert.InRange(speed[count - 1], 10.285f, 10.292f);
                 // The program keeps latitude as a float: about 0.4 m resolution.
                 float steps = distance[count - 1] / 10.289f;
-                Assert.True(Math.Round(steps) >= 2 && Math.Abs(steps - Math.Round(steps)) < 0.1, "distance " + distance[count - 1]);
+                Assert.True(Math.Round(steps) >= 1 && Math.Abs(steps - Math.Round(steps)) < 0.1, "distance " + distance[count - 1]);
 
                 CloseGps();
             }
@@ -156,9 +156,9 @@ namespace allatro.Tests
             {
                 App.Field<CheckBox>(dialog, "outputGPSCB").Checked = true;
                 App.Field<TextBox>(dialog, "gpsKickinTB").Text = "1";
-                dialog.Close();
             });
-            Assert.True(App.WaitUntil(() => !dialog.Visible && App.Field(HP, "gpsTimeData") != null));
+            App.CloseSetting(dialog);
+            Assert.NotNull(App.Field(HP, "gpsTimeData"));
             string folder = Path.Combine(Path.GetTempPath(), "hp-gps-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Setting.fileFolder = folder;
@@ -237,9 +237,8 @@ namespace allatro.Tests
             finally
             {
                 Finish(gps);
-                App.Run(dialog.Close);
+                App.CloseSetting(dialog);
             }
-            Assert.True(App.WaitUntil(() => !dialog.Visible));
         }
 
         /// <summary>

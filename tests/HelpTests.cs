@@ -70,7 +70,9 @@ namespace allatro.Tests
         {
             // What openGPS leaves when the receiver sends nothing; the display timer takes it up.
             Assert.False(App.Field<bool>(typeof(HandheldPerformer), "gpsSampling"));
-            App.SetField(typeof(HandheldPerformer).Assembly.GetType("allatro.ProgState"), "afterGPSOpen", true);
+            Type progState = typeof(HandheldPerformer).Assembly.GetType("allatro.ProgState");
+            App.SetField(progState, "afterGPSOpen", true);
+            App.Expect(() => !App.Field<bool>(progState, "afterGPSOpen"));
             MsgBox box = ShownMsgBox("Go to Help");
             string shown = Browse(() => PressHelp(box));
             Assert.Equal("browser: " + Doc + "GpsSetup.htm\ntitle: GPS Setup\n", shown);
@@ -93,8 +95,7 @@ namespace allatro.Tests
             }
             finally
             {
-                App.Run(() => setting.Close());
-                Assert.True(App.WaitUntil(() => !setting.Visible));
+                App.CloseSetting(setting);
                 App.SetField(typeof(HandheldPerformer), "dataStatus", status);
             }
         }

@@ -44,9 +44,7 @@ namespace allatro.Tests
 
         void Close()
         {
-            App.Post(() => dialog.Close());
-            // The menu handler hands key 4 back to the main window once the dialog has returned.
-            App.Expect(() => App.Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main);
+            App.CloseSetting(dialog);
         }
 
         T Control<T>(string name) where T : Control { return App.Field<T>(dialog, name); }
