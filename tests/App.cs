@@ -194,13 +194,16 @@ namespace allatro.Tests
             });
         }
 
-        /// <summary>
-        /// Closes the Setting dialog and waits until the Setting menu has applied it: the menu
-        /// hands key 4 back to the main window once the dialog has returned.
-        /// </summary>
+        /// <summary>Closes the Setting dialog and waits until the Setting menu has applied it.</summary>
         public static void CloseSetting(Form dialog)
         {
             Post(() => dialog.Close());
+            SettingApplied();
+        }
+
+        /// <summary>The Setting menu hands key 4 back to the main window once the dialog has returned.</summary>
+        public static void SettingApplied()
+        {
             Expect(() => Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main);
         }
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
@@ -59,8 +58,7 @@ namespace allatro.Tests
         static void TapIndicator()
         {
             Control pb = App.Field<Control>(App.Main, "gpsLegendPB");
-            App.Post(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(pb, new object[] { EventArgs.Empty }));
+            App.Post(() => App.Call(pb, "OnClick", EventArgs.Empty));
         }
 
         static Color Indicator()

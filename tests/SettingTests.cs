@@ -173,7 +173,7 @@ namespace allatro.Tests
                 Type("settingDefaultDir", top + "/new");
                 App.Post(() => dialog.Close());
                 App.Answer(App.WaitForMessage("does not exist"), "Yes");
-                App.Expect(() => App.Field<Microsoft.WindowsCE.Forms.HardwareButton>(main, "hb4").AssociatedControl == main);
+                App.SettingApplied();
                 Assert.True(Directory.Exists(top + "/new"));
                 Assert.Equal(top + "/new", Setting.fileFolder);
             }

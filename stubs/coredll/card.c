@@ -50,6 +50,8 @@ static unsigned char eeprom[256];
 static const double ranges[] = { 1.5, 2.0, 4.0, 6.0 };
 static volatile int range_index;
 
+/* The card at rest: channel 1 vertical. */
+static const struct step rest = { 0, { 0, 1, 0 } };
 static struct step steps[MAX_STEPS];
 static int step_count;
 static struct timespec profile_mtime;
@@ -63,11 +65,12 @@ static int load_profile(void)
     char line[256];
 
     if (path == NULL || stat(path, &st) != 0) {
-        if (step_count == 1 && steps[0].g[1] == 1.0)
+        /* No file: at rest, marked by a zero file time. */
+        if (step_count == 1 && profile_mtime.tv_sec == 0 && profile_mtime.tv_nsec == 0)
             return 0;
         step_count = 1;
-        steps[0].t = 0;
-        steps[0].g[0] = 0; steps[0].g[1] = 1; steps[0].g[2] = 0;
+        steps[0] = rest;
+        profile_mtime.tv_sec = profile_mtime.tv_nsec = 0;
         return 1;
     }
     if (st.st_mtim.tv_sec == profile_mtime.tv_sec && st.st_mtim.tv_nsec == profile_mtime.tv_nsec)
@@ -120,7 +123,7 @@ static void *writer(void *arg)
         while (k + 1 < step_count && steps[k + 1].t <= t)
             k++;
         for (c = 0; c < CHANNELS; c++) {
-            int code = to_code(step_count > 0 && steps[k].t <= t ? steps[k].g[c] : (c == 1 ? 1.0 : 0.0));
+            int code = to_code(step_count > 0 && steps[k].t <= t ? steps[k].g[c] : rest.g[c]);
             buf[2 * c] = code & 0xFF;
             buf[2 * c + 1] = (code >> 8) & 0xFF;
         }
