@@ -1089,6 +1089,7 @@ namespace allatro
 			this.rangeAcceCB.Items.Add("6.0");
 			this.rangeAcceCB.Location = new System.Drawing.Point(138, 191);
 			this.rangeAcceCB.Name = "rangeAcceCB";
+			this.rangeAcceCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.rangeAcceCB.Size = new System.Drawing.Size(48, 22);
 			this.rangeAcceCB.TabIndex = 25;
 			this.rangeAcceCB.SelectedIndexChanged += new System.EventHandler(this.rangeAcceCB_SelectedIndexChanged);
@@ -1098,6 +1099,7 @@ namespace allatro
 			this.distUnitCB.Items.Add("ByCode");
 			this.distUnitCB.Location = new System.Drawing.Point(150, 97);
 			this.distUnitCB.Name = "distUnitCB";
+			this.distUnitCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.distUnitCB.Size = new System.Drawing.Size(60, 22);
 			this.distUnitCB.TabIndex = 14;
 			// 
@@ -1221,6 +1223,7 @@ namespace allatro
 			this.brakingTriggerCB.Items.Add("custom number");
 			this.brakingTriggerCB.Location = new System.Drawing.Point(21, 123);
 			this.brakingTriggerCB.Name = "brakingTriggerCB";
+			this.brakingTriggerCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.brakingTriggerCB.Size = new System.Drawing.Size(201, 22);
 			this.brakingTriggerCB.TabIndex = 16;
 			this.brakingTriggerCB.SelectedIndexChanged += new System.EventHandler(this.triggerBrakingCB_SelectedIndexChanged);
@@ -1426,6 +1429,7 @@ namespace allatro
 			this.pitchFactorCB.Items.Add("Use Custom Number Below");
 			this.pitchFactorCB.Location = new System.Drawing.Point(18, 55);
 			this.pitchFactorCB.Name = "pitchFactorCB";
+			this.pitchFactorCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.pitchFactorCB.Size = new System.Drawing.Size(215, 22);
 			this.pitchFactorCB.TabIndex = 9;
 			this.pitchFactorCB.SelectedIndexChanged += new System.EventHandler(this.pitchFactorCB_SelectedIndexChanged);
@@ -1505,6 +1509,7 @@ namespace allatro
 			this.gpsModelCB.Items.Add("Other");
 			this.gpsModelCB.Location = new System.Drawing.Point(84, 28);
 			this.gpsModelCB.Name = "gpsModelCB";
+			this.gpsModelCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.gpsModelCB.Size = new System.Drawing.Size(149, 22);
 			this.gpsModelCB.TabIndex = 49;
 			this.gpsModelCB.SelectedIndexChanged += new System.EventHandler(this.gpsModelCB_SelectedIndexChanged);
@@ -1547,6 +1552,7 @@ namespace allatro
 			// 
 			this.serialStopBitCB.Location = new System.Drawing.Point(73, 167);
 			this.serialStopBitCB.Name = "serialStopBitCB";
+			this.serialStopBitCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.serialStopBitCB.Size = new System.Drawing.Size(71, 22);
 			this.serialStopBitCB.TabIndex = 12;
 			// 
@@ -1554,6 +1560,7 @@ namespace allatro
 			// 
 			this.serialDataBitCB.Location = new System.Drawing.Point(73, 139);
 			this.serialDataBitCB.Name = "serialDataBitCB";
+			this.serialDataBitCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.serialDataBitCB.Size = new System.Drawing.Size(71, 22);
 			this.serialDataBitCB.TabIndex = 11;
 			// 
@@ -1561,6 +1568,7 @@ namespace allatro
 			// 
 			this.serialParityCB.Location = new System.Drawing.Point(73, 112);
 			this.serialParityCB.Name = "serialParityCB";
+			this.serialParityCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.serialParityCB.Size = new System.Drawing.Size(71, 22);
 			this.serialParityCB.TabIndex = 10;
 			// 
@@ -1568,6 +1576,7 @@ namespace allatro
 			// 
 			this.serialRateCB.Location = new System.Drawing.Point(73, 84);
 			this.serialRateCB.Name = "serialRateCB";
+			this.serialRateCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.serialRateCB.Size = new System.Drawing.Size(71, 22);
 			this.serialRateCB.TabIndex = 9;
 			// 
@@ -1575,6 +1584,7 @@ namespace allatro
 			// 
 			this.serialPortCB.Location = new System.Drawing.Point(73, 56);
 			this.serialPortCB.Name = "serialPortCB";
+			this.serialPortCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.serialPortCB.Size = new System.Drawing.Size(71, 22);
 			this.serialPortCB.TabIndex = 8;
 			// 
@@ -1843,6 +1853,7 @@ namespace allatro
 			this.channelCB.Items.Add("Z-Axis (vertical)");
 			this.channelCB.Location = new System.Drawing.Point(69, 49);
 			this.channelCB.Name = "channelCB";
+			this.channelCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.channelCB.Size = new System.Drawing.Size(146, 22);
 			this.channelCB.TabIndex = 31;
 			this.channelCB.SelectedIndexChanged += new System.EventHandler(this.channelCB_SelectedIndexChanged);

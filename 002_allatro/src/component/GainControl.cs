@@ -129,6 +129,7 @@ namespace allatro.component
             // 
             this.channelCB.Location = new System.Drawing.Point(109, 18);
             this.channelCB.Name = "channelCB";
+            this.channelCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.channelCB.Size = new System.Drawing.Size(43, 22);
             this.channelCB.TabIndex = 3;
             this.channelCB.SelectedIndexChanged += new System.EventHandler(this.channelCB_SelectedIndexChanged);

@@ -81,6 +81,7 @@ namespace allatro.component {
             // 
             this.portCB.Location = new Point(104, 33);
             this.portCB.Name = "portCB";
+            this.portCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.portCB.Size = new Size(100, 22);
             this.portCB.TabIndex = 1;
             // 
@@ -88,6 +89,7 @@ namespace allatro.component {
             // 
             this.baudCB.Location = new Point(104, 61);
             this.baudCB.Name = "baudCB";
+            this.baudCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.baudCB.Size = new Size(100, 22);
             this.baudCB.TabIndex = 2;
             // 
@@ -95,6 +97,7 @@ namespace allatro.component {
             // 
             this.parityCB.Location = new Point(104, 89);
             this.parityCB.Name = "parityCB";
+            this.parityCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.parityCB.Size = new Size(100, 22);
             this.parityCB.TabIndex = 3;
             // 
@@ -102,6 +105,7 @@ namespace allatro.component {
             // 
             this.dataBitCB.Location = new Point(104, 117);
             this.dataBitCB.Name = "dataBitCB";
+            this.dataBitCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.dataBitCB.Size = new Size(100, 22);
             this.dataBitCB.TabIndex = 4;
             // 
@@ -109,6 +113,7 @@ namespace allatro.component {
             // 
             this.stopBitCB.Location = new Point(104, 145);
             this.stopBitCB.Name = "stopBitCB";
+            this.stopBitCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.stopBitCB.Size = new Size(100, 22);
             this.stopBitCB.TabIndex = 5;
             // 
@@ -399,6 +404,7 @@ namespace allatro.component {
             // 
             this.channelCB.Location = new Point(109, 44);
             this.channelCB.Name = "channelCB";
+            this.channelCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.channelCB.Size = new Size(67, 22);
             this.channelCB.TabIndex = 4;
             this.channelCB.SelectedIndexChanged += new EventHandler(this.channelCB_SelectedIndexChanged);

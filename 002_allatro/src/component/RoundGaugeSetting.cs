@@ -151,6 +151,7 @@ namespace allatro.component
             // 
             this.unitCB.Location = new System.Drawing.Point(43, 17);
             this.unitCB.Name = "unitCB";
+            this.unitCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.unitCB.Size = new System.Drawing.Size(76, 22);
             this.unitCB.TabIndex = 7;
             this.unitCB.SelectedIndexChanged += new System.EventHandler(this.unitCB_SelectedIndexChanged);

@@ -165,6 +165,7 @@ namespace allatro.component
             // 
             this.channelCB.Location = new Point(109, 24);
             this.channelCB.Name = "channelCB";
+            this.channelCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.channelCB.Size = new Size(46, 22);
             this.channelCB.TabIndex = 2;
             this.channelCB.SelectedIndexChanged += new EventHandler(this.channelCB_SelectedIndexChanged);
@@ -273,6 +274,7 @@ namespace allatro.component
             // 
             this.typeCB.Location = new Point(79, 22);
             this.typeCB.Name = "typeCB";
+            this.typeCB.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.typeCB.Size = new Size(130, 22);
             this.typeCB.TabIndex = 2;
             this.typeCB.SelectedIndexChanged += new EventHandler(this.typeCB_SelectedIndexChanged);
