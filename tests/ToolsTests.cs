@@ -171,21 +171,40 @@ namespace allatro.Tests
         [Fact]
         public void FittedCoefficientsAreSavedToTheCardAndReadBack()
         {
+            // A pair already on the card, as the Setting dialog's calibration saves it.
+            CFCardSource.saveCaliCoeff(2, 1.5f, 0.25f);
+            CFCardSource.coeff = CFCardSource.loadCaliCoeff();
             Tools tools = Open("caliTab");
             LinearCalibration cali = F<LinearCalibration>(tools, "linearCalibration1");
-            App.Run(() => F<ComboBox>(cali, "channelCB").SelectedIndex = 1);
-            AddPoint(cali, "0", "1");
-            AddPoint(cali, "1", "3");
-            Press(cali, "compBT");
-            SaveToCard(tools);
+            ComboBox channel = F<ComboBox>(cali, "channelCB");
+            try
+            {
+                App.Run(() => channel.SelectedIndex = 2);
+                Assert.Equal("1.5 0.25", App.Get(() => F<TextBox>(cali, "aTB").Text + " " + F<TextBox>(cali, "bTB").Text));
+                App.Run(() => channel.SelectedIndex = 1);
+                AddPoint(cali, "0", "1");
+                AddPoint(cali, "1", "3");
+                Press(cali, "compBT");
+                SaveToCard(tools);
 
-            float[,] card = CFCardSource.loadCaliCoeff();
-            Assert.Equal(2f, card[1, 0], 5);
-            Assert.Equal(1f, card[1, 1], 5);
-            Assert.Equal(card, CFCardSource.coeff);
+                float[,] card = CFCardSource.loadCaliCoeff();
+                Assert.Equal(new float[,] { { 1, 0 }, { 2, 1 }, { 1.5f, 0.25f } }, card);
+                Assert.Equal(card, CFCardSource.coeff);
 
-            ResetChannel(cali);
-            SaveToCard(tools);
+                // Shown again, the dialog starts from the card, also for the channel on screen.
+                Close(tools);
+                CFCardSource.saveCaliCoeff(1, 3, 0.5f);
+                CFCardSource.coeff = CFCardSource.loadCaliCoeff();
+                Open("caliTab");
+                Assert.Equal("3 0.5", App.Get(() => F<TextBox>(cali, "aTB").Text + " " + F<TextBox>(cali, "bTB").Text));
+            }
+            finally
+            {
+                ResetChannel(cali);
+                App.Run(() => channel.SelectedIndex = 2);
+                ResetChannel(cali);
+                SaveToCard(tools);
+            }
             Assert.Equal(new float[,] { { 1, 0 }, { 1, 0 }, { 1, 0 } }, CFCardSource.loadCaliCoeff());
             Assert.Equal(new float[,] { { 1, 0 }, { 1, 0 }, { 1, 0 } }, CFCardSource.coeff);
         }

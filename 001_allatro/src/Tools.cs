@@ -317,10 +317,20 @@ namespace allatro {
         }
 
         /// <summary>
-        /// The generator runs while the dialog is shown.
+        /// The generator runs while the dialog is shown. Each showing starts the Cali tab from the
+        /// coefficients the card holds, channel i from memory slot i as caliSaveBT_Click saves them.
         /// </summary>
         private void Tools_VisibleChanged(object sender, EventArgs e) {
             timer1.Enabled = this.Visible;
+            if (!this.Visible)
+                return;
+            for (int i = 0; i < linearCalibration1.coeff.Count; i++) {
+                linearCalibration1.coeff[i][0] = CFCardSource.coeff[i, 0];
+                linearCalibration1.coeff[i][1] = CFCardSource.coeff[i, 1];
+            }
+            int shown = ((ComboBox)linearCalibration1.Controls["channelCB"]).SelectedIndex;
+            linearCalibration1.Controls["aTB"].Text = String.Format("{0}", CFCardSource.coeff[shown, 0]);
+            linearCalibration1.Controls["bTB"].Text = String.Format("{0}", CFCardSource.coeff[shown, 1]);
         }
 
         private void timer1_Tick(object sender, EventArgs e) {
