@@ -97,20 +97,34 @@ namespace allatro.Tests
         public void TimeLimitStopsTheRunWithItsMessage()
         {
             float limit = Setting.timeLimit;
-            Setting.timeLimit = 1;
-            ApplySettings();
+            SetTimeLimit("1");
             try
             {
                 Run("modeContMenu", "0 0 1 0\n");
                 App.Answer(App.WaitForMessage("time limit", 15000), "OK");
                 App.Expect(() => App.Static<DataStatus>("dataStatus") == DataStatus.NOT_SAVED);
-                Assert.Equal(100, SampleCount);
+                // The run stops before a sample is written over the first.
+                float[] times = File.ReadAllLines(Save().Replace('\\', '/')).Where(l => l.Length > 0 && !l.StartsWith("#"))
+                    .Select(l => float.Parse(l.Split('\t')[0])).ToArray();
+                Assert.Equal(SampleCount, times.Length);
+                Assert.Equal(0f, times[0]);
+                Assert.InRange(times.Length, 99, 100);
+                Assert.True(times.Zip(times.Skip(1), (a, b) => b > a).All(x => x));
             }
             finally
             {
-                Setting.timeLimit = limit;
-                ApplySettings();
+                SetTimeLimit(limit.ToString());
             }
+        }
+
+        /// <summary>Setting > Limit, as a user sets it: the buffers then hold exactly the limit.</summary>
+        static void SetTimeLimit(string seconds)
+        {
+            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
+            App.Click("mainSettingMenu");
+            Setting dialog = (Setting)App.WaitForForm(f => f is Setting);
+            App.Run(() => App.Field<TextBox>(dialog, "limitTimeTB").Text = seconds);
+            App.CloseSetting(dialog);
         }
 
         [Fact]
@@ -211,6 +225,11 @@ namespace allatro.Tests
             App.Expect(() => SampleCount > 150, 15000);
             App.Click("startBtn");
             App.Expect(() => Stopped);
+            return Save();
+        }
+
+        string Save()
+        {
             string name = App.Static<string>("saveDataFileName");
             App.Click("fileSaveMenu");
             App.Expect(() => App.Static<DataStatus>("dataStatus") == DataStatus.SAVED);

@@ -3565,7 +3565,7 @@ namespace allatro
                             continue;
                         }
                         bool toStop = (distanceLimit > 0 && currentData.distance > distanceLimit) ||
-                            (timeLimitInSample > 0 && (sampleCount + 1) > timeLimitInSample) ||
+                            (timeLimitInSample > 0 && (sampleCount + 1) >= timeLimitInSample) ||
 							(speedLimit > 0 ? currentData.speed > speedLimit : false);
 
                         stopped = toStop;
@@ -3597,7 +3597,7 @@ namespace allatro
 								{
 									reasonForStopping = ReasonForStopping.DISTANCE_LIMIT_REACHED;
 								}
-								else if (timeLimitInSample > 0 && (sampleCount + 1) > timeLimitInSample)
+								else if (timeLimitInSample > 0 && (sampleCount + 1) >= timeLimitInSample)
 								{
 									reasonForStopping = ReasonForStopping.TIME_LIMIT_REACHED;
 								}
