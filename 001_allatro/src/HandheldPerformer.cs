@@ -1781,7 +1781,7 @@ namespace allatro
                 if (inclinoSlide == null)
                 {
                     inclinoSlide = new allatro.component.InclinoSlide();
-                    inclinoSlide.Location = new Point( (Width - inclinoSlide.Width) / 2,
+                    inclinoSlide.Location = new Point( (mainPanel.Width - inclinoSlide.Width) / 2,
                         timeGraph.Location.Y + (timeGraph.Height - inclinoSlide.Height) / 2);
                 }
                 mainPanel.Controls.Add(inclinoSlide);
@@ -1791,7 +1791,7 @@ namespace allatro
                 if (caliShowData == null)
                 {
                     caliShowData = new CaliShowData();
-                    caliShowData.Location = new Point((Width - caliShowData.Width) / 2,
+                    caliShowData.Location = new Point((mainPanel.Width - caliShowData.Width) / 2,
                         timeGraph.Location.Y + (timeGraph.Height - caliShowData.Height) / 2);
                     caliShowData.callBackFunc = caliShowDataCallBack;
                 }
