@@ -102,7 +102,8 @@ namespace allatro.Tests
             {
                 Run("modeContMenu", "0 0 1 0\n");
                 App.Answer(App.WaitForMessage("time limit", 15000), "OK");
-                App.Expect(() => App.Static<DataStatus>("dataStatus") == DataStatus.NOT_SAVED);
+                // The window finishes stopping once the message has returned.
+                App.Expect(() => App.Static<object>("reasonForStopping").ToString() == "NONE");
                 // The run stops before a sample is written over the first.
                 float[] times = File.ReadAllLines(Save().Replace('\\', '/')).Where(l => l.Length > 0 && !l.StartsWith("#"))
                     .Select(l => float.Parse(l.Split('\t')[0])).ToArray();

@@ -318,11 +318,12 @@ namespace allatro {
 
         /// <summary>
         /// The generator runs while the dialog is shown. Each showing starts the Cali tab from the
-        /// coefficients the card holds, channel i from memory slot i as caliSaveBT_Click saves them.
+        /// coefficients the card holds, channel i from memory slot i as caliSaveBT_Click saves them;
+        /// without a card there are none, and the tab keeps its own.
         /// </summary>
         private void Tools_VisibleChanged(object sender, EventArgs e) {
             timer1.Enabled = this.Visible;
-            if (!this.Visible)
+            if (!this.Visible || CFCardSource.coeff == null)
                 return;
             for (int i = 0; i < linearCalibration1.coeff.Count; i++) {
                 linearCalibration1.coeff[i][0] = CFCardSource.coeff[i, 0];
