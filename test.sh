@@ -14,7 +14,7 @@ export PATH="$ROOT/stubs/browser:$PATH" HP_BROWSER_LOG="$ROOT/run/test/browser.l
 unset HP_CARD_NAME HP_CARD_ABSENT
 if [ -z "$DISPLAY" ]; then
     rm -f display
-    Xvfb -displayfd 3 -screen 0 800x600x24 -nolisten tcp 3>display 2>/dev/null &
+    Xvfb -displayfd 3 -screen 0 800x600x24 -nolisten tcp 3>display 2>xvfb.log &
     XVFB=$!
     trap 'kill $XVFB' EXIT
     for i in $(seq 100); do [ -s display ] && break; sleep 0.1; done

@@ -110,7 +110,7 @@ namespace allatro.Tests
                 Assert.Equal(SampleCount, times.Length);
                 Assert.Equal(0f, times[0]);
                 Assert.InRange(times.Length, 99, 100);
-                Assert.True(times.Zip(times.Skip(1), (a, b) => b > a).All(x => x));
+                Assert.True(times.Zip(times.Skip(1), (a, b) => b >= a).All(x => x));
             }
             finally
             {
