@@ -16,7 +16,8 @@ if [ -z "$DISPLAY" ]; then
     rm -f display
     Xvfb -displayfd 3 -screen 0 800x600x24 -nolisten tcp 3>display 2>xvfb.log &
     XVFB=$!
-    trap 'kill $XVFB' EXIT
+    # Waited for on exit: a server still closing leaves the next run's display unreachable.
+    trap 'kill $XVFB; wait $XVFB' EXIT
     for i in $(seq 100); do [ -s display ] && break; sleep 0.1; done
     export DISPLAY=":$(cat display)"
 fi
