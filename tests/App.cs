@@ -194,6 +194,14 @@ namespace allatro.Tests
             });
         }
 
+        /// <summary>Opens the Setting dialog, as a user who has let go of the last run's data.</summary>
+        public static Setting OpenSetting()
+        {
+            SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
+            Click("mainSettingMenu");
+            return (Setting)WaitForForm(f => f is Setting);
+        }
+
         /// <summary>Closes the Setting dialog and waits until the Setting menu has applied it.</summary>
         public static void CloseSetting(Form dialog)
         {

@@ -147,9 +147,7 @@ namespace allatro.Tests
         {
             HandheldPerformer main = App.Main;
             // Turn on GPS output and a 1 s kick-in on the Setting dialog.
-            App.SetField(HP, "dataStatus", DataStatus.NO_DATA);
-            App.Click("mainSettingMenu");
-            Form dialog = App.WaitForForm(f => f is Setting);
+            Form dialog = App.OpenSetting();
             App.Run(() =>
             {
                 App.Field<CheckBox>(dialog, "outputGPSCB").Checked = true;
@@ -217,9 +215,7 @@ namespace allatro.Tests
         [Fact]
         public void GpsTestButtonReportsWhetherGprmcArrives()
         {
-            App.SetField(HP, "dataStatus", DataStatus.NO_DATA);
-            App.Click("mainSettingMenu");
-            Form dialog = App.WaitForForm(f => f is Setting);
+            Form dialog = App.OpenSetting();
             Button test = App.Field<Button>(dialog, "gpsTestBT");
             App.Run(() => App.Field<TabControl>(dialog, "settingTabs").SelectedTab = App.Field<TabPage>(dialog, "gpsTab"));
             Process gps = StartReceiver("48.1173 11.5167\n");

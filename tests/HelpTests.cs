@@ -83,9 +83,7 @@ namespace allatro.Tests
         public void SettingTabHelpLinkOpensItsSection()
         {
             object status = App.Field(typeof(HandheldPerformer), "dataStatus");
-            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
-            App.Click("mainSettingMenu");
-            Form setting = App.WaitForForm(f => f is Setting);
+            Form setting = App.OpenSetting();
             try
             {
                 LinkLabel link = App.Field<LinkLabel>(setting, "gpsHelpLink");

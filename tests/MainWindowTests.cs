@@ -121,9 +121,7 @@ namespace allatro.Tests
         /// <summary>Setting > Limit, as a user sets it: the buffers then hold exactly the limit.</summary>
         static void SetTimeLimit(string seconds)
         {
-            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
-            App.Click("mainSettingMenu");
-            Setting dialog = (Setting)App.WaitForForm(f => f is Setting);
+            Setting dialog = App.OpenSetting();
             App.Run(() => App.Field<TextBox>(dialog, "limitTimeTB").Text = seconds);
             App.CloseSetting(dialog);
         }

@@ -37,9 +37,7 @@ namespace allatro.Tests
 
         void Open()
         {
-            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.NO_DATA);
-            App.Click("mainSettingMenu");
-            dialog = (Setting)App.WaitForForm(f => f is Setting);
+            dialog = App.OpenSetting();
         }
 
         void Close()
