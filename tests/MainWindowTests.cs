@@ -284,6 +284,29 @@ namespace allatro.Tests
         }
 
         [Fact]
+        public void SaveToAFolderThatIsGoneShowsTheErrorAndLeavesTheDataUnsaved()
+        {
+            Run("modeContMenu", "0 0 1 0\n");
+            App.Expect(() => SampleCount > 20, 15000);
+            App.Click("startBtn");
+            App.Expect(() => Stopped);
+            // As when the storage card holding the data folder is taken out.
+            Directory.Delete(dataDir);
+            try
+            {
+                App.Click("fileSaveMenu");
+                App.Expect(() => WaitBox.Visible && WaitBox.message.StartsWith("Error saving data"));
+                App.Expect(() => !WaitBox.Visible, 5000);
+                Assert.Equal("Unsaved", App.Text(main, "fileStatusLabel"));
+                Assert.Equal(DataStatus.NOT_SAVED, App.Static<DataStatus>("dataStatus"));
+            }
+            finally
+            {
+                Directory.CreateDirectory(dataDir);
+            }
+        }
+
+        [Fact]
         public void SummaryAndTableShowTheFiguresOfTheSamples()
         {
             Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");

@@ -2478,7 +2478,10 @@ namespace allatro
             long bp;
             int i, j;
 
-            StreamWriter sw = new StreamWriter(saveDataFileName, false);
+            StreamWriter sw = null;
+            try
+            {
+            sw = new StreamWriter(saveDataFileName, false);
             HandheldPerformer.saveSettingToFile(sw, true);
 
             if (Setting.outputRawData)
@@ -2544,6 +2547,14 @@ namespace allatro
             fileNameIndex++;
             waitBoxMessage = savedSampleCount + " data have been saved as \r\n\r\n" +
                 saveDataFileName;
+            }
+            catch (Exception ex)
+            {
+                // Closing repeats the failed write's error, but still frees the file.
+                try { if (sw != null) sw.Close(); } catch { }
+                waitBoxMessage = "Error saving data:\r\n\r\n" + ex.Message;
+                Invoke((MethodInvoker)delegate { fileStatusLabel.ForeColor = Color.Red; fileStatusLabel.Text = "Unsaved"; });
+            }
             Invoke(asyncActionFunc, AsyncActionEnum.SHOW_WAITBOX);
             Thread.Sleep(2000);
             Invoke(asyncActionFunc, AsyncActionEnum.DISMISS_WAITBOX);
