@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -40,14 +41,14 @@ namespace allatro.Tests
         }
 
         [Fact]
-        public void ApplicationKeyFourCapturesAndOtherKeysShowTheirMessage()
+        public void ApplicationKeyFourCapturesKeyOneShowsItsMessageOtherKeysNothing()
         {
             HandheldPerformer main = App.Main;
             string file = CaptureFile();
             App.Post(() => App.Call(main, "OnKeyDown", new KeyEventArgs((Keys)193)));
             App.Answer(App.WaitForMessage("button 1"), "OK");
             App.Post(() => App.Call(main, "OnKeyDown", new KeyEventArgs(Keys.A)));
-            App.Answer(App.WaitForMessage("button 65"), "OK");
+            Assert.False(App.WaitUntil(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && App.MessageText(f) != null), 1000));
 
             // Key 4 captures; an existing file is replaced only when the user agrees.
             File.WriteAllText(file, "");

@@ -1158,7 +1158,8 @@ namespace allatro
             switch (e.KeyValue)
             {
                 // Key codes 193 to 196 come from ApplicationKey1 to ApplicationKey4. Only the
-                // fourth key acts, by capturing the screen; the others show a message.
+                // fourth key acts, by capturing the screen; keys 1 to 3 show a message and other
+                // keys do nothing.
                 case 193:
                     MessageBox.Show("button 1");
                     break;
@@ -1172,7 +1173,6 @@ namespace allatro
                     Utility.captureScreen( String.Format("{0:000}", fileNameIndex));
                     break;
                 default:
-                    MessageBox.Show("button " + e.KeyValue);
                     break;
             }
 
