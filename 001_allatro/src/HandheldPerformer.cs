@@ -1265,9 +1265,11 @@ namespace allatro
 				// Shows just the file name after the last backslash or slash.
 				fileTextLabel.Text = (i >= 0 && i + 1 < ofd.FileName.Length) ? ofd.FileName.Substring(i + 1) : ofd.FileName;
 			}
-			catch
+			catch (Exception ex)
 			{
-				MessageBox.Show("Error loading data:\n" + e.ToString(), "Error");
+				sr.Close();
+				MessageBox.Show("Error loading data:\n" + ex.Message, "Error");
+				fileTextLabel.Text = "";
 				sampleCount = 0;
 				gpsSampleCount = 0;
 				gpsRecordCount = 0;
@@ -1294,9 +1296,9 @@ namespace allatro
                 case MODE.BRAKE: modeMenu_Click(modeBrakeMenu, null); break;
                 default: break;
             }
-            dataStatus = DataStatus.LOADED;
+            dataStatus = sampleCount > 0 ? DataStatus.LOADED : DataStatus.NO_DATA;
             fileStatusLabel.ForeColor = Color.Black;
-            fileStatusLabel.Text = "Loaded";
+            fileStatusLabel.Text = sampleCount > 0 ? "Loaded" : "";
         }
 
         /// <summary>
