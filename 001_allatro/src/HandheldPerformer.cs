@@ -3550,7 +3550,7 @@ namespace allatro
                             ProgState.justStarted = true;
                             ProgState.gpsJustStart = gpsThreadRunning;
                             currentState = STATE.SAMPLING;
-                            Invoke(asyncActionFunc, AsyncActionEnum.DISMISS_WAITBOX);
+                            BeginInvoke(asyncActionFunc, AsyncActionEnum.DISMISS_WAITBOX);
                             braked = false;
                             beingBraked = false;
                         }
