@@ -2736,6 +2736,7 @@ namespace allatro
             catch(Exception e)
             {
                 MessageBox.Show("Unexpected error in updating on config file. Please report: " + e);
+                return;
             }
             finally
             {
