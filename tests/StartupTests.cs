@@ -20,6 +20,43 @@ namespace allatro.Tests
         }
 
         [Fact]
+        public void OtherCardsReadWithTheirOwnTablesAndTheAverageLengthCanChange()
+        {
+            CFCardSource card = App.Field<CFCardSource>(App.Main, "cfCardSource1");
+            try
+            {
+                // A longer moving average for the open card.
+                App.Run(() => card.movingAverageLength = 8);
+                Assert.Equal(3, App.Get(() => card.readData()).Length);
+
+                // The program started with a 2-axis accelerometer, calibration on.
+                Environment.SetEnvironmentVariable("HP_CARD_NAME", "2-Axis Accelerometer v1.1");
+                CFCardSource.coeff = null;
+                App.Run(() => { card.close(); card.init_card(); });
+                Assert.Equal(DEVICE_MODEL.ACCE_2_V1, card.card.model);
+                Assert.Equal(2, App.Get(() => card.readData()).Length);
+
+                // The mag/accel card takes the 2 g range on its accelerometer channels only.
+                Environment.SetEnvironmentVariable("HP_CARD_NAME", "3-Axis Mag/Accel v1.0");
+                App.Run(() => { card.close(); card.init_card(); });
+                Assert.True(App.Get(() => card.setRange(1)));
+                float g = 1.2f / 2 / 3.3f;
+                Assert.Equal(new[] { g, g, g, 0.1f, 0.1f, 0.1f }, card.card.sensitivity);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HP_CARD_NAME", null);
+                App.Run(() =>
+                {
+                    card.movingAverageLength = 4;
+                    card.close();
+                    card.init_card();
+                });
+            }
+            Assert.Equal(DEVICE_MODEL.ACCE_3_V1, card.card.model);
+        }
+
+        [Fact]
         public void ContinuousRunIntegratesForwardGIntoSpeedAndDistance()
         {
             HandheldPerformer main = App.Main;

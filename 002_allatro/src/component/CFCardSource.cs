@@ -180,6 +180,7 @@ namespace allatro.component
             aCard.yRanges = new float[,]{{-1.5F,1.5F},{-1.5F,1.5F},{-1.5F,1.5F},
                                             {-5F,5F},{-5F,5F},{-5F,5F}};
             aCard.maxSamplingRate = 30;
+            aCard.meaRanges = new float[]{1.5F,2.0F,4.0F,6.0F};
             cardSet.Add(aCard);
 
             aCard = new CFCard();
@@ -296,6 +297,7 @@ namespace allatro.component
 
                 //Here are devices names on the client side and their corresponding names
                 //at the firmware side.
+                _card = null;
                 foreach (CFCard c in cardSet)
                 {
                     // Prefix match of the firmware-reported name against the table; the first
@@ -310,8 +312,7 @@ namespace allatro.component
                     }
                 }
 
-                // _card is static and is never cleared, so a second init_card keeps the card found
-                // earlier when nothing matches.
+                // A name that matches nothing falls back to the simulator, also on a second init_card.
                 if (_card == null)
                 {
                     _errMsg = "Cannot find card with the specific name: " + _deviceName;
@@ -428,7 +429,9 @@ namespace allatro.component
                 bytesread = 0;
                 ret = DeviceIoControl(deviceDescriptor, IOCTL_SET_AD_BYTE, CTL_BYTES, 2, desc2, 0, out bytesread, (IntPtr)0);
             }
-            
+            // Every other card keeps its calibration in the same EEPROM blocks, where Tools saves it.
+            if (_card.model != DEVICE_MODEL.ACCE_3_V1 && _card.model != DEVICE_MODEL.ACCE3_MAG3)
+                coeff = loadCaliCoeff();
 
 
             return true;
@@ -498,16 +501,14 @@ namespace allatro.component
                 {
                     // Inverts the stored linear calibration measured = A*true + B. loadCaliCoeff
                     // never stores A = 0, and its defaults A=1, B=0 leave the value unchanged.
-                    // coeff is only loaded for the two accelerometer models, so for other cards
-                    // calibration must be switched off or coeff is null here.
+                    // init_card loads coeff for every card.
                     f = (f - coeff[i, 1]) / coeff[i, 0];
                 }
 
                 // Ring buffer indexed by the global sample count. Until it has filled, empty slots
                 // count as zero, so the first few averages are pulled toward zero; e.g. with
-                // length 4 the first sample is reported as f/4. It is sized at init_card, so
-                // changing movingAverageLength afterwards makes this index and the loop below go
-                // out of range.
+                // length 4 the first sample is reported as f/4. Setting movingAverageLength
+                // sizes it afresh.
                 smoothBuf[sampleCount % _movingAverageLength, i] = f;
 
                 sum = 0;
@@ -610,6 +611,7 @@ namespace allatro.component
 
             for (int i = 0; i < _channelCount; ++i)
             {
+                ret1 = true;
                 // Each channel owns a 16-byte EEPROM block: bytes 0-3 hold coefficient A and bytes
                 // 4-7 coefficient B, as platform-endian floats. Channel 2, for example, starts at
                 // 0x20.
@@ -713,7 +715,9 @@ namespace allatro.component
             if (!ret)
                 return ret;
 
-            for (int i = 0; i < _channelCount; i++)
+            // Channels 0-2 are the accelerometer on both cards; the mag/accel card's magnetometer
+            // channels keep their own sensitivity.
+            for (int i = 0; i < 3; i++)
                 card.sensitivity[i] = 1.2F / card.meaRanges[range] / 3.3F;
             return true;
         }
@@ -801,8 +805,8 @@ namespace allatro.component
         public int movingAverageLength
         {
             get { return _movingAverageLength; }
-            // Takes effect only at the next init_card, when smoothBuf is reallocated.
-            set { _movingAverageLength = value; }
+            // smoothBuf is sized afresh with the new length (and again at init_card).
+            set { _movingAverageLength = value; smoothBuf = new float[_movingAverageLength, _channelCount]; }
         }
 
         public float kalmanR
