@@ -278,6 +278,53 @@ namespace allatro.Tests
         }
 
         [Fact]
+        public void UnreadableFieldsAddNothingAndFastSignalsOrMoreChannelsStillGenerate()
+        {
+            Tools tools = Open("signalTab");
+            SignalGenerator gen = F<SignalGenerator>(tools, "signalGenerator1");
+            List<Signal> channel1 = F<List<Signal>[]>(typeof(SignalGenerator), "_signals")[0];
+            App.Run(() =>
+            {
+                F<Timer>(tools, "timer1").Enabled = false;
+                F<ComboBox>(gen, "channelCB").SelectedIndex = 0;
+                F<Button>(gen, "newBT").PerformClick();
+                F<ComboBox>(gen, "typeCB").SelectedIndex = 0;
+            });
+            try
+            {
+                // An empty amplitude, then a lone minus for the frequency: nothing is added.
+                App.Run(() => F<TextBox>(gen, "ampTB").Text = "");
+                Press(gen, "addBT");
+                App.Run(() => { F<TextBox>(gen, "ampTB").Text = "1"; F<TextBox>(gen, "freqTB").Text = "-"; });
+                Press(gen, "addBT");
+                Assert.Single(channel1);
+
+                // A 50 Hz square wave, faster than the 100 ms ticks, joins the 1 Hz sine of 0.8.
+                App.Run(() => F<TextBox>(gen, "freqTB").Text = "50");
+                Press(gen, "addBT");
+                Assert.Equal(2, channel1.Count);
+                Assert.InRange(App.Get(() => gen.readData(100))[0], 0.2f, 1.8f);
+
+                // Told of a third channel after it was built, it still generates its two.
+                gen.channelCount = 3;
+                Assert.Equal(2, App.Get(() => gen.readData(100)).Length);
+            }
+            finally
+            {
+                gen.channelCount = 2;
+                App.Run(() =>
+                {
+                    F<ComboBox>(gen, "channelCB").SelectedIndex = 0;
+                    while (channel1.Count > 1)
+                    {
+                        F<ListBox>(gen, "signalLB").SelectedIndex = 1;
+                        F<Button>(gen, "delBT").PerformClick();
+                    }
+                });
+            }
+        }
+
+        [Fact]
         public void GaugeKeepsItsValueOverARepaintAndSettings()
         {
             Tools tools = Open("signalTab");

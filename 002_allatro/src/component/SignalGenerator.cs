@@ -65,7 +65,7 @@ namespace allatro.component
 
         /// <summary>
         /// Read only when init() runs, so a value set through channelCount after construction does
-        /// not resize _signals or data.
+        /// not resize _signals or data; readData follows _signals.
         /// </summary>
         private static int _channelCount = 2;
 
@@ -397,6 +397,8 @@ namespace allatro.component
             
             // Remove selected signal
             _signals[chIdx].RemoveAt(signalLB.SelectedIndex);
+            // invoke event handler to update list
+            channelCB_SelectedIndexChanged(null, null);
             
             if (_signals[chIdx].Count == 0)
             {   // If signal count is 0 then we should disable delete button
@@ -408,8 +410,6 @@ namespace allatro.component
                 signalLB.SelectedIndex = signIdx <= (_signals[chIdx].Count - 1) ? signIdx : (_signals[chIdx].Count - 1);
                 delBT.Enabled = true;
             }
-            // invoke event handler to update list
-            channelCB_SelectedIndexChanged(null, null);
         }
 
         private void newBT_Click(object sender, EventArgs e)
@@ -432,7 +432,13 @@ namespace allatro.component
             int signIdx = signalLB.SelectedIndex;
             Signal sigTmp;
 
-            float tfreq, tphase;
+            float tfreq, tphase, tamp;
+
+            // The key filter lets through an empty field, several dots or a lone minus; such a
+            // field adds or changes nothing.
+            if (!float.TryParse(ampTB.Text, out tamp) || (signalTypes[typeCB.SelectedIndex] != SIGNAL_TYPE.White_Noise
+                && (!float.TryParse(freqTB.Text, out tfreq) || !float.TryParse(paraTB.Text, out tphase))))
+                return;
 
             // The button caption is the only record of add versus modify mode, so "Add" here must
             // match the text set in newBT_Click.
@@ -608,7 +614,7 @@ namespace allatro.component
         public float[] readData(float samplingT)
         {
             // calculate the signals for all channels and times
-            for(int i=0; i<_channelCount; i++)
+            for(int i=0; i<_signals.Length; i++)
             {
                 fTmp = 0;
                 sigList = _signals[i];                
@@ -616,8 +622,9 @@ namespace allatro.component
                 foreach( Signal _s in sigList)
                 {
                     // step through each signal in the list for this channel,
-                    // Calculate the width of wave relative to the Sample Period
-                    ratio = (int)((1000) / _s.freq / samplingT);
+                    // Calculate the width of wave relative to the Sample Period; a signal faster
+                    // than the sampling still spans one tick.
+                    ratio = Math.Max(1, (int)((1000) / _s.freq / samplingT));
                     
                     // Calculate the returning value of signal by switching to add-on functions
                     switch( _s.type )
@@ -674,7 +681,7 @@ namespace allatro.component
         { set { _docUrlBase = value; } }
 
         // Property to set the number of Channels 
-        // (if set while while generating signals - there may be problems).
+        // (it sizes the channels when the next control is constructed).
         public int channelCount
         {
             set { _channelCount = value; }
