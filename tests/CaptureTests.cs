@@ -58,6 +58,13 @@ namespace allatro.Tests
                 App.Answer(App.WaitForMessage("This file already exists"), "Yes");
                 App.Answer(App.WaitForMessage("Captured screen has been saved as"), "OK");
                 Assert.True(new FileInfo(file).Length > 0);
+
+                // Declined, then the save dialog cancelled: the wait cursor goes and the bitmap is freed.
+                App.Post(() => App.Call(main, "OnKeyDown", new KeyEventArgs((Keys)196)));
+                App.Answer(App.WaitForMessage("This file already exists"), "No");
+                App.Answer(App.WaitForForm(f => f.GetType().Name == "DialogForm"), "Cancel");
+                Assert.True(App.WaitUntil(() => Cursor.Current == Cursors.Default), "the wait cursor stays");
+                Assert.False(allatro.component.Utility.DeleteObject(App.Field<IntPtr>(typeof(allatro.component.Utility), "hBitmap")));
             }
             finally
             {

@@ -71,22 +71,18 @@ namespace allatro.component
         {
         }
 
-        private static string captureFileName;
-
         public static void captureScreen(String fn)
         {
-            captureFileName = fn;
             // The capture runs on a worker thread after a delay, so the caller's UI can finish
-            // repainting before the screen is grabbed. The file name travels through a static
-            // field, so overlapping calls can swap names.
-            Thread thd = new Thread(new ThreadStart(captureScreenThread));
-            thd.Start();
+            // repainting before the screen is grabbed. Each thread is handed its own file name.
+            Thread thd = new Thread(new ParameterizedThreadStart(captureScreenThread));
+            thd.Start(fn);
         }
 
-        private static void captureScreenThread()
+        private static void captureScreenThread(object fn)
         {
             Thread.Sleep(500);
-            captureScreen(captureFileName, ImageFormat.Bmp);
+            captureScreen((string)fn, ImageFormat.Bmp);
         }
 
         public static void captureScreen(string fileName, ImageFormat imageFormat)
@@ -119,10 +115,13 @@ namespace allatro.component
             DeleteDC(hdcDest);
 
             // Free the source HDC
-            ReleaseDC(GetDesktopWindow(), hdcSrc);
+            ReleaseDC(IntPtr.Zero, hdcSrc);
 
             // Make a .NET Image out of the bitmap handle
             Image img = Image.FromHbitmap(hBitmap);
+
+            // The image is a copy, so the bitmap handle is freed at once
+            DeleteObject(hBitmap);
 
             string sfn;
             // A null name means: propose the first unused "ScreenN" in fileFolder, counting up
@@ -142,6 +141,8 @@ namespace allatro.component
                 dlg.FileName = sfn;
                 if (dlg.ShowDialog() != DialogResult.OK)
                 {
+                    img.Dispose();
+                    Cursor.Current = Cursors.Default;
                     return;
                 }
                 fileName = dlg.FileName;
@@ -167,6 +168,8 @@ namespace allatro.component
                     dlg.FileName = fileName;
                     if (dlg.ShowDialog() != DialogResult.OK)
                     {
+                        img.Dispose();
+                        Cursor.Current = Cursors.Default;
                         return;
                     }
                     fileName = dlg.FileName;
@@ -175,15 +178,13 @@ namespace allatro.component
 
             // Save the image
             using (Stream s = File.Create(fileName))
-                img.Save(s, ImageFormat.Bmp);
+                img.Save(s, imageFormat);
+            img.Dispose();
 
             // Restore the default cursor
             Cursor.Current = Cursors.Default;
 
             MessageBox.Show("Captured screen has been saved as \r\n" + fileName);
-
-            // Cleanup
-            DeleteObject(hBitmap);
         }
 
         private static bool running;
