@@ -1224,6 +1224,7 @@ namespace allatro
 
 			string line; string[] toks; long bp;
             float maxSpeedLoaded = 0;
+            bool loaded = true;
 			try
 			{
 				while ((line = sr.ReadLine()) != null)
@@ -1270,6 +1271,7 @@ namespace allatro
 				sr.Close();
 				MessageBox.Show("Error loading data:\n" + ex.Message, "Error");
 				fileTextLabel.Text = "";
+				loaded = false;
 				sampleCount = 0;
 				gpsSampleCount = 0;
 				gpsRecordCount = 0;
@@ -1296,9 +1298,9 @@ namespace allatro
                 case MODE.BRAKE: modeMenu_Click(modeBrakeMenu, null); break;
                 default: break;
             }
-            dataStatus = sampleCount > 0 ? DataStatus.LOADED : DataStatus.NO_DATA;
+            dataStatus = loaded ? DataStatus.LOADED : DataStatus.NO_DATA;
             fileStatusLabel.ForeColor = Color.Black;
-            fileStatusLabel.Text = sampleCount > 0 ? "Loaded" : "";
+            fileStatusLabel.Text = loaded ? "Loaded" : "";
         }
 
         /// <summary>
@@ -2483,72 +2485,72 @@ namespace allatro
             StreamWriter sw = null;
             try
             {
-            sw = new StreamWriter(saveDataFileName, false);
-            HandheldPerformer.saveSettingToFile(sw, true);
+                sw = new StreamWriter(saveDataFileName, false);
+                HandheldPerformer.saveSettingToFile(sw, true);
 
-            if (Setting.outputRawData)
-            {
-                // Raw zero adjustment is written in the order forward, lateral, vertical card
-                // channels (bgLevel[2], [0], [1]).
-                sw.Write("# Zero Adj.: \t{0:0.000}/{1:0.000}/{2:0.000}\r\n", bgLevel[2], bgLevel[0], bgLevel[1]);
-            }
-            sw.Write("# " + fileNoteText + ":\t{0}\r\n", Setting.note);
-            sw.Write("\r\n");
-
-            sw.Write("# time\t");
-            sw.Write("G\t");
-            sw.Write("lat. G\t");
-            sw.Write((Setting.isEnglishUnit ? "mph" : "kph") + "\t");
-            sw.Write((Setting.isEnglishUnit ? "ft" : "m")); 
-            if(Setting.outputRawData )
-                sw.Write( "\tGx\tGy\tGz");
-            sw.Write("\r\n");
-
-			for (i = 0; i < savedSampleCount; i++)
-			{
-				// Rows are written in recording order, starting at the saved start slot and
-				// wrapping round the ring buffer.
-				bp = (i + savedSampleStartPos) % dataBufSize;
-
-				sw.Write("{0:0.00}\t{1:0.000}\t{2:0.000}\t{3:0.000}\t{4:0.0}",
-					timeStamp[bp],
-					gGdata[bp], 
-					gYdata[bp],
-					(Setting.isEnglishUnit ? 2.23693180F : 3.6F) * speedData[bp],
-					(Setting.isEnglishUnit ? 3.28082919F : 1F) * distanceData[bp]
-					);
-                if(Setting.outputRawData)
-				    sw.Write("\t{0:0.000}\t{1:0.000}\t{2:0.000}", gXdata[bp], gYdata[bp], gZdata[bp]);
-				sw.Write("\r\n");
-			}
-
-            sw.Flush();
-            sw.Close();
-
-            if (Setting.outputGps && gpsRecordCount > 0)
-            {
-                // The GPS file is named after fileNameIndex with a "_gps" suffix, for example
-                // "007_gps.txt", in the data folder.
-                string fn = Setting.fileFolder + "\\" + String.Format("{0:000}", fileNameIndex)
-                        + "_gps" + saveFileExtension;
-                sw = new StreamWriter(fn, false);
-                sw.Write("# GPS Data\r\n");
-                sw.Write("# time\tlongitude\tlatitide\tSpeed(" + (Setting.isEnglishUnit ? "mph" : "kph") + ")\r\n\r\n");
-                for (j = 0; j < gpsRecordCount; j++)
+                if (Setting.outputRawData)
                 {
-                    sw.Write("{0:0.00}\t{1:0.000000}\t{2:0.000000}\t{3:0.00}\r\n", gpsTimeData[j],
-                        gpsLongData[j], gpsLatData[j],
-                        (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * gpsSpeedData[j]);
+                    // Raw zero adjustment is written in the order forward, lateral, vertical card
+                    // channels (bgLevel[2], [0], [1]).
+                    sw.Write("# Zero Adj.: \t{0:0.000}/{1:0.000}/{2:0.000}\r\n", bgLevel[2], bgLevel[0], bgLevel[1]);
                 }
+                sw.Write("# " + fileNoteText + ":\t{0}\r\n", Setting.note);
+                sw.Write("\r\n");
+
+                sw.Write("# time\t");
+                sw.Write("G\t");
+                sw.Write("lat. G\t");
+                sw.Write((Setting.isEnglishUnit ? "mph" : "kph") + "\t");
+                sw.Write((Setting.isEnglishUnit ? "ft" : "m")); 
+                if(Setting.outputRawData )
+                    sw.Write( "\tGx\tGy\tGz");
+                sw.Write("\r\n");
+
+    			for (i = 0; i < savedSampleCount; i++)
+    			{
+    				// Rows are written in recording order, starting at the saved start slot and
+    				// wrapping round the ring buffer.
+    				bp = (i + savedSampleStartPos) % dataBufSize;
+
+    				sw.Write("{0:0.00}\t{1:0.000}\t{2:0.000}\t{3:0.000}\t{4:0.0}",
+    					timeStamp[bp],
+    					gGdata[bp], 
+    					gYdata[bp],
+    					(Setting.isEnglishUnit ? 2.23693180F : 3.6F) * speedData[bp],
+    					(Setting.isEnglishUnit ? 3.28082919F : 1F) * distanceData[bp]
+    					);
+                    if(Setting.outputRawData)
+    				    sw.Write("\t{0:0.000}\t{1:0.000}\t{2:0.000}", gXdata[bp], gYdata[bp], gZdata[bp]);
+    				sw.Write("\r\n");
+    			}
+
                 sw.Flush();
                 sw.Close();
-            }
 
-            dataStatus = DataStatus.SAVED;
-            // The next default file number moves on after every successful save.
-            fileNameIndex++;
-            waitBoxMessage = savedSampleCount + " data have been saved as \r\n\r\n" +
-                saveDataFileName;
+                if (Setting.outputGps && gpsRecordCount > 0)
+                {
+                    // The GPS file is named after fileNameIndex with a "_gps" suffix, for example
+                    // "007_gps.txt", in the data folder.
+                    string fn = Setting.fileFolder + "\\" + String.Format("{0:000}", fileNameIndex)
+                            + "_gps" + saveFileExtension;
+                    sw = new StreamWriter(fn, false);
+                    sw.Write("# GPS Data\r\n");
+                    sw.Write("# time\tlongitude\tlatitide\tSpeed(" + (Setting.isEnglishUnit ? "mph" : "kph") + ")\r\n\r\n");
+                    for (j = 0; j < gpsRecordCount; j++)
+                    {
+                        sw.Write("{0:0.00}\t{1:0.000000}\t{2:0.000000}\t{3:0.00}\r\n", gpsTimeData[j],
+                            gpsLongData[j], gpsLatData[j],
+                            (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * gpsSpeedData[j]);
+                    }
+                    sw.Flush();
+                    sw.Close();
+                }
+
+                dataStatus = DataStatus.SAVED;
+                // The next default file number moves on after every successful save.
+                fileNameIndex++;
+                waitBoxMessage = savedSampleCount + " data have been saved as \r\n\r\n" +
+                    saveDataFileName;
             }
             catch (Exception ex)
             {
