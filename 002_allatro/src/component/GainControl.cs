@@ -45,7 +45,7 @@ namespace allatro.component
 		/// static, so every GainControl instance shares one set of channel settings.
 		/// </summary>
 		static int[] _allGains = {1,2,4,5,8,10,16,32};
-		static System.Windows.Forms.RadioButton[] gainRBs;
+		System.Windows.Forms.RadioButton[] gainRBs;
         private Panel panel4;
         private Panel panel3;
 
@@ -395,7 +395,8 @@ namespace allatro.component
 				_isUniPolar[i] = false;
 			}
 			_preGains[0] = 10; //ch 1 on digital gain board has pre-gain of 9.95
-			_preGains[1] = 100; // ch2 has a pregain of 96.454
+			if(_channelCount > 1)
+				_preGains[1] = 100; // ch2 has a pregain of 96.454
 			// Setting SelectedIndex raises channelCB_SelectedIndexChanged at once, so the
 			// per-channel arrays and gainRBs must already be filled before this line.
 			this.channelCB.SelectedIndex = 0;	// set the first in the combo box to the default.
