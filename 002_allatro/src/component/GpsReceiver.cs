@@ -136,14 +136,17 @@ namespace allatro.component
         {
             _callBackFunc(GR_CALLBACKTYPE.START_OPEN, null);
 
-            if (_isPortOpen)
+            // The flag is tested and set under one lock before the open attempt, so a second open
+            // thread returns early. It is cleared again if the open or the first line read fails.
+            lock (this)
             {
-                _callBackFunc(GR_CALLBACKTYPE.END_OPEN, null);
-                return;
+                if (_isPortOpen)
+                {
+                    _callBackFunc(GR_CALLBACKTYPE.END_OPEN, null);
+                    return;
+                }
+                _isPortOpen = true;
             }
-            // The flag is set before the open attempt, so a second open thread returns early. It
-            // is cleared again if the open or the first line read fails.
-            _isPortOpen = true;
             try
             {
                 _port.Open();
@@ -249,9 +252,10 @@ namespace allatro.component
                 if (str.StartsWith("$GPRMC"))
                 {
                     parts = str.Split(commaSeperator);
-                    // Latitude and longitude need at least ddmm.m, which is 6 characters, and
-                    // speed must be non-empty.
-                    if (parts.Length <= NMEA_RMC_SPEED || parts[NMEA_RMC_SPEED].Length == 0 || parts[3].Length < 6 || parts[5].Length < 6)
+                    // Latitude and longitude need at least ddmm.m, which is 6 characters, speed
+                    // must be non-empty, and the status must be A: a receiver without a fix sends
+                    // V with its last position.
+                    if (parts.Length <= NMEA_RMC_SPEED || parts[2] != "A" || parts[NMEA_RMC_SPEED].Length == 0 || parts[3].Length < 6 || parts[5].Length < 6)
                     {
                         _callBackFunc(GR_CALLBACKTYPE.FORMAT_ERROR, null);
                         continue;
@@ -263,12 +267,16 @@ namespace allatro.component
                             speed = float.Parse(parts[NMEA_RMC_SPEED], CultureInfo.InvariantCulture);
                             int pos = parts[3].IndexOf('.');
                             // NMEA uses (d)ddmm.mmmm. The two digits before the dot start the
-                            // minutes. For example 4807.038 is 48 + 7.038/60 = 48.1173. The N/S
-                            // and E/W fields are not read, so the sign is always positive.
+                            // minutes. For example 4807.038 is 48 + 7.038/60 = 48.1173. South
+                            // and west are negative.
                             lat = int.Parse(parts[3].Substring(0, pos - 2), CultureInfo.InvariantCulture) + float.Parse(parts[3].Substring(pos - 2), CultureInfo.InvariantCulture) / 60;
+                            if (parts[4] == "S")
+                                lat = -lat;
 
                             pos = parts[5].IndexOf('.');
                             lon = int.Parse(parts[5].Substring(0, pos - 2), CultureInfo.InvariantCulture) + float.Parse(parts[5].Substring(pos - 2), CultureInfo.InvariantCulture) / 60;
+                            if (parts[6] == "W")
+                                lon = -lon;
                         }
                         catch
                         {
