@@ -219,7 +219,7 @@ namespace allatro.component {
             // selects StopBits.One and 8 data bits.
             portCB.SelectedIndex = 7;
             parityCB.SelectedIndex = 0;
-            baudCB.SelectedIndex = 1;
+            baudCB.SelectedIndex = 2;
             stopBitCB.SelectedIndex = 1;
             dataBitCB.SelectedIndex = 1;
         }
@@ -230,13 +230,15 @@ namespace allatro.component {
             getAllSettings();
             testBT.Enabled = false;
             SerialPort s = new SerialPort();
-            s.PortName = portName;
-            s.DataBits = dataBit;
-            s.StopBits = stopBit;
-            s.BaudRate = baudRate;
-            s.Parity = parity;
-            s.ReadTimeout = 5000; //give the hardware 5 sec to respond.
+            // The port refuses some offered values (no stop bits, 9 data bits) as they are set,
+            // so setting them counts as part of opening.
             try {
+                s.PortName = portName;
+                s.DataBits = dataBit;
+                s.StopBits = stopBit;
+                s.BaudRate = baudRate;
+                s.Parity = parity;
+                s.ReadTimeout = 5000; //give the hardware 5 sec to respond.
                 s.Open();
             } catch {
                 MessageBox.Show(String.Format("{0} port test failed: cannot open port. Please check parameters.", _portType), String.Format("{0} Port Test Failed.",_portType));
@@ -572,8 +574,8 @@ namespace allatro.component {
             }
         }
 
-        //restrict the input to numeric input only. When we run compute, if the input is empty,
-        //float.Parse will throw a exception and the program will stop.
+        //restrict the input to numeric input only. Text that still cannot be read as a number,
+        //such as an empty field, is not taken.
         private void numericTB_OnKeyPress(object sender, KeyPressEventArgs e) {
             // Key 8 is backspace. Other keys outside digits, Enter, '.' and '-' are swallowed.
             if (!Char.IsDigit(e.KeyChar) && e.KeyChar != 8
@@ -592,15 +594,22 @@ namespace allatro.component {
         public void closing() {
             // This stores the fields for the selected channel only. Other channels were already
             // saved when the user switched away from them.
-            _coeff[channelCB.SelectedIndex][0] = float.Parse(aTB.Text);
-            _coeff[channelCB.SelectedIndex][1] = float.Parse(bTB.Text); ;
+            // A field that cannot be read keeps its coefficient.
+            float v;
+            if (float.TryParse(aTB.Text, out v))
+                _coeff[channelCB.SelectedIndex][0] = v;
+            if (float.TryParse(bTB.Text, out v))
+                _coeff[channelCB.SelectedIndex][1] = v;
         }
 
         //whenever the focus changed to a different channel (selected from combox)
         private void channelCB_SelectedIndexChanged(object sender, EventArgs e) {
-            //save coeff A and B from input fields
-            _coeff[currentChannel][0] = float.Parse(aTB.Text);
-            _coeff[currentChannel][1] = float.Parse(bTB.Text); ;
+            //save coeff A and B from input fields; a field that cannot be read keeps its coefficient
+            float v;
+            if (float.TryParse(aTB.Text, out v))
+                _coeff[currentChannel][0] = v;
+            if (float.TryParse(bTB.Text, out v))
+                _coeff[currentChannel][1] = v;
             //switch to a different channel
             currentChannel = channelCB.SelectedIndex;
             // The list is rebuilt in data order, so a dataLB index is also an index into
@@ -674,9 +683,12 @@ namespace allatro.component {
         //add a sample data pair to list
         private void addBT_Click(object sender, EventArgs e) {
             int j = channelCB.SelectedIndex;
-            // float.Parse throws on text it cannot read. The key filter limits which characters
-            // can be typed but not where they go.
-            float[] t = new float[]{float.Parse(xTB.Text), float.Parse(yTB.Text)};
+            // The key filter limits which characters can be typed but not where they go, so a
+            // pair that cannot be read (an empty field, "1-2") is not added.
+            float x, y;
+            if (!float.TryParse(xTB.Text, out x) || !float.TryParse(yTB.Text, out y))
+                return;
+            float[] t = new float[]{x, y};
             data[j].Add(t);
             channelCB_SelectedIndexChanged(null, null);
         }
