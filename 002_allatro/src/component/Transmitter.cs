@@ -50,6 +50,7 @@ namespace allatro.component
         {
             if( disposing )
             {
+                disconnect();
                 if (components != null) 
                 {
                     components.Dispose();
@@ -65,6 +66,8 @@ namespace allatro.component
         public bool connect()
         {
             bool success = true;
+            // A connection already open is closed first.
+            disconnect();
             try
             {
                 // The TcpClient constructor resolves the address and connects synchronously, so
@@ -95,6 +98,9 @@ namespace allatro.component
                 client.Close();
             } 
             catch { }
+            // Lines added from now on are dropped.
+            client = null;
+            sw = null;
         }
 
         public String ip
@@ -123,8 +129,8 @@ namespace allatro.component
 
         public void addData(string s)
         {
-            // When connect() has not succeeded, the line is silently dropped rather than raising
-            // an error.
+            // When connect() has not succeeded, or after disconnect(), the line is silently
+            // dropped rather than raising an error.
             if (client != null && sw != null)
             {
                 sw.WriteLine(s);
