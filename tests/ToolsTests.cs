@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using allatro.component;
@@ -99,6 +101,28 @@ namespace allatro.Tests
             });
         }
 
+        [Fact]
+        public void OtherGainPanelsLeaveTheDialogsPanelWorking()
+        {
+            Tools tools = Open("gainTab");
+            GainControl gain = F<GainControl>(tools, "gainControl1");
+            int channels = gain.gainIndexes.Length;
+            App.Run(() =>
+            {
+                // A one-channel panel, then one like the dialog's, each set up afresh.
+                foreach (int count in new[] { 1, channels })
+                    using (var other = new GainControl())
+                    {
+                        other.channelCount = count;
+                        other.init();
+                    }
+                F<ComboBox>(gain, "channelCB").SelectedIndex = 1;
+                F<RadioButton>(gain, "gain8RB").Checked = true;
+            });
+            Assert.Equal(4, gain.gainIndexes[1]);
+            App.Run(() => F<RadioButton>(gain, "gain1RB").Checked = true);
+        }
+
         /// <summary>Needs the GPS stand-in (gpssim and its pty shim) beside the exe.</summary>
         [Fact]
         public void GpsTabShowsTheReceiversReadings()
@@ -136,6 +160,84 @@ namespace allatro.Tests
                 }
                 File.Delete("track.txt");
                 File.Delete("COM7");
+            }
+        }
+
+        [DllImport("libc")] static extern int posix_openpt(int flags);
+        [DllImport("libc")] static extern int grantpt(int fd);
+        [DllImport("libc")] static extern int unlockpt(int fd);
+        [DllImport("libc")] static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] static extern int symlink(string target, string link);
+        [DllImport("libc")] static extern IntPtr write(int fd, byte[] buf, IntPtr count);
+        [DllImport("libc")] static extern int close(int fd);
+
+        /// <summary>A receiver of the test's own, on a pseudo-terminal linked as COM8, sends what the stand-in does not.</summary>
+        [Fact]
+        public void GpsTabReadsTheHemispheresAndSkipsVoidFixes()
+        {
+            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
+            Assert.True(master >= 0 && grantpt(master) == 0 && unlockpt(master) == 0);
+            Assert.Equal(0, symlink(Marshal.PtrToStringAnsi(ptsname(master)), "COM8"));
+            Action<string> send = line =>
+            {
+                byte[] b = Encoding.ASCII.GetBytes(line + "\n");
+                write(master, b, (IntPtr)b.Length);
+            };
+            try
+            {
+                Tools tools = Open("gpsTab");
+                GpsReceiver gps = F<GpsReceiver>(tools, "gpsReceiver1");
+                Label label = F<Label>(tools, "gpsLabel");
+                App.Run(() => F<ComboBox>(F<SerialConfig>(tools, "serialConfig1"), "portCB").SelectedIndex = 8);
+                Press(tools, "gpsBT");
+                // South and west, sent until the reader takes one (those before it starts are dropped).
+                for (int i = 0; i < 20 && !App.Get(() => label.Text).StartsWith("Latitude"); i++)
+                {
+                    send("$GPRMC,120000.00,A,3352.1280,S,15112.5580,W,10.0,90.0,010124,,,A");
+                    App.WaitUntil(() => label.Text.StartsWith("Latitude"), 1000);
+                }
+                string text = App.Get(() => label.Text);
+                Func<string, float> value = name => float.Parse(Regex.Match(text, name + @": ([-\d.]+)").Groups[1].Value);
+                Assert.InRange(value("Latitude"), -33.869f, -33.868f);
+                Assert.InRange(value("Longitude"), -151.210f, -151.209f);
+
+                // Without a fix the receiver repeats a position marked V; only the valid fix after it counts.
+                long count = F<long>(gps, "gpsSampleCount");
+                send("$GPRMC,120001.00,V,4807.0380,N,01131.0000,E,0.0,0.0,010124,,,N");
+                send("$GPRMC,120002.00,A,3400.0000,S,15100.0000,W,10.0,90.0,010124,,,A");
+                App.Expect(() => label.Text.Contains("34.00000"));
+                Assert.Equal(count + 1, F<long>(gps, "gpsSampleCount"));
+                Press(tools, "gpsBT");
+            }
+            finally
+            {
+                close(master);
+                File.Delete("COM8");
+            }
+        }
+
+        [Fact]
+        public void GpsPortTestReportsSettingsThePortRefuses()
+        {
+            Tools tools = Open("gpsTab");
+            SerialConfig serial = F<SerialConfig>(tools, "serialConfig1");
+            Press(serial, "resetBT");
+            Assert.Equal(9600, App.Get(() => (int)F<ComboBox>(serial, "baudCB").SelectedItem));
+            try
+            {
+                // No stop bits, then 9 data bits: both offered, both refused by the port.
+                foreach (string box in new[] { "stopBitCB", "dataBitCB" })
+                {
+                    Press(serial, "resetBT");
+                    App.Run(() => F<ComboBox>(serial, box).SelectedIndex = box == "stopBitCB" ? 0 : 2);
+                    App.Post(() => F<Button>(serial, "testBT").PerformClick());
+                    App.Answer(App.WaitForMessage("port test failed"), "OK");
+                    Assert.True(App.WaitUntil(() => F<Button>(serial, "testBT").Enabled));
+                }
+            }
+            finally
+            {
+                Press(serial, "resetBT");
             }
         }
 
@@ -238,6 +340,8 @@ namespace allatro.Tests
                     }
                     Press(tools, "connectBT");
                     Assert.Equal("Connect", App.Get(() => F<Button>(tools, "connectBT").Text));
+                    // A line added after the disconnect is dropped.
+                    App.Run(() => F<Transmitter>(tools, "transmitter1").addData("0.000\t0.000"));
                     while (reader.ReadLine() != null) { }
                 }
             }
@@ -353,6 +457,10 @@ namespace allatro.Tests
             App.Run(() => channel.SelectedIndex = 2);
             AddPoint(cali, "0", "0.0123");
             AddPoint(cali, "1", "1.0246");
+            // Pairs that cannot be read are not added.
+            AddPoint(cali, "", "1");
+            AddPoint(cali, "1-2", "1");
+            Assert.Equal(2, App.Get(() => F<ListBox>(cali, "dataLB").Items.Count));
             Press(cali, "compBT");
             try
             {
@@ -360,6 +468,14 @@ namespace allatro.Tests
                 App.Run(() => channel.SelectedIndex = 0);
                 Assert.Equal(1.0123f, cali.coeff[2][0], 5);
                 Assert.Equal(0.0123f, cali.coeff[2][1], 5);
+                // A field left empty keeps its coefficient.
+                float b0 = cali.coeff[0][1];
+                App.Run(() =>
+                {
+                    F<TextBox>(cali, "bTB").Text = "";
+                    channel.SelectedIndex = 2;
+                });
+                Assert.Equal(b0, cali.coeff[0][1]);
             }
             finally
             {
