@@ -66,8 +66,12 @@ namespace allatro
                                                  IntPtr.Zero, 
                                                  si, 
                                                  ps);
-            // Only reports whether the process was created; the returned handles in ps are not
-            // closed here.
+            // Only reports whether the process was created; the returned handles are not needed.
+            if (created)
+            {
+                CloseHandle(ps.hThread);
+                CloseHandle(ps.hProcess);
+            }
             return created;
         }
 
@@ -99,6 +103,9 @@ namespace allatro
         /// </summary>
         [DllImport("coredll.dll")]
         public static extern void SystemIdleTimerReset();
+
+        [DllImport("coredll.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
 
         /// <summary>
         /// Frequency is counts per second; elapsed seconds equal a counter difference divided by

@@ -1,5 +1,5 @@
 /*
- * Stand-in for CreateProcess of coredll.dll (Windows CE), inside the coredll stand-in.
+ * Stand-in for CreateProcess and CloseHandle of coredll.dll (Windows CE), inside the coredll stand-in.
  * The program starts the device's browser with it (PInvoke.invokeBrowser): the image name is a
  * bare program name ("iexplore.exe"), found here on PATH, and the command line is handed to it
  * as its one argument, as Windows CE passes it without the program name. The process runs on
@@ -57,5 +57,14 @@ int CreateProcess(const char *image, const char *cmdline, void *process_attribut
         info->process_id = pid;
         info->thread_id = pid;
     }
+    return 1;
+}
+
+/*
+ * CloseHandle: the handles this stand-in gives out (process ids, the card's fixed handle) hold
+ * nothing that needs freeing, so closing one succeeds.
+ */
+int CloseHandle(void *handle)
+{
     return 1;
 }

@@ -687,6 +687,8 @@ namespace allatro.component
 
         public bool close()
         {
+            // The control handle is opened afresh by the next init_card.
+            PInvoke.CloseHandle(deviceDescriptor);
             if (deviceStream != null)
             {
                 try
