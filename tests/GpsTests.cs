@@ -271,6 +271,19 @@ namespace allatro.Tests
                 // 69.1 mi × 0.0015 × cos(48.1173°) = 0.0692 mi, together 0.0978 mi = 157.4 m
                 // (latitude is kept as a float: about 0.4 m resolution).
                 Assert.InRange(last.distance, 156.9f, 157.9f);
+
+                // After a new start, a fix marked void (with its last position) is skipped, and
+                // south and west are negative.
+                App.SetField(typeof(HandheldPerformer).Assembly.GetType("allatro.ProgState"), "gpsJustStart", true);
+                lines = Encoding.ASCII.GetBytes(
+                    "$GPRMC,123522,V,4807.158,N,01131.180,E,020.0,045.0,230394,,,N*6F\r\n" +
+                    "$GPRMC,123523,A,3351.000,S,15112.000,W,000.0,000.0,230394,,,A*7C\r\n");
+                write(master, lines, (IntPtr)lines.Length);
+                Assert.True(App.WaitUntil(() => Math.Abs(App.Field<double>(App.Field(main, "gpsStartReading"), "latitude")) < 40
+                    && Math.Abs(App.Field<double>(App.Field(main, "gpsStartReading"), "longitude")) > 100), "the void fix became the origin");
+                origin = App.Field(main, "gpsStartReading");
+                Assert.Equal(-33.85, App.Field<double>(origin, "latitude"), 5);
+                Assert.Equal(-151.2, App.Field<double>(origin, "longitude"), 4);
                 CloseGps();
             }
             finally

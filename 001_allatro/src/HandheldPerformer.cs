@@ -1856,11 +1856,6 @@ namespace allatro
             }            
             
             gpsPort = new SerialPort();
-            gpsPort.PortName = Setting.gpsPortName;
-            gpsPort.DataBits = Setting.gpsDataBit;
-            gpsPort.StopBits = Setting.gpsStopBit;
-            gpsPort.BaudRate = Setting.gpsBaudRate;
-            gpsPort.Parity = Setting.gpsParity;            
             // ReadLine fails after 5 s without a line. The first read below is therefore the test
             // that the receiver is sending.
             gpsPort.ReadTimeout = 5000;
@@ -1873,6 +1868,12 @@ namespace allatro
             gpsThreadRunning = true;
             try
             {
+                // The port refuses some offered settings (no stop bits) as they are set.
+                gpsPort.PortName = Setting.gpsPortName;
+                gpsPort.DataBits = Setting.gpsDataBit;
+                gpsPort.StopBits = Setting.gpsStopBit;
+                gpsPort.BaudRate = Setting.gpsBaudRate;
+                gpsPort.Parity = Setting.gpsParity;            
                 gpsPort.Open();
                 // Reads one line to prove data arrives. An exception here clears gpsThreadRunning
                 // and no reader thread is started.
@@ -1976,9 +1977,10 @@ namespace allatro
                 if (inputData.StartsWith("$GPRMC"))
                 {                   
                     toks = inputData.Split(commaSeperator);
-                    // Needs a speed field and latitude and longitude fields of at least 6
-                    // characters. Shorter sentences, such as those without a fix, are skipped.
-                    if (toks.Length > 7 && toks[7].Length != 0 && toks[3].Length >= 6 && toks[5].Length >= 6)
+                    // Needs status A, a speed field and latitude and longitude fields of at least
+                    // 6 characters. Sentences without a fix (status V, often with the last
+                    // position) are skipped.
+                    if (toks.Length > 7 && toks[2] == "A" && toks[7].Length != 0 && toks[3].Length >= 6 && toks[5].Length >= 6)
                     {
                         try
                         {
@@ -1987,9 +1989,14 @@ namespace allatro
                             // NMEA ddmm.mmmm to decimal degrees: the two digits before the dot and
                             // the fraction are minutes. For example, "4807.038" gives 48 +
                             // 7.038/60 = 48.1173.
+                            // South and west are negative.
                             lat = int.Parse(toks[3].Substring(0, k - 2)) + float.Parse(toks[3].Substring(k - 2)) / 60F;
+                            if (toks[4] == "S")
+                                lat = -lat;
                             k = toks[5].IndexOf('.');
                             longi = int.Parse(toks[5].Substring(0, k - 2)) + float.Parse(toks[5].Substring(k - 2)) / 60F;
+                            if (toks[6] == "W")
+                                longi = -longi;
                         }
                         catch
                         {
