@@ -166,6 +166,35 @@ namespace allatro.Tests
                 && App.Field<Label>(main, "timeLabel").Text == "0.87");
             Assert.InRange(float.Parse(App.Text(main, "gXValueLabel")), 0.48f, 0.52f);
             Assert.True(App.Get(() => slide.Parent != null));
+
+            // Painted as the window paints it: from a flat slope to 150 degrees the right part
+            // fills up to the cap; half a degree is a flat slope with nothing filled beside it;
+            // a second gauge of another size leaves this one's base in place; an enlarged gauge
+            // is painted to its new edge.
+            int[] painted = App.Get(() =>
+            {
+                Func<float, System.Drawing.Bitmap> paint = incline =>
+                {
+                    slide.incline = incline;
+                    using (System.Drawing.Graphics g = slide.CreateGraphics())
+                        App.Call(slide, "OnPaint", new PaintEventArgs(g, slide.ClientRectangle));
+                    return App.Field<System.Drawing.Bitmap>(slide, "bmp");
+                };
+                System.Drawing.Size size = slide.Size;
+                int right = (int)(.5 * size.Width) + (int)(.45 * size.Width), top = (int)(.86 * size.Height) - (int)(.6 * size.Height) + 2;
+                paint(0);
+                int[] seen = { paint(150).GetPixel(right - 2, top).ToArgb(), paint(0.5f).GetPixel(right + 2, top).ToArgb(), 0, 0 };
+                using (new InclinoSlide { Size = new System.Drawing.Size(96, 75) })
+                    seen[2] = paint(0).GetPixel(size.Width / 2, (int)(.91 * size.Height)).ToArgb();
+                slide.Size = size + new System.Drawing.Size(20, 20);
+                seen[3] = paint(0).GetPixel(size.Width + 10, 10).ToArgb();
+                slide.Size = size;
+                return seen;
+            });
+            Assert.Equal(System.Drawing.Color.Green.ToArgb(), painted[0]);
+            Assert.Equal(System.Drawing.Color.FromArgb(255, 255, 192).ToArgb(), painted[1]);
+            Assert.Equal(System.Drawing.Color.Yellow.ToArgb(), painted[2]);
+            Assert.Equal(System.Drawing.Color.FromArgb(255, 255, 192).ToArgb(), painted[3]);
             App.Click("modeContMenu");
             App.Expect(() => slide.Parent == null && Stopped);
         }

@@ -36,11 +36,10 @@ namespace allatro.component
         private int _tmp_y;
 
         /// <summary>
-        /// Static, so all instances share these arrays and the last one resized sets their
-        /// contents.
+        /// Each instance keeps its own arrays, set from its own size.
         /// </summary>
-        private static System.Drawing.Point[] pts;
-        private static System.Drawing.Point[] basePts;
+        private System.Drawing.Point[] pts;
+        private System.Drawing.Point[] basePts;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -49,6 +48,11 @@ namespace allatro.component
         {
             if( disposing && components != null )
                 components.Dispose();
+            if( disposing && bmp != null )
+            {
+                graphics.Dispose();
+                bmp.Dispose();
+            }
             base.Dispose( disposing );
         }
 
@@ -158,13 +162,17 @@ namespace allatro.component
         private Graphics graphics;
 
         /// <summary>
-        /// The bitmap is sized only on the first paint, so a later resize keeps the old bitmap
-        /// size.
+        /// The bitmap is made on the first paint and made again when the size has changed.
         /// </summary>
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
         {
-            if (bmp == null)
+            if (bmp == null || bmp.Width != _width || bmp.Height != _height)
             {
+                if (bmp != null)
+                {
+                    graphics.Dispose();
+                    bmp.Dispose();
+                }
                 bmp = new Bitmap(_width, _height);
                 graphics = Graphics.FromImage(bmp);
             }
@@ -200,16 +208,18 @@ namespace allatro.component
                 // The rise over the flat edge is _slide_w * tan(angle in radians). At 45 degrees
                 // with _slide_w 86 the rise is 86.
                 _tmp_y = (int)(_slide_w * Math.Tan((Math.PI * 2 * _incline) / 360));
-                // If the rise fits under the height cap, the shape is a triangle and the extra
-                // points collapse onto the tip.
-                if (_tmp_y > 0 && _tmp_y < _slide_h)
+                // If the angle is under 90 degrees and the rise fits under the height cap, the
+                // shape is a triangle and the extra points collapse onto the tip. A rise that
+                // truncates to 0 gives a flat slope.
+                if (_incline < 90 && _tmp_y < _slide_h)
                 {
                     pts[2].Y = pts[1].Y - _tmp_y;
                     pts[3] = pts[2];
                     pts[4] = pts[3];
                 }
-                else if (_tmp_y < 0 && _tmp_y > -_slide_h)
+                else if (_tmp_y <= 0 && _tmp_y > -_slide_h)
                 {
+                    pts[2].Y = (basePts[2].Y - _slide_h);
                     pts[3].X = pts[4].X = basePts[0].X;
                     pts[3].Y = (basePts[2].Y - _slide_h);
                     pts[4].Y = (pts[1].Y + _tmp_y);
