@@ -16,6 +16,11 @@ namespace allatro.component
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                foreach (IDisposable d in new IDisposable[] { gaugeGraph, gaugeGraphBase, gaugeBmp, gaugeBmpBase, redPen2, redPen10, greenPen10, oragepen10, blackPen10, redBrush, blackBrush, strFormat })
+                    d.Dispose();
+            }
             base.Dispose(disposing);
         }
 
