@@ -444,8 +444,24 @@ namespace allatro.Tests
 
             App.Post(() => F<MenuItem>(gauge, "configCntMenu").PerformClick());
             App.Answer(App.WaitForForm(f => f is RoundGaugeSetting), "OK");
-            Assert.True(App.WaitUntil(() => !App.Field<Form>(gauge, "setting").Visible));
+            Assert.True(App.WaitUntil(() => !App.Field<Form>(gauge, "setting").Visible && !App.Field<Form>(gauge, "setting").Modal));
             Assert.Equal("0.6", App.Get(() => F<Label>(gauge, "outputLabel").Text));
+
+            // OK with a cleared value field is refused with a message and changes nothing.
+            App.Post(() => F<MenuItem>(gauge, "configCntMenu").PerformClick());
+            Form setting = App.WaitForForm(f => f is RoundGaugeSetting);
+            App.Run(() =>
+            {
+                F<ComboBox>(setting, "unitCB").SelectedIndex = 1;
+                F<TextBox>(setting, "minTB").Text = "";
+            });
+            App.Post(() => F<Button>(setting, "okBT").PerformClick());
+            App.Answer(App.WaitForMessage("number"), "OK");
+            Assert.True(App.Get(() => setting.Visible));
+            App.Answer(setting, "Cancel");
+            Assert.True(App.WaitUntil(() => !setting.Visible && !setting.Modal));
+            Assert.Equal("V", App.Get(() => gauge.Z_HD_Unit));
+            Assert.Equal(-1f, App.Get(() => gauge.Z_HD_MinValue));
         }
 
         [Fact]

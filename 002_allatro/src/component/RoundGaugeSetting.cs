@@ -244,7 +244,7 @@ namespace allatro.component
         private void numericTB_OnKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
         {
             // Allows digits, backspace (8), Enter (13), '.' and '-'. Their placement and count are
-            // not checked, so float.Parse can still fail on input like "1-.".
+            // not checked here, so OK checks that each field holds a number.
             if (!Char.IsDigit(e.KeyChar) && e.KeyChar != 8 && e.KeyChar != 13 && e.KeyChar != '.' && e.KeyChar != '-')
             {
                 e.Handled = true;
@@ -313,8 +313,8 @@ namespace allatro.component
             {
                 _unit = allUnits[unitCB.SelectedIndex];
             }
-            // The values are parsed with the device culture. An empty or malformed field throws
-            // here, after the dialog result has already been set to OK.
+            // The values are parsed with the device culture. OK has checked that each field holds a
+            // number.
             _minValue = float.Parse(minTB.Text);
             _maxValue = float.Parse(maxTB.Text);
             _warnValue = float.Parse(warnTB.Text);
@@ -325,6 +325,12 @@ namespace allatro.component
 
         private void okBT_Click(object sender, EventArgs e)
         {
+            float value;
+            if (!float.TryParse(minTB.Text, out value) || !float.TryParse(maxTB.Text, out value) || !float.TryParse(warnTB.Text, out value) || !float.TryParse(critTB.Text, out value))
+            {
+                MessageBox.Show("Please enter a number in each value field.", "Invalid Value");
+                return;
+            }
             this.DialogResult = DialogResult.OK;
             getAllSettings();
             Close();
