@@ -386,6 +386,25 @@ namespace allatro.Tests
         }
 
         [Fact]
+        public void GraphShowsAOneSampleFileAndItsLegendMenuPicksEachChannel()
+        {
+            string file = Path.Combine(dataDir, "one.txt");
+            File.WriteAllText(file, "0\t0.1\t0\t0\t0\n");
+            App.Click("fileLoadDataMenu");
+            App.ChooseFile(file);
+            App.Expect(() => App.Text(main, "fileStatusLabel") == "Loaded");
+            Assert.Equal(1, SampleCount);
+
+            // Menu texts given to the graph make its legend menu; the last item picks the last channel.
+            TimeGraph graph = App.Field<TimeGraph>(main, "timeGraph");
+            ContextMenu menu = App.Field<ContextMenu>(graph, "legendCntMenu");
+            App.Run(() => graph.legendMenus = new[] { "G", "speed", "distance", "latitude G" });
+            App.Run(() => menu.MenuItems[menu.MenuItems.Count - 1].PerformClick());
+            Assert.Equal(App.Field<string[]>(typeof(TimeGraph), "_unitNames")[3], App.Text(graph, "unitLabel"));
+            App.Run(() => menu.MenuItems[0].PerformClick());
+        }
+
+        [Fact]
         public void ExitConfirmsThenSavesSettingsAndClosesTheCard()
         {
             Run("modeContMenu", "0 0 1 0\n");

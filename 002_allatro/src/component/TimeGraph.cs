@@ -187,11 +187,12 @@ namespace allatro.component
 		}
 
 		/// <summary>
-		/// Falls back to the channel names, or to "Channel i", when no menu texts were given. Items
-		/// are appended each time this runs.
+		/// Falls back to the channel names, or to "Channel i", when no menu texts were given. The
+		/// items are built afresh each time this runs.
 		/// </summary>
 		private void updateLegendMenu()
 		{
+			legendCntMenu.MenuItems.Clear();
 			if (_legendMenus == null || _legendMenus.Length == 0)
 			{
 				_legendMenus = new string[_channelCount];
@@ -451,7 +452,7 @@ namespace allatro.component
 			setMarkerMenu.Enabled = (_marker1X >= 0 || _marker2X >= 0);
 
 			// Plots at most graphX points, starting at the step that matches xStartR. linePts is
-			// resized so that DrawLines receives exactly totalSteps points.
+			// resized to totalSteps points, and DrawLines runs only when there are at least two.
 			int totalSteps = (int)(_sampleCount / _xZoomFactor);
 			int pos = (int)(xStartR * totalSteps);
 			totalSteps = Math.Min(totalSteps, graphX);
@@ -479,7 +480,8 @@ namespace allatro.component
 					linePts[count].Y = yy;
 					count++;
 				}
-				graphGraph.DrawLines(pen, linePts);
+				if (totalSteps > 1)
+					graphGraph.DrawLines(pen, linePts);
 			}
 			
 			graphBox.Image = graphBmp;
