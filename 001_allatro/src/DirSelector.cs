@@ -44,23 +44,28 @@ namespace allatro{
 		private void loadSubDir(string path){
 			dirTB.Text=path;
 			dirLB.Items.Clear();
+			selectedDir=null;
 			DirectoryInfo d = new DirectoryInfo(path);
 
 			if (path!="/"){
 				dirLB.Items.Add("..");
 			}
-			foreach (DirectoryInfo directory in d.GetDirectories()){
-        		dirLB.Items.Add(directory.Name);
+			try{
+				foreach (DirectoryInfo directory in d.GetDirectories()){
+        			dirLB.Items.Add(directory.Name);
+				}
+			}catch (Exception ex){
+				MessageBox.Show(ex.Message);
 			}
 		}
 
 		private void expandBT_Click(object sender, EventArgs e){
 			if ("..".Equals(selectedDir)){
 				// dispDir here is baseDir plus "/..", so three characters are dropped and the cut
-				// keeps the last slash: "/a/b/.." gives "/a/".
+				// stops before the last slash: "/a/b/.." gives "/a", and "/a/.." the root.
 				string c=dispDir.Substring(0,dispDir.Length-3);
 				int i=c.LastIndexOf("/");
-				baseDir=c.Substring(0, i+1);
+				baseDir=dispDir=(i==0?"/":c.Substring(0, i));
       		}else{
         		this.baseDir=this.dispDir;
 			}
