@@ -1992,8 +1992,18 @@ namespace allatro
 			inputPanel1.Enabled = false;
 
 			// Reads the UI into the static fields before the folder checks, so the settings are
-			// kept even if the folder prompt is declined.
-			getAllSettings();
+			// kept even if the folder prompt is declined. A box without a number keeps the
+			// dialog open.
+			try
+			{
+				getAllSettings();
+			}
+			catch( FormatException )
+			{
+				MessageBox.Show("Please enter a number in every numeric box.");
+				e.Cancel = true;
+				return;
+			}
 
 			// safe guard.
 			if( _timeLimit <= 0 )
@@ -2030,6 +2040,8 @@ namespace allatro
 
 				inputPanel1.Enabled = false;
 			}
+			else
+				_fileFolder = settingDefaultDir.Text;
 
 		}
 
@@ -2055,7 +2067,7 @@ namespace allatro
 			// Distance is stored in metres. For example, 500 ft times 0.304801 gives 152.4 m,
 			// while metric input is kept as typed.
 			_distLimit = float.Parse(limitDistTB.Text) * (_isEnglishUnit?0.304801f:1);
-			// _fileFolder already set.
+			// _fileFolder is set by Browse or by the folder check on closing.
 			_isAutoSave = autoSaveCB.Checked;
 			_promptAfterZeroing = promptAfterZeroingCB.Checked;
             _noPromptOnExit = noPromptOnExitCB.Checked;
@@ -2227,21 +2239,23 @@ namespace allatro
 			Cursor.Current = Cursors.WaitCursor;
 			gpsTab.Enabled = false;
 			SerialPort gpsPort = new SerialPort();
-			gpsPort.PortName = gpsPortName;
-			gpsPort.DataBits = gpsDataBit;
-			gpsPort.StopBits = gpsStopBit;
-			gpsPort.BaudRate = gpsBaudRate;
-			gpsPort.Parity = gpsParity;
-
-			gpsPort.ReadTimeout = 5000;
 
 			try
 			{
+				// The port is tested as the tab shows it; closing the dialog stores it.
+				gpsPort.PortName = "COM" + serialPortCB.SelectedIndex;
+				gpsPort.DataBits = dataBitSet[serialDataBitCB.SelectedIndex];
+				gpsPort.StopBits = stopBitSet[serialStopBitCB.SelectedIndex];
+				gpsPort.BaudRate = baudRateSet[serialRateCB.SelectedIndex];
+				gpsPort.Parity = paritySet[serialParityCB.SelectedIndex];
+
+				gpsPort.ReadTimeout = 5000;
+
 				gpsPort.Open();
 			}
 			catch
 			{
-				MessageBox.Show("GPS test failed: cannot open port. Please check port number.", "GPS Test Failed.");
+				MessageBox.Show("GPS test failed: cannot open port. Please check port settings.", "GPS Test Failed.");
 				gpsTestBT.Enabled = true;
 				gpsTab.Enabled = true;
 				Cursor.Current = Cursors.Default;
@@ -2271,6 +2285,7 @@ namespace allatro
 			} while( tryTime++ < 10 );
 			if( !sawSentence )
 			{
+				gpsPort.Close();
 				MessageBox.Show("GPS Read Failed. Make sure GPS Receiver has been setup correctly.", "GPS Test Failed");
 				gpsTestBT.Enabled = true;
 				gpsTab.Enabled = true;
@@ -2279,6 +2294,7 @@ namespace allatro
 			}
 			if( !sawRMCSentence )
 			{
+				gpsPort.Close();
 				MessageBox.Show("Can read from GPS but not able to find required $GPRMC sentence. Check your GPS configuration.", "GPS Test Failed");
 				gpsTestBT.Enabled = true;
 				gpsTab.Enabled = true;
@@ -2782,7 +2798,15 @@ namespace allatro
         private void saveNowBT_Click(object sender, System.EventArgs e)
         {
             // Reads the UI into the static fields first, so the file gets what is on screen.
-            getAllSettings();
+            try
+            {
+                getAllSettings();
+            }
+            catch( FormatException )
+            {
+                MessageBox.Show("Please enter a number in every numeric box.");
+                return;
+            }
             HandheldPerformer.saveSettingOnly();
             MessageBox.Show( "Settings have been saved to the file system of your PDA.");
             
