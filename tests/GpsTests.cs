@@ -28,6 +28,7 @@ namespace allatro.Tests
         [DllImport("libc")] static extern IntPtr write(int fd, byte[] buf, IntPtr n);
         [DllImport("libc")] static extern int close(int fd);
         [DllImport("libc")] static extern int kill(int pid, int sig);
+        [DllImport("libc")] static extern long readlink(string path, byte[] buf, long size);
 
         static Process StartReceiver(string track)
         {
@@ -212,25 +213,69 @@ namespace allatro.Tests
             App.Run(() => App.Field<Button>(msgBox, "dismissBtn").PerformClick());
         }
 
+        /// <summary>Whether this process has the device open, as /proc lists its descriptors.</summary>
+        static bool Holds(string device)
+        {
+            byte[] buf = new byte[256];
+            return Directory.GetFiles("/proc/self/fd").Any(fd =>
+            {
+                long n = readlink(fd, buf, buf.Length);
+                return n > 0 && Encoding.ASCII.GetString(buf, 0, (int)n) == device;
+            });
+        }
+
         [Fact]
         public void GpsTestButtonReportsWhetherGprmcArrives()
         {
             Form dialog = App.OpenSetting();
             Button test = App.Field<Button>(dialog, "gpsTestBT");
+            Action<string, int> select = (combo, index) => App.Run(() => App.Field<ComboBox>(dialog, combo).SelectedIndex = index);
             App.Run(() => App.Field<TabControl>(dialog, "settingTabs").SelectedTab = App.Field<TabPage>(dialog, "gpsTab"));
             Process gps = StartReceiver("48.1173 11.5167\n");
+            int master = -1;
             try
             {
+                // The port is tested as the tab shows it, before closing stores it; a stop bit
+                // that no port takes is reported.
+                select("serialPortCB", 3);
+                App.Post(test.PerformClick);
+                App.Answer(App.WaitForMessage("cannot open port"), "OK");
+                select("serialPortCB", 7);
+                select("serialStopBitCB", 0);
+                App.Post(test.PerformClick);
+                App.Answer(App.WaitForMessage("cannot open port"), "OK");
+                select("serialStopBitCB", 1);
                 App.Post(test.PerformClick);
                 App.Answer(App.WaitForMessage("GPS Test Succeeded!"), "OK");
                 Finish(gps);
                 Assert.False(File.Exists(Port));
                 App.Post(test.PerformClick);
                 App.Answer(App.WaitForMessage("cannot open port"), "OK");
+
+                // A receiver without $GPRMC fails the test, and the port is closed again.
+                master = posix_openpt(0x102);  // O_RDWR | O_NOCTTY
+                Assert.True(master >= 0 && grantpt(master) == 0 && unlockpt(master) == 0);
+                string slave = Marshal.PtrToStringAnsi(ptsname(master));
+                Assert.Equal(0, symlink(slave, Port));
+                App.Post(test.PerformClick);
+                // The window's thread is reading the port, so this thread watches for the open.
+                for (int i = 0; i < 100 && !Holds(slave); i++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.True(Holds(slave), "the test did not open the port");
+                System.Threading.Thread.Sleep(500);
+                byte[] line = Encoding.ASCII.GetBytes("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
+                write(master, line, (IntPtr)line.Length);
+                App.Answer(App.WaitForMessage("required $GPRMC"), "OK");
+                Assert.False(Holds(slave));
             }
             finally
             {
                 Finish(gps);
+                if (master >= 0)
+                {
+                    close(master);
+                    File.Delete(Port);
+                }
                 App.CloseSetting(dialog);
             }
         }

@@ -77,6 +77,12 @@ namespace allatro.Tests
             Type("gpsKickinTB", "5");
             Select("serialPortCB", 3);
             Type("noteTB", "wet road");
+            // A cleared number box keeps the dialog open until it holds a number again.
+            Type("limitTimeTB", "");
+            App.Post(() => dialog.Close());
+            App.Answer(App.WaitForMessage("enter a number"), "OK");
+            Assert.True(App.Get(() => dialog.Visible));
+            Type("limitTimeTB", "30");
             Close();
 
             Assert.Equal("Car 7", Setting.vehicleId);
@@ -101,6 +107,9 @@ namespace allatro.Tests
         {
             Open();
             Type("vehicleIdTB", "Saved car");
+            Type("limitTimeTB", "");
+            Press("saveNowBT");
+            App.Answer(App.WaitForMessage("enter a number"), "OK");
             Type("limitTimeTB", "60");
             Press("saveNowBT");
             App.Answer(App.WaitForMessage("Settings have been saved"), "OK");
@@ -149,15 +158,35 @@ namespace allatro.Tests
             try
             {
                 Open();
-                Type("settingDefaultDir", top);
+                // A folder that does not exist yet is reported, and listed with only "..".
+                Type("settingDefaultDir", top + "/new");
                 Press("browseBT");
+                App.Answer(App.WaitForMessage("new"), "OK");
                 DirSelector selector = (DirSelector)App.WaitForForm(f => f is DirSelector);
                 ListBox list = App.Field<ListBox>(selector, "dirLB");
                 Action<string> pick = name => App.Run(() => list.SelectedItem = name);
                 Action<string> press = button => App.Run(() => App.Field<Button>(selector, button).PerformClick());
+                pick("..");
+                press("expandBT");
+                Assert.Equal(top, App.Text(selector, "dirTB"));
                 pick("a");
                 press("expandBT");
                 Assert.Equal(new[] { "..", "b" }, App.Get(() => list.Items.Cast<string>().ToArray()));
+                // ".." climbs one folder at a time, and Up then goes on from the folder reached.
+                pick("b");
+                press("expandBT");
+                pick("..");
+                press("expandBT");
+                Assert.Equal(top + "/a", App.Text(selector, "dirTB"));
+                pick("..");
+                press("expandBT");
+                Assert.Equal(top, App.Text(selector, "dirTB"));
+                press("upBT");
+                Assert.Equal(Path.GetDirectoryName(top), App.Text(selector, "dirTB"));
+                pick(Path.GetFileName(top));
+                press("expandBT");
+                pick("a");
+                press("expandBT");
                 pick("b");
                 press("upBT");
                 Assert.Equal(top + "/a", App.Text(selector, "dirTB"));
@@ -174,6 +203,12 @@ namespace allatro.Tests
                 App.SettingApplied();
                 Assert.True(Directory.Exists(top + "/new"));
                 Assert.Equal(top + "/new", Setting.fileFolder);
+
+                // A typed folder that exists is taken as it is.
+                Open();
+                Type("settingDefaultDir", top + "/a");
+                Close();
+                Assert.Equal(top + "/a", Setting.fileFolder);
             }
             finally
             {
