@@ -158,7 +158,7 @@ namespace allatro.Tests
             try
             {
                 Open();
-                // A folder that does not exist yet is reported, and listed with only "..".
+                // A folder that does not exist yet is reported, and ".." leads out of it.
                 Type("settingDefaultDir", top + "/new");
                 Press("browseBT");
                 App.Answer(App.WaitForMessage("new"), "OK");
