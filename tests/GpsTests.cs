@@ -20,15 +20,15 @@ namespace allatro.Tests
         const string Port = "COM7";
         static readonly Type HP = typeof(HandheldPerformer);
 
-        [DllImport("libc")] static extern int posix_openpt(int flags);
-        [DllImport("libc")] static extern int grantpt(int fd);
-        [DllImport("libc")] static extern int unlockpt(int fd);
-        [DllImport("libc")] static extern IntPtr ptsname(int fd);
-        [DllImport("libc")] static extern int symlink(string target, string link);
-        [DllImport("libc")] static extern IntPtr write(int fd, byte[] buf, IntPtr n);
-        [DllImport("libc")] static extern int close(int fd);
-        [DllImport("libc")] static extern int kill(int pid, int sig);
-        [DllImport("libc")] static extern long readlink(string path, byte[] buf, long size);
+        [DllImport("libc")] internal static extern int posix_openpt(int flags);
+        [DllImport("libc")] internal static extern int grantpt(int fd);
+        [DllImport("libc")] internal static extern int unlockpt(int fd);
+        [DllImport("libc")] internal static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] internal static extern int symlink(string target, string link);
+        [DllImport("libc")] internal static extern IntPtr write(int fd, byte[] buf, IntPtr n);
+        [DllImport("libc")] internal static extern int close(int fd);
+        [DllImport("libc")] internal static extern int kill(int pid, int sig);
+        [DllImport("libc")] internal static extern long readlink(string path, byte[] buf, long size);
 
         static Process StartReceiver(string track)
         {

@@ -163,25 +163,17 @@ namespace allatro.Tests
             }
         }
 
-        [DllImport("libc")] static extern int posix_openpt(int flags);
-        [DllImport("libc")] static extern int grantpt(int fd);
-        [DllImport("libc")] static extern int unlockpt(int fd);
-        [DllImport("libc")] static extern IntPtr ptsname(int fd);
-        [DllImport("libc")] static extern int symlink(string target, string link);
-        [DllImport("libc")] static extern IntPtr write(int fd, byte[] buf, IntPtr count);
-        [DllImport("libc")] static extern int close(int fd);
-
         /// <summary>A receiver of the test's own, on a pseudo-terminal linked as COM8, sends what the stand-in does not.</summary>
         [Fact]
         public void GpsTabReadsTheHemispheresAndSkipsVoidFixes()
         {
-            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
-            Assert.True(master >= 0 && grantpt(master) == 0 && unlockpt(master) == 0);
-            Assert.Equal(0, symlink(Marshal.PtrToStringAnsi(ptsname(master)), "COM8"));
+            int master = GpsTests.posix_openpt(0x102); // O_RDWR | O_NOCTTY
+            Assert.True(master >= 0 && GpsTests.grantpt(master) == 0 && GpsTests.unlockpt(master) == 0);
+            Assert.Equal(0, GpsTests.symlink(Marshal.PtrToStringAnsi(GpsTests.ptsname(master)), "COM8"));
             Action<string> send = line =>
             {
                 byte[] b = Encoding.ASCII.GetBytes(line + "\n");
-                write(master, b, (IntPtr)b.Length);
+                GpsTests.write(master, b, (IntPtr)b.Length);
             };
             try
             {
@@ -211,7 +203,7 @@ namespace allatro.Tests
             }
             finally
             {
-                close(master);
+                GpsTests.close(master);
                 File.Delete("COM8");
             }
         }
