@@ -211,6 +211,23 @@ namespace allatro.Tests
             Assert.True(Is(Indicator(), Color.Red));
             Assert.False(App.Field<bool>(HP, "gpsThreadRunning"));
             App.Run(() => App.Field<Button>(msgBox, "dismissBtn").PerformClick());
+
+            // With a receiver there, a stop bit setting that no port takes ("None") fails the same way.
+            Process receiver = StartReceiver("48.1173 11.5167\n0 0 0\n");
+            App.SetField(typeof(Setting), "_gpsStopBitIndex", 0);
+            try
+            {
+                Assert.True(App.WaitUntil(() => !msgBox.Visible));
+                TapIndicator();
+                Assert.True(App.WaitUntil(() => msgBox.Visible
+                    && App.Field<Label>(msgBox, "captionLabel").Text == "Failed to open GPS Port"));
+                App.Run(() => App.Field<Button>(msgBox, "dismissBtn").PerformClick());
+            }
+            finally
+            {
+                App.SetField(typeof(Setting), "_gpsStopBitIndex", 1);
+                Finish(receiver);
+            }
         }
 
         /// <summary>Whether this process has the device open, as /proc lists its descriptors.</summary>
