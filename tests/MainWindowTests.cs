@@ -292,7 +292,8 @@ namespace allatro.Tests
             Assert.Equal(8, rows[0].Split('\t').Length);
             float[] v = Data("speedData");
             float lastMph = v[n - 1] * 2.2369318f;
-            Assert.Equal(lastMph, float.Parse(rows[n - 1].Split('\t')[3]), 2);
+            // The file keeps three decimals.
+            Assert.InRange(float.Parse(rows[n - 1].Split('\t')[3]) - lastMph, -0.0006f, 0.0006f);
 
             // The next run takes the next free number.
             int number = int.Parse(Path.GetFileNameWithoutExtension(first));
@@ -305,7 +306,7 @@ namespace allatro.Tests
             App.ChooseFile(first);
             App.Expect(() => App.Text(main, "fileStatusLabel") == "Loaded");
             Assert.Equal(n, SampleCount);
-            Assert.Equal(lastMph / 2.2369318f, Data("speedData")[n - 1], 2);
+            Assert.InRange(Data("speedData")[n - 1] - lastMph / 2.2369318f, -0.0003f, 0.0003f);
             Assert.Equal("round trip", Setting.note);
             Assert.Equal("Mode: Continuous", App.Text(main, "modeLabel"));
             Assert.Equal(Path.GetFileName(first), App.Text(main, "fileTextLabel"));
