@@ -372,15 +372,8 @@ namespace allatro {
                 return;
             }
             serialConfig1.closing();
-            SerialPort port;
-            try {
-                port = new SerialPort(serialConfig1.portName, serialConfig1.baudRate,
-                    serialConfig1.parity, serialConfig1.dataBit, serialConfig1.stopBit);
-            } catch (ArgumentOutOfRangeException) {
-                // A port takes neither no stop bits nor 9 data bits, though the lists offer them.
-                gpsLabel.Text = "Failed to open GPS port " + serialConfig1.portName + ".";
-                return;
-            }
+            SerialPort port = new SerialPort(serialConfig1.portName, serialConfig1.baudRate,
+                serialConfig1.parity, serialConfig1.dataBit, serialConfig1.stopBit);
             // The first line must arrive within 5 s for the port to count as open.
             port.ReadTimeout = 5000;
             gpsReceiver1.port = port;
