@@ -246,13 +246,19 @@ namespace allatro.Tests
             Assert.Equal("", App.Text(main, "fileStatusLabel"));
         }
 
+        /// <summary>A Continuous run on the card profile, stopped once it has more than the given samples.</summary>
+        void Record(string profile, int samples)
+        {
+            Run("modeContMenu", profile);
+            App.Expect(() => SampleCount > samples, 15000);
+            App.Click("startBtn");
+            App.Expect(() => Stopped);
+        }
+
         /// <summary>A stopped Continuous run of about 1.5 s at 0.2 g, then saved.</summary>
         string RecordAndSave()
         {
-            Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
-            App.Expect(() => SampleCount > 150, 15000);
-            App.Click("startBtn");
-            App.Expect(() => Stopped);
+            Record("0 0 1 0\n2 0 1 -0.2\n", 150);
             return Save();
         }
 
@@ -316,10 +322,7 @@ namespace allatro.Tests
         [Fact]
         public void SaveToAFolderThatIsGoneShowsTheErrorAndLeavesTheDataUnsaved()
         {
-            Run("modeContMenu", "0 0 1 0\n");
-            App.Expect(() => SampleCount > 20, 15000);
-            App.Click("startBtn");
-            App.Expect(() => Stopped);
+            Record("0 0 1 0\n", 20);
             // As when the storage card holding the data folder is taken out.
             Directory.Delete(dataDir);
             try
@@ -339,10 +342,7 @@ namespace allatro.Tests
         [Fact]
         public void SummaryAndTableShowTheFiguresOfTheSamples()
         {
-            Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
-            App.Expect(() => SampleCount > 150, 15000);
-            App.Click("startBtn");
-            App.Expect(() => Stopped);
+            Record("0 0 1 0\n2 0 1 -0.2\n", 150);
             long n = SampleCount;
             float[] g = Data("gGdata"), v = Data("speedData");
 
@@ -367,10 +367,7 @@ namespace allatro.Tests
         [Fact]
         public void GraphMarkersShowASampleThenAveragesBetweenMarkers()
         {
-            Run("modeContMenu", "0 0 1 0\n2 0 1 -0.2\n");
-            App.Expect(() => SampleCount > 150, 15000);
-            App.Click("startBtn");
-            App.Expect(() => Stopped);
+            Record("0 0 1 0\n2 0 1 -0.2\n", 150);
             TimeGraph graph = App.Field<TimeGraph>(main, "timeGraph");
             float[] g = Data("gGdata");
             Action<int> tap = x => App.Run(() => App.Call(graph, "graphBox_MouseDown", null,
@@ -408,10 +405,7 @@ namespace allatro.Tests
         [Fact]
         public void ExitConfirmsThenSavesSettingsAndClosesTheCard()
         {
-            Run("modeContMenu", "0 0 1 0\n");
-            App.Expect(() => SampleCount > 20, 15000);
-            App.Click("startBtn");
-            App.Expect(() => Stopped);
+            Record("0 0 1 0\n", 20);
             var closing = new System.ComponentModel.CancelEventArgs();
             App.Post(() => App.Call(main, "OnClosing", closing));
             App.Answer(App.WaitForMessage("Do you really want to exit?"), "Cancel");
