@@ -26,6 +26,7 @@ export LD_PRELOAD="$ROOT/bin/Debug/net48/libttyshim.so"
 # Mono may hang on shutdown with the program's window thread still in a message loop, so once
 # the runner has printed its summary it gets a few seconds and is then stopped; a run that never
 # finishes is stopped after 40 minutes.
+: > result.log
 mono "$RUNNER" "$ROOT/tests/bin/Debug/net48/Tests.dll" -noshadow -noappdomain "$@" > result.log 2>&1 &
 PID=$!
 unset LD_PRELOAD

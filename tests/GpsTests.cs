@@ -247,7 +247,10 @@ namespace allatro.Tests
             Form dialog = App.OpenSetting();
             Button test = App.Field<Button>(dialog, "gpsTestBT");
             Action<string, int> select = (combo, index) => App.Run(() => App.Field<ComboBox>(dialog, combo).SelectedIndex = index);
-            App.Run(() => App.Field<TabControl>(dialog, "settingTabs").SelectedTab = App.Field<TabPage>(dialog, "gpsTab"));
+            TabPage gpsTab = App.Field<TabPage>(dialog, "gpsTab");
+            App.Run(() => App.Field<TabControl>(dialog, "settingTabs").SelectedTab = gpsTab);
+            // A click counts once the last test has given the tab back, as it does for the stylus.
+            Action click = () => { App.Expect(() => gpsTab.Enabled); App.Post(test.PerformClick); };
             Process gps = StartReceiver("48.1173 11.5167\n");
             int master = -1;
             try
@@ -255,18 +258,18 @@ namespace allatro.Tests
                 // The port is tested as the tab shows it, before closing stores it; a stop bit
                 // that no port takes is reported.
                 select("serialPortCB", 3);
-                App.Post(test.PerformClick);
+                click();
                 App.Answer(App.WaitForMessage("cannot open port"), "OK");
                 select("serialPortCB", 7);
                 select("serialStopBitCB", 0);
-                App.Post(test.PerformClick);
+                click();
                 App.Answer(App.WaitForMessage("cannot open port"), "OK");
                 select("serialStopBitCB", 1);
-                App.Post(test.PerformClick);
+                click();
                 App.Answer(App.WaitForMessage("GPS Test Succeeded!"), "OK");
                 Finish(gps);
                 Assert.False(File.Exists(Port));
-                App.Post(test.PerformClick);
+                click();
                 App.Answer(App.WaitForMessage("cannot open port"), "OK");
 
                 // A receiver without $GPRMC fails the test, and the port is closed again.
@@ -274,7 +277,7 @@ namespace allatro.Tests
                 Assert.True(master >= 0 && grantpt(master) == 0 && unlockpt(master) == 0);
                 string slave = Marshal.PtrToStringAnsi(ptsname(master));
                 Assert.Equal(0, symlink(slave, Port));
-                App.Post(test.PerformClick);
+                click();
                 // The window's thread is reading the port, so this thread watches for the open.
                 for (int i = 0; i < 100 && !Holds(slave); i++)
                     System.Threading.Thread.Sleep(50);
