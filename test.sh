@@ -18,7 +18,7 @@ if [ -z "$DISPLAY" ]; then
     XVFB=$!
     # Waited for on exit: a server still closing leaves the next run's display unreachable.
     trap 'kill $XVFB; wait $XVFB' EXIT
-    for i in $(seq 100); do [ -s display ] && break; sleep 0.1; done
+    for i in $(seq 300); do [ -s display ] && break; sleep 0.1; done
     export DISPLAY=":$(cat display)"
 fi
 set +e
