@@ -46,16 +46,6 @@ namespace allatro.Tests
             foreach (string f in Directory.GetFiles(root + "001_allatro/install/doc"))
                 File.Copy(f, InstallDir + "doc/" + Path.GetFileName(f), true);
             Profile("0 0 1 0\n");
-            // Mono runs a modal box of the capture's worker thread by disabling and enabling the
-            // main window from that thread, and a paint of the main window at that moment can fail in
-            // Mono's double buffer. That paint is dropped, as the next one draws the window again;
-            // any other exception ends the program, as Mono itself does.
-            Application.ThreadException += (s, e) =>
-            {
-                Console.WriteLine(e.Exception);
-                if (!e.Exception.StackTrace.Contains("Control+DoubleBuffer.End"))
-                    Application.Exit();
-            };
             var ready = new ManualResetEvent(false);
             var thread = new Thread(() =>
             {
@@ -226,12 +216,16 @@ namespace allatro.Tests
         }
 
         /// <summary>
-        /// Presses the button with this text on a dialog, on the dialog's own thread, so the press
-        /// waits, as a tap does, until the dialog is taking input.
+        /// Presses the button with this text on a dialog. A box of another thread, as the screen
+        /// capture shows, is pressed on that thread, once it is taking input.
         /// </summary>
         public static void Answer(Form dialog, string button)
         {
-            dialog.Invoke(new Action(() => dialog.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick()));
+            Action press = () => dialog.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            if (Get(() => dialog.InvokeRequired))
+                dialog.Invoke(press);
+            else
+                Run(press);
         }
     }
 }

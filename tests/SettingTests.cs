@@ -81,6 +81,9 @@ namespace allatro.Tests
             Type("limitTimeTB", "");
             App.Post(() => dialog.Close());
             App.Answer(App.WaitForMessage("enter a number"), "OK");
+            // The refused close has ended before the next tap, as it has for a user; until then Mono
+            // takes a second close for the same one and hides the dialog without its closing handler.
+            App.Expect(() => !App.Field<bool>(dialog, "close_raised"));
             Assert.True(App.Get(() => dialog.Visible));
             Type("limitTimeTB", "30");
             Close();
