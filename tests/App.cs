@@ -125,12 +125,13 @@ namespace allatro.Tests
             });
         }
 
-        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 10000)
+        /// <summary>Checks the condition on the thread of the window given, by default the main one.</summary>
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 10000, Control window = null)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             while (DateTime.Now < end)
             {
-                if (Get(condition))
+                if ((bool)(window ?? Main).Invoke(condition))
                     return true;
                 Thread.Sleep(50);
             }

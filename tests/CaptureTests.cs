@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -67,8 +66,8 @@ namespace allatro.Tests
                 // Mono's dialog lists the folder, then makes the bitmap's thumbnail, on threads of its own, and
                 // a dialog closed before both are done takes the process down; so Cancel waits, as a user sees the list first.
                 ListView files = dialog.Controls.OfType<ListView>().First();
-                Assert.True(SpinWait.SpinUntil(() => (bool)dialog.Invoke(new Func<bool>(() => files.Items.Cast<ListViewItem>()
-                    .Any(i => App.Field(App.Field(i, "fsEntry"), "<Image>k__BackingField") != null))), 10000));
+                Assert.True(App.WaitUntil(() => files.Items.Cast<ListViewItem>()
+                    .Any(i => App.Field(App.Field(i, "fsEntry"), "<Image>k__BackingField") != null), 10000, dialog));
                 App.Answer(dialog, "Cancel");
                 Assert.True(App.WaitUntil(() => Cursor.Current == Cursors.Default), "the wait cursor stays");
                 Assert.False(allatro.component.Utility.DeleteObject(App.Field<IntPtr>(typeof(allatro.component.Utility), "hBitmap")));
