@@ -258,6 +258,9 @@ namespace allatro.component
             // or stream failure still returns true with the simulator selected.
             _ready = true;
 
+            // A handle from an earlier init_card (testCard calls it again) is closed first.
+            if ((int)deviceDescriptor > 0)
+                PInvoke.CloseHandle(deviceDescriptor);
             try
             {
                 // Zero access rights: this handle is used only for DeviceIoControl, not for
@@ -689,6 +692,7 @@ namespace allatro.component
         {
             // The control handle is opened afresh by the next init_card.
             PInvoke.CloseHandle(deviceDescriptor);
+            deviceDescriptor = (IntPtr)(-1);
             if (deviceStream != null)
             {
                 try
