@@ -9,10 +9,10 @@ ROOT="$(cd "$(dirname "$0")" && pwd)"
 dotnet build "$ROOT/HandheldPerformer.csproj" -nologo -v q >/dev/null
 INSTALL="/Program Files/Handheld Performer"
 mkdir -p "$INSTALL/doc" "/My Documents/Personal" "$ROOT/run"
-for f in "$ROOT"/001_allatro/install/*.txt; do
+for f in "$ROOT"/install/*.txt; do
     [ -e "$INSTALL/$(basename "$f")" ] || cp "$f" "$INSTALL/"
 done
-cp "$ROOT"/001_allatro/install/doc/* "$INSTALL/doc/"
+cp "$ROOT"/install/doc/* "$INSTALL/doc/"
 cd "$ROOT/run"
 export MONO_IOMAP=all FONTCONFIG_FILE="$ROOT/stubs/fonts/fonts.conf" PATH="$ROOT/stubs/browser:$PATH"
 export LD_PRELOAD="$ROOT/bin/Debug/net48/libttyshim.so"

@@ -40,10 +40,10 @@ namespace allatro.Tests
             string root = Environment.GetEnvironmentVariable("HP_ROOT") + "/";
             Directory.CreateDirectory(InstallDir);
             Directory.CreateDirectory("/My Documents/Personal");
-            foreach (string f in Directory.GetFiles(root + "001_allatro/install", "*.txt"))
+            foreach (string f in Directory.GetFiles(root + "install", "*.txt"))
                 File.Copy(f, InstallDir + Path.GetFileName(f), true);
             Directory.CreateDirectory(InstallDir + "doc");
-            foreach (string f in Directory.GetFiles(root + "001_allatro/install/doc"))
+            foreach (string f in Directory.GetFiles(root + "install/doc"))
                 File.Copy(f, InstallDir + "doc/" + Path.GetFileName(f), true);
             Profile("0 0 1 0\n");
             var ready = new ManualResetEvent(false);

@@ -124,7 +124,7 @@ namespace allatro.Tests
         public void EveryPageAndSectionTheCodeNamesIsShipped()
         {
             string root = Environment.GetEnvironmentVariable("HP_ROOT") + "/";
-            var named = Directory.GetFiles(root + "001_allatro/src", "*.cs")
+            var named = Directory.GetFiles(root + "allatro", "*.cs")
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), "docBase\\s*\\+\\s*\"([^\"#]+)(?:#([^\"]+))?\"").Cast<Match>())
                 .Select(m => new { Page = m.Groups[1].Value, Section = m.Groups[2].Value })
                 .Distinct().ToList();
@@ -132,7 +132,7 @@ namespace allatro.Tests
             Assert.Equal(13, named.Count);
             foreach (var n in named)
             {
-                string page = root + "001_allatro/install/doc/" + n.Page;
+                string page = root + "install/doc/" + n.Page;
                 Assert.True(File.Exists(page), n.Page + " is not shipped");
                 string html = File.ReadAllText(page);
                 Assert.Matches("<title>[^<]+</title>", html);

@@ -431,7 +431,7 @@ namespace allatro.Tests
             {
                 Setting.saveConfigOnExit = false;
                 Setting.vehicleId = "";
-                File.Copy(Environment.GetEnvironmentVariable("HP_ROOT") + "/001_allatro/install/settings.txt",
+                File.Copy(Environment.GetEnvironmentVariable("HP_ROOT") + "/install/settings.txt",
                     App.InstallDir + "settings.txt", true);
             }
             // The next run opens the card again.

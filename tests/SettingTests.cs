@@ -20,7 +20,7 @@ namespace allatro.Tests
             if (dialog != null && App.Get(() => dialog.Visible))
                 Close();
             // Back to the shipped settings and configuration.
-            string root = Environment.GetEnvironmentVariable("HP_ROOT") + "/001_allatro/install/";
+            string root = Environment.GetEnvironmentVariable("HP_ROOT") + "/install/";
             File.Copy(root + "settings.txt", App.InstallDir + "settings.txt", true);
             File.Copy(root + "config.txt", App.InstallDir + "config.txt", true);
             Setting.fileFolder = "\\My Documents\\Personal";
