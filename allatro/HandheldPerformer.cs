@@ -1528,7 +1528,7 @@ namespace allatro
             float mg = float.MinValue;
             float min_g = float.MaxValue;
             float min_yg = float.MaxValue;
-            float my_g = float.MinValue;
+            float max_yg = float.MinValue;
 
             summaryData.fileName = fileTextLabel.Text;
             summaryData.vehicleID = Setting.vehicleId;
@@ -1545,7 +1545,7 @@ namespace allatro
                 if (gGdata[i] > mg) mg = gGdata[i];
                 if (gGdata[i] < min_g) min_g = gGdata[i];
                 yg += gYdata[i];
-                if (gYdata[i] > my_g) my_g = gYdata[i];
+                if (gYdata[i] > max_yg) max_yg = gYdata[i];
                 if (gYdata[i] < min_yg) min_yg = gYdata[i];
             }
             summaryData.maxSpeed = (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * mv;
@@ -1557,7 +1557,7 @@ namespace allatro
             summaryData.minG = min_g;
             summaryData.avgLatG = yg / sampleCount;
             summaryData.minLatG = min_yg;
-            summaryData.maxLatG = my_g;
+            summaryData.maxLatG = max_yg;
         }
 
         private void updateAcceModeTable()
@@ -1628,9 +1628,9 @@ namespace allatro
 			
 			// Trailing samples that do not fill a group of 10 are left out. For example, 1234
 			// samples give 123 rows.
-			long trueSampleCount = sampleCount / 10;
+			long rowCount = sampleCount / 10;
 
-			for (int i = 0; i < trueSampleCount; i++)
+			for (int i = 0; i < rowCount; i++)
 			{
 				dr = dataTable.NewRow();
 
@@ -1688,19 +1688,19 @@ namespace allatro
 			for (int i = 0; i < (sampleCount / 10); i++)
 			{
 				dr = dataTable.NewRow();
-                float g=0, yg=0, mph = 0;
+                float g=0, yg=0, v = 0;
                 for (j = 0; j < 10; j++)
 				{
 					bp = (10 * i + j + sampleStartPos) % dataBufSize;
 					g += gGdata[bp];
                     yg += gYdata[bp];
-                    mph += speedData[bp];
+                    v += speedData[bp];
                 }
 
 				dr[0] = String.Format("{0:.00}", timeStamp[10*i]);
                 dr[1] = String.Format("{0:.00}", g / 10);
                 dr[2] = String.Format("{0:0.00}", yg / 10);
-                dr[3] = String.Format("{0:0.00}", ((Setting.isEnglishUnit ? 2.23693180F : 3.6F) * mph / 10));
+                dr[3] = String.Format("{0:0.00}", ((Setting.isEnglishUnit ? 2.23693180F : 3.6F) * v / 10));
                 dr[4] = String.Format("{0:.0}", ((Setting.isEnglishUnit ? 3.28082919F : 1F) * distanceData[10 * i]));
 
 				dataTable.Rows.Add(dr);
@@ -1807,12 +1807,12 @@ namespace allatro
             
 
             // The old mode is tested before currentMode is overwritten on the next line.
-            bool currentModeIsContinuous = (currentMode != MODE.INCLINOMETER && currentMode != MODE.CALIBRATION);
-            bool newModeIsNotContinuous = (key == MODE.INCLINOMETER || key == MODE.CALIBRATION);
+            bool currentModeIsRecording = (currentMode != MODE.INCLINOMETER && currentMode != MODE.CALIBRATION);
+            bool newModeIsNotRecording = (key == MODE.INCLINOMETER || key == MODE.CALIBRATION);
             currentMode = key;
             // Entering inclinometer or calibration starts sampling at once and disables Start and
             // Clear. There is no separate start step.
-            if (newModeIsNotContinuous && currentModeIsContinuous)
+            if (newModeIsNotRecording && currentModeIsRecording)
             {
                 startAfterSave(); 
                 startBtn.Enabled = false;
@@ -1822,7 +1822,7 @@ namespace allatro
                 return;
             }
 
-            if (!newModeIsNotContinuous)
+            if (!newModeIsNotRecording)
             {
                 // A run in progress is stopped silently when switching between recording modes.
                 if (currentState == STATE.SAMPLING)
@@ -2229,12 +2229,12 @@ namespace allatro
                     // Format is time/distance/range/speed, for example "40/1320/2.0/100". Any
                     // other number of fields leaves all the limits unchanged.
                     if (lArray.Length != 4) return;
-                    float ft = float.Parse(lArray[0]);
+                    float newTimeLimit = float.Parse(lArray[0]);
                     // The time limit only grows from a file. A larger limit reallocates the
                     // buffers, which discards the data already held.
-                    if (ft > Setting.timeLimit)
+                    if (newTimeLimit > Setting.timeLimit)
                     {
-                        Setting.timeLimit = ft;
+                        Setting.timeLimit = newTimeLimit;
                         dataBufSize = timeLimitInSample = (int)(100 * Setting.timeLimit);
                         allocateBuf(dataBufSize);
                     }
@@ -2328,11 +2328,11 @@ namespace allatro
                 }
                 try
                 {
-                    Setting.karmalR = float.Parse(aArray[1]);
+                    Setting.kalmanR = float.Parse(aArray[1]);
                 }
                 catch
                 {
-                    Setting.karmalR = 0.0005F;
+                    Setting.kalmanR = 0.0005F;
                 }
                 return;
             }
@@ -2626,7 +2626,7 @@ namespace allatro
             sw.Write("# " + fileGpsPortText + ": \t{0}\r\n", Setting.gpsPort);
             sw.Write("# " + fileAdvancedText + ":\t{0}{1}{2}{3}/{4:0.00000}\r\n", Setting.isNoFilter ? "1" : "0",
                             Setting.useAccelInGPS ? "1" : "0", Setting.isNoCali ? "1" : "0", Setting.isNoZeroing ? "1" : "0",
-                            Setting.karmalR);
+                            Setting.kalmanR);
             sw.Write("# " + fileOtherText + ": \t{0}{1}\r\n", Setting.isAutoSave ? "1" : "0", Setting.promptAfterZeroing ? "1" : "0");
         }
 
@@ -3128,7 +3128,7 @@ namespace allatro
             brakingTrigger = Setting.brakingTrigger;
             // Seconds to samples. For example, 10 s becomes 1000.
             gpsKickinThreshold = 100 * Setting.gpsKickinThreshold;
-            kalmanR = Setting.karmalR;
+            kalmanR = Setting.kalmanR;
             if (Setting.reloadCaliCoeff)
             {
                 cfCardSource1.reloadCaliCoeff();                
@@ -3436,7 +3436,7 @@ namespace allatro
 		{
             long sampleTotal = 0;
 			float[] tmp = new float [channelCount ];
-            float G;
+            float speedStep;
             bool stopped; 
             bool braked = false;
             bool brakingPeak = false;
@@ -3508,12 +3508,12 @@ namespace allatro
                     {
                         // 9.80665 m/s² * 0.01 s: the speed change in one sample per g. For
                         // example, 0.5 g adds 0.049 m/s.
-                        G = 0.0980665F * currentData.G;
+                        speedStep = 0.0980665F * currentData.G;
                         // After GPS engages, speed comes from the last fix, optionally plus the
                         // integrated acceleration since that fix.
                         if (gpsSampling && sampleCountGPSStart >= 0 && sampleCount > sampleCountGPSStart)
                         {
-                            speedDeltaSum += G;
+                            speedDeltaSum += speedStep;
                             currentData.speed = lastDataFromGPS.speed +
                                 (Setting.useAccelInGPS ? speedDeltaSum : 0);
 
@@ -3526,7 +3526,7 @@ namespace allatro
                         }
                         else
                         {
-                            currentData.speed += G;
+                            currentData.speed += speedStep;
                             // Integrated speed never goes below zero, so braking cannot produce
                             // reverse motion.
                             if (currentData.speed < 0) currentData.speed = 0;

@@ -316,7 +316,7 @@ namespace allatro
 			get{ return _promptOnLoading; }
 			set{ _promptOnLoading = value; }
 		}
-		public static float karmalR
+		public static float kalmanR
 		{
 			get{ return _kalmanR; }
 			set{ _kalmanR = value; }
@@ -2016,7 +2016,7 @@ namespace allatro
 				MessageBoxButtons.YesNo,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button2);
 				if( result == DialogResult.Yes )
 				{
-					bool okay = false;
+					bool failed = false;
 					try
 					{
 						di.Create();
@@ -2024,9 +2024,9 @@ namespace allatro
 					catch( Exception ex )
 					{
 						MessageBox.Show("Can't create directory: " + ex );
-						okay = true;
+						failed = true;
 					}
-					if(!okay)
+					if(!failed)
 					{
 						_fileFolder = settingDefaultDir.Text;
 					}
@@ -2459,11 +2459,11 @@ namespace allatro
 			// Fits s = A * t + B through (t=-1, s=min) and (t=1, s=max). For example, min -0.98
 			// and max 1.02 give A = 1.000 and B = 0.020. With the defaults -1 and 1, A is 1 and B
 			// is 0.
-			float coeefA = (max - min)/(maxValue - minValue);
-			float coefB = (min*maxValue - max*minValue)/(maxValue - minValue);
+			float coeffA = (max - min)/(maxValue - minValue);
+			float coeffB = (min*maxValue - max*minValue)/(maxValue - minValue);
 
-			coeffATB.Text = string.Format("{0:.000}", coeefA );
-			coeffBTB.Text = string.Format("{0:.000}", coefB );
+			coeffATB.Text = string.Format("{0:.000}", coeffA );
+			coeffBTB.Text = string.Format("{0:.000}", coeffB );
 
 			inputPanel1.Enabled = false;
 		}

@@ -596,7 +596,7 @@ namespace allatro.component
         static public float[,] loadCaliCoeff()
         {
             byte[] buf = new byte[2];
-            byte[] handle = new byte[1];
+            byte[] outBuf = new byte[1];
             byte[] caliByte = new byte[4];
 
             bool ret = true, ret1=true;
@@ -625,8 +625,8 @@ namespace allatro.component
                     buf[0] = (byte)(eepromStart + ii);
                     // The EEPROM is read one byte per call; any failed call keeps the defaults for
                     // this channel.
-                    ret = DeviceIoControl(deviceDescriptor, IOCTL_GET_EEPROM, buf, 1, handle, 1, out bytesread, (IntPtr)0);
-                    caliByte[ii] = handle[0];
+                    ret = DeviceIoControl(deviceDescriptor, IOCTL_GET_EEPROM, buf, 1, outBuf, 1, out bytesread, (IntPtr)0);
+                    caliByte[ii] = outBuf[0];
                     ret1 = ret1 && ret;
                 }
                 coeffA = BitConverter.ToSingle(caliByte, 0);
@@ -634,8 +634,8 @@ namespace allatro.component
                 for (byte ii = 0; ii < 4; ii++)
                 {
                     buf[0] = (byte)(eepromStart + 4  + ii);
-                    ret = DeviceIoControl(deviceDescriptor, IOCTL_GET_EEPROM, buf, 1, handle, 1, out bytesread, (IntPtr)0);
-                    caliByte[ii] = handle[0];
+                    ret = DeviceIoControl(deviceDescriptor, IOCTL_GET_EEPROM, buf, 1, outBuf, 1, out bytesread, (IntPtr)0);
+                    caliByte[ii] = outBuf[0];
                     ret1 = ret1 && ret;
                 }
                 coeffB = BitConverter.ToSingle(caliByte, 0);
@@ -656,7 +656,7 @@ namespace allatro.component
         static public bool saveCaliCoeff(int channel, float coeffA, float coeffB)
         {
             byte[] buf = new byte[2];
-            byte[] handle = new byte[1];
+            byte[] outBuf = new byte[1];
             int bytesread;
             bool ret = true, _ret;
             byte eepromStart;
@@ -672,7 +672,7 @@ namespace allatro.component
                 buf[0] = (byte)(eepromStart + ii);
                 buf[1] = coeffAbyte[ii];
                 
-                _ret = DeviceIoControl(deviceDescriptor, IOCTL_SET_EEPROM, buf, 2, handle, 0, out bytesread, (IntPtr)0);
+                _ret = DeviceIoControl(deviceDescriptor, IOCTL_SET_EEPROM, buf, 2, outBuf, 0, out bytesread, (IntPtr)0);
                 // Non-short-circuit AND so all eight bytes are attempted even after a failure.
                 ret = ret & _ret;
             }
@@ -681,7 +681,7 @@ namespace allatro.component
                 buf[0] = (byte)(eepromStart + 4 + ii);
                 buf[1] = coeffBbyte[ii];
 
-                 _ret = DeviceIoControl(deviceDescriptor, IOCTL_SET_EEPROM, buf, 2, handle, 0, out bytesread, (IntPtr)0);
+                 _ret = DeviceIoControl(deviceDescriptor, IOCTL_SET_EEPROM, buf, 2, outBuf, 0, out bytesread, (IntPtr)0);
                 ret = ret & _ret;
             }
 

@@ -18,7 +18,7 @@ namespace allatro.component
             }
             if (disposing)
             {
-                foreach (IDisposable d in new IDisposable[] { gaugeGraph, gaugeGraphBase, gaugeBmp, gaugeBmpBase, redPen2, redPen10, greenPen10, oragepen10, blackPen10, redBrush, blackBrush, strFormat })
+                foreach (IDisposable d in new IDisposable[] { gaugeGraph, gaugeGraphBase, gaugeBmp, gaugeBmpBase, redPen2, redPen10, greenPen10, orangePen10, blackPen8, redBrush, blackBrush, strFormat })
                     d.Dispose();
             }
             base.Dispose(disposing);
@@ -110,13 +110,13 @@ namespace allatro.component
         private Bitmap gaugeBmpBase;
         private Graphics gaugeGraph;
         private Graphics gaugeGraphBase;
-        private static Font font10 = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Bold);
+        private static Font font7 = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Bold);
         private static Font font12 = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold);
         private Pen redPen2 = new Pen(Color.Red, 2f);
         private Pen redPen10 = new Pen(Color.Red, 10f);
         private Pen greenPen10 = new Pen(Color.Green, 10f);
-        private Pen oragepen10 = new Pen(Color.Orange, 10f);
-        private Pen blackPen10 = new Pen(Color.Black, 8f);
+        private Pen orangePen10 = new Pen(Color.Orange, 10f);
+        private Pen blackPen8 = new Pen(Color.Black, 8f);
         private Brush redBrush = new SolidBrush(Color.Red);
         private Brush blackBrush = new SolidBrush(Color.Black);
         private Point centerP = new Point();
@@ -176,7 +176,7 @@ namespace allatro.component
         {
             // This is the span of the scale. If maxValue equals minValue it is zero, and the angle
             // math divides by it.
-            float value = setting.maxValue - setting.minValue;
+            float span = setting.maxValue - setting.minValue;
             // The number of decimals on the tick labels depends only on maxValue. Below 10 it uses
             // two places, below 100 one place, otherwise none.
             oFormat = (setting.maxValue < 10) ? "{0:0.00}" : (setting.maxValue < 100) ? "{0:0.0}" : "{0:0}";
@@ -192,12 +192,12 @@ namespace allatro.component
             int max = 100;
             for (int i = 0; i <= max; i++)
             {
-                float v = i * value / max;
+                float v = i * span / max;
                 // Maps a scale value to an angle in radians. The scale starts startAng degrees
                 // from straight down and sweeps 360 - 2*startAng degrees. With startAng 60 the
                 // sweep is 240 degrees, so the midpoint of the range lands at 180 degrees,
                 // straight up.
-                double angle = 2 * Math.PI * (startAng + (360 - 2 * startAng) * v / value) / 360;
+                double angle = 2 * Math.PI * (startAng + (360 - 2 * startAng) * v / span) / 360;
                 // Sin is subtracted and cos is added, so angle 0 points straight down and the
                 // scale runs clockwise through the left side. At 90 degrees, with radius 58, the
                 // point is (0, 58).
@@ -209,7 +209,7 @@ namespace allatro.component
                 // Each segment is colored by comparing its scale value with the thresholds, and
                 // each boundary value falls into the lower zone. With min 0, warn 60 and crit 80,
                 // the segment at 60 is green and the one at 61 is orange.
-                Pen pen = (v + setting.minValue <= setting.warnValue) ? greenPen10 : (v + setting.minValue <= setting.critValue) ? oragepen10 : redPen10;
+                Pen pen = (v + setting.minValue <= setting.warnValue) ? greenPen10 : (v + setting.minValue <= setting.critValue) ? orangePen10 : redPen10;
                 g.DrawLine(pen, startP.X, startP.Y, endP.X, endP.Y);
 
                 // Every tenth of the 101 steps gets a black major tick and a value label, which
@@ -220,12 +220,12 @@ namespace allatro.component
                     startP.Y = (int)(radius + radius * Math.Cos(angle));
                     endP.X = (int)(radius - 0.9 * radius * Math.Sin(angle));
                     endP.Y = (int)(radius + 0.9 * radius * Math.Cos(angle));
-                    g.DrawLine(blackPen10, startP.X, startP.Y, endP.X, endP.Y);
+                    g.DrawLine(blackPen8, startP.X, startP.Y, endP.X, endP.Y);
                     // Labels sit at three quarters of the radius, inside the colored ring, which
                     // runs from 0.9 to 1.0 of the radius.
                     startP.X = (int)(radius - .75 * radius * Math.Sin(angle));
                     startP.Y = (int)(radius + .75 * radius * Math.Cos(angle));
-                    g.DrawString(string.Format(oFormat, v + setting.minValue), font10, redBrush, startP.X, startP.Y, strFormat);
+                    g.DrawString(string.Format(oFormat, v + setting.minValue), font7, redBrush, startP.X, startP.Y, strFormat);
                 }
             }
             int r = (int)(.1 * radius);
@@ -258,7 +258,7 @@ namespace allatro.component
                 Utility.playSoundSingleton("siren");
             }
 
-            float value = setting.maxValue - setting.minValue;
+            float span = setting.maxValue - setting.minValue;
 
             gaugeGraph.Clear(Color.White);
             // Each frame starts from the cached fixed scale so that only the needle is drawn
@@ -276,7 +276,7 @@ namespace allatro.component
                 input = setting.maxValue;
             }
 
-            double ang = 2 * Math.PI * (startAng + (360 - 2 * startAng) * (input - setting.minValue) / value) / 360;
+            double ang = 2 * Math.PI * (startAng + (360 - 2 * startAng) * (input - setting.minValue) / span) / 360;
             startP.X = (int)(radius - radius * Math.Sin(ang));
             startP.Y = (int)(radius + radius * Math.Cos(ang));
             gaugeGraph.DrawLine(redPen2, centerP.X, centerP.Y, startP.X, startP.Y);

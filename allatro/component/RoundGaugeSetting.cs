@@ -41,11 +41,11 @@ namespace allatro.component
             InitializeComponent();
             this.Closing += new System.ComponentModel.CancelEventHandler(formClosing);
 
-            System.Windows.Forms.KeyPressEventHandler intF = new System.Windows.Forms.KeyPressEventHandler(numericTB_OnKeyPress);
-            this.minTB.KeyPress += intF;
-            this.maxTB.KeyPress += intF;
-            this.warnTB.KeyPress += intF;
-            this.critTB.KeyPress += intF;
+            System.Windows.Forms.KeyPressEventHandler numericKeyPress = new System.Windows.Forms.KeyPressEventHandler(numericTB_OnKeyPress);
+            this.minTB.KeyPress += numericKeyPress;
+            this.maxTB.KeyPress += numericKeyPress;
+            this.warnTB.KeyPress += numericKeyPress;
+            this.critTB.KeyPress += numericKeyPress;
 
             System.EventHandler gotFocus = new System.EventHandler(input_GotFocus);
             this.unitTB.GotFocus += gotFocus;

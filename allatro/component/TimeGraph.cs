@@ -494,10 +494,10 @@ namespace allatro.component
 		/// </summary>
 		private void redrawLegend()
 		{
-			float y00, y;
+			float y00;
 			int yy;
 			string yValue;
-			bool ifWriteZero = false;
+			bool zeroWritten = false;
 
 			float yStart0 = _yRanges[currentLegend, 0];
 			float yEnd0 = _yRanges[currentLegend, 1];
@@ -512,10 +512,10 @@ namespace allatro.component
 				yValue = String.Format(dataFormats[currentLegend], y00);
 				yy = graphY - i * graphY / (_gridNumber - 1);
 				legendGraph.DrawString(yValue, font7, brushTable[currentLegend], 0, yy);
-				ifWriteZero |= (y00 == 0);
+				zeroWritten |= (y00 == 0);
 			}
 
-			if (!ifWriteZero)
+			if (!zeroWritten)
 			{
 				yValue = String.Format(dataFormats[currentLegend],0);
 				yy = yFromValueToCoor(currentLegend, 0.0f);
@@ -689,7 +689,7 @@ namespace allatro.component
 			set { _decDigits = value; }
 		}
 
-		public int curveLineWitdh
+		public int curveLineWidth
 		{
 			set { _curveLineWidth = value; }
 		}
