@@ -1018,11 +1018,11 @@ namespace allatro
 
             convertTable.Add("G", 1F);
             convertTable.Add("ms", 1F);
-            convertTable.Add("mph", 2.23693180F);
-            convertTable.Add("kph", 3.6F);
+            convertTable.Add("mph", CONSTANT.MS_TO_MPH);
+            convertTable.Add("kph", CONSTANT.MS_TO_KPH);
             convertTable.Add("meter", 1F);
-            convertTable.Add("yard", 1.09361329F);
-            convertTable.Add("feet", 3.28082919F);
+            convertTable.Add("yard", CONSTANT.METER_TO_YARD);
+            convertTable.Add("feet", CONSTANT.METER_TO_FEET);
             convertTable.Add("mile", 0.000621369935F);
             convertTable.Add("km", 1000F);
 
@@ -1157,19 +1157,17 @@ namespace allatro
         {
             switch (e.KeyValue)
             {
-                // Key codes 193 to 196 come from ApplicationKey1 to ApplicationKey4. Only the
-                // fourth key acts, by capturing the screen; keys 1 to 3 show a message and other
-                // keys do nothing.
-                case 193:
+                // Keys 1 to 3 show a message, key 4 captures the screen, and other keys do nothing.
+                case (int)HardwareKeys.ApplicationKey1:
                     MessageBox.Show("button 1");
                     break;
-                case 194:
+                case (int)HardwareKeys.ApplicationKey2:
                     MessageBox.Show("button 2");
                     break;
-                case 195:
+                case (int)HardwareKeys.ApplicationKey3:
                     MessageBox.Show("button 3");
                     break;
-                case 196:
+                case (int)HardwareKeys.ApplicationKey4:
                     Utility.captureScreen( String.Format("{0:000}", fileNameIndex));
                     break;
                 default:
@@ -1249,12 +1247,12 @@ namespace allatro
 						// Back to m/s. For example, 60 mph * 0.44704 = 26.82 m/s, and 100 kph /
 						// 3.6 = 27.78 m/s.
 						speedData[bp] = float.Parse(toks[3]) *
-							(Setting.isEnglishUnit ? 0.44704090625F : 1 / 3.6F);
+							(Setting.isEnglishUnit ? 0.44704090625F : CONSTANT.KPH_TO_MS);
                         if (maxSpeedLoaded < speedData[bp])
                             maxSpeedLoaded = speedData[bp];
 						// Back to metres: 0.304801 m per foot.
 						distanceData[bp] = float.Parse(toks[4]) *
-							(Setting.isEnglishUnit ? 0.304801F : 1);
+							(Setting.isEnglishUnit ? CONSTANT.FEET_TO_METER : 1);
 
 						sampleCount++;
 					}
@@ -1536,7 +1534,7 @@ namespace allatro
             summaryData.isEnglishUnit = Setting.isEnglishUnit;
             // Reads from slot 0 onwards and assumes sampleStartPos is 0.
             summaryData.timeLength = timeStamp[sampleCount - 1];
-            summaryData.distance = (Setting.isEnglishUnit ? 3.28082919F : 1) * distanceData[sampleCount - 1];
+            summaryData.distance = (Setting.isEnglishUnit ? CONSTANT.METER_TO_FEET : 1) * distanceData[sampleCount - 1];
             for (int i = 0; i < sampleCount; i++)
             {
                 v += speedData[i];
@@ -1548,10 +1546,10 @@ namespace allatro
                 if (gYdata[i] > max_yg) max_yg = gYdata[i];
                 if (gYdata[i] < min_yg) min_yg = gYdata[i];
             }
-            summaryData.maxSpeed = (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * mv;
+            summaryData.maxSpeed = (Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * mv;
             // Average speed is total distance over total time, not the mean of the speed samples.
             // For example, 100 m in 8 s is 12.5 m/s, shown as 27.96 mph.
-            summaryData.avgSpeed = (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * distanceData[sampleCount - 1] / timeStamp[sampleCount - 1];
+            summaryData.avgSpeed = (Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * distanceData[sampleCount - 1] / timeStamp[sampleCount - 1];
             summaryData.avgG = g / sampleCount;
             summaryData.maxG = mg;
             summaryData.minG = min_g;
@@ -1594,7 +1592,7 @@ namespace allatro
                 }
                 dr[0] = DIS_NAMES[j];
                 dr[1] = String.Format("{0:.00}", timeStamp[i]);
-                dr[2] = String.Format("{0:.00}", (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * speedData[i]);
+                dr[2] = String.Format("{0:.00}", (Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * speedData[i]);
                 dr[3] = String.Format("{0:0.00}", gGdata[i]);
                 dr[4] = String.Format("{0:0.00}", gYdata[i]);
                 dataTable.Rows.Add(dr);
@@ -1651,10 +1649,10 @@ namespace allatro
 				// Time at the end of the group: the last sample's stamp plus one period.
 				dr[0] = String.Format("{0:.00}", timeStamp[bp] + samplingT);
                 dr[1] = String.Format("{0:0.00}", g / 10);
-				dr[2] = String.Format("{0:.00}", ((Setting.isEnglishUnit ? 2.23693180F : 3.6F) * v / 10));
+				dr[2] = String.Format("{0:.00}", ((Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * v / 10));
 				// Distance is cast to int before formatting, so the column holds whole feet or
 				// metres.
-				dr[3] = String.Format("{0:.0}", (int)((Setting.isEnglishUnit ? 3.28082919F : 1F) * d / 10));
+				dr[3] = String.Format("{0:.0}", (int)((Setting.isEnglishUnit ? CONSTANT.METER_TO_FEET : 1F) * d / 10));
 				dr[4] = String.Format("{0:0.00}", yg / 10);
 
 				dataTable.Rows.Add(dr);
@@ -1700,8 +1698,8 @@ namespace allatro
 				dr[0] = String.Format("{0:.00}", timeStamp[10*i]);
                 dr[1] = String.Format("{0:.00}", g / 10);
                 dr[2] = String.Format("{0:0.00}", yg / 10);
-                dr[3] = String.Format("{0:0.00}", ((Setting.isEnglishUnit ? 2.23693180F : 3.6F) * v / 10));
-                dr[4] = String.Format("{0:.0}", ((Setting.isEnglishUnit ? 3.28082919F : 1F) * distanceData[10 * i]));
+                dr[3] = String.Format("{0:0.00}", ((Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * v / 10));
+                dr[4] = String.Format("{0:.0}", ((Setting.isEnglishUnit ? CONSTANT.METER_TO_FEET : 1F) * distanceData[10 * i]));
 
 				dataTable.Rows.Add(dr);
 			}
@@ -1980,11 +1978,11 @@ namespace allatro
                     // Needs status A, a speed field and latitude and longitude fields of at least
                     // 6 characters. Sentences without a fix (status V, often with the last
                     // position) are skipped.
-                    if (toks.Length > 7 && toks[2] == "A" && toks[7].Length != 0 && toks[3].Length >= 6 && toks[5].Length >= 6)
+                    if (toks.Length > NMEA_RMC_SPEED && toks[2] == "A" && toks[NMEA_RMC_SPEED].Length != 0 && toks[3].Length >= 6 && toks[5].Length >= 6)
                     {
                         try
                         {
-                            speed = float.Parse(toks[7]);
+                            speed = float.Parse(toks[NMEA_RMC_SPEED]);
                             k = toks[3].IndexOf('.');
                             // NMEA ddmm.mmmm to decimal degrees: the two digits before the dot and
                             // the fraction are minutes. For example, "4807.038" gives 48 +
@@ -2020,7 +2018,7 @@ namespace allatro
                         else
                         {
                             // 1 knot = 0.51444 m/s. For example, 20 knots = 10.29 m/s.
-                            lastDataFromGPS.speed = 0.51444F * speed; // convert knots to meters per second
+                            lastDataFromGPS.speed = CONSTANT.KNOT_TO_MS * speed; // convert knots to meters per second
                             lastDataFromGPS.distance = gpsComputeDistance(gpsStartReading, lat, longi);
                             gpsSampleCount++;
                         }
@@ -2040,7 +2038,7 @@ namespace allatro
                             if (Setting.outputGps && gpsRecordCount < gpsTimeData.Length)
                             {
                                 gpsTimeData[gpsRecordCount] = (sampleCount > 1) ? timeStamp[sampleCount - 1] : 0;
-                                gpsSpeedData[gpsRecordCount] = 0.51444F * speed;
+                                gpsSpeedData[gpsRecordCount] = CONSTANT.KNOT_TO_MS * speed;
                                 gpsLongData[gpsRecordCount] = longi;
                                 gpsLatData[gpsRecordCount] = lat;
                                 gpsRecordCount++;
@@ -2102,7 +2100,7 @@ namespace allatro
         {
             double dlat = 69.1F * (lat2 - reading1.latitude);
             double dlon = (float)(69.1F * (lon2 - reading1.longitude) * Math.Cos(reading1.latitude / 57.3F));
-            return (float)(1609.347168F * Math.Sqrt(dlat * dlat + dlon * dlon));
+            return (float)(CONSTANT.MILE_TO_METER * Math.Sqrt(dlat * dlat + dlon * dlon));
         }
 
         public void forceExit(string checkpoint)
@@ -2155,7 +2153,7 @@ namespace allatro
                     {
                         // Pounds to kilograms, 0.45359 kg per lb. Only the first word is a number,
                         // so "3000  pounds" gives 1360.8 kg.
-                        Setting.vehicleWeight = float.Parse(wArray[0].Trim()) * (Setting.isEnglishUnit ? 0.45359236F : 1);
+                        Setting.vehicleWeight = float.Parse(wArray[0].Trim()) * (Setting.isEnglishUnit ? CONSTANT.POUND_TO_KG : 1);
                     }
                     else
                     {
@@ -2238,7 +2236,7 @@ namespace allatro
                         dataBufSize = timeLimitInSample = (int)(100 * Setting.timeLimit);
                         allocateBuf(dataBufSize);
                     }
-                    Setting.distLimit = float.Parse(lArray[1]) * (Setting.isEnglishUnit ? 0.304801F : 1F);
+                    Setting.distLimit = float.Parse(lArray[1]) * (Setting.isEnglishUnit ? CONSTANT.FEET_TO_METER : 1F);
                     // The range applies only when it equals one of SENSOR_RANGES exactly.
                     // Otherwise the previous index stays.
                     for (int i = 0; i < SENSOR_RANGES.Length; i++)
@@ -2247,7 +2245,7 @@ namespace allatro
                             Setting.gRangeIndex = i;
                             break;
                         }
-                    Setting.speedLimit = float.Parse(lArray[3]) * (Setting.isEnglishUnit ? 0.44704090625F : 1F / 3.6F);
+                    Setting.speedLimit = float.Parse(lArray[3]) * (Setting.isEnglishUnit ? 0.44704090625F : CONSTANT.KPH_TO_MS);
                 }
                 return;
             }
@@ -2523,8 +2521,8 @@ namespace allatro
     					timeStamp[bp],
     					gGdata[bp], 
     					gYdata[bp],
-    					(Setting.isEnglishUnit ? 2.23693180F : 3.6F) * speedData[bp],
-    					(Setting.isEnglishUnit ? 3.28082919F : 1F) * distanceData[bp]
+    					(Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * speedData[bp],
+    					(Setting.isEnglishUnit ? CONSTANT.METER_TO_FEET : 1F) * distanceData[bp]
     					);
                     if(Setting.outputRawData)
     				    sw.Write("\t{0:0.000}\t{1:0.000}\t{2:0.000}", gXdata[bp], gYdata[bp], gZdata[bp]);
@@ -2547,7 +2545,7 @@ namespace allatro
                     {
                         sw.Write("{0:0.00}\t{1:0.000000}\t{2:0.000000}\t{3:0.00}\r\n", gpsTimeData[j],
                             gpsLongData[j], gpsLatData[j],
-                            (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * gpsSpeedData[j]);
+                            (Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * gpsSpeedData[j]);
                     }
                     sw.Flush();
                     sw.Close();
@@ -2594,7 +2592,7 @@ namespace allatro
             {
                 // Stored in kg and written back in pounds when English units are set. Zero or NaN
                 // weight writes an empty field.
-                sw.Write("# " + fileVehicleWeightText + ":\t{0} {1}\r\n", Setting.vehicleWeight / (Setting.isEnglishUnit ? 0.45359236F : 1F),
+                sw.Write("# " + fileVehicleWeightText + ":\t{0} {1}\r\n", Setting.vehicleWeight / (Setting.isEnglishUnit ? CONSTANT.POUND_TO_KG : 1F),
                     Setting.isEnglishUnit ? " pounds" : " kg");
             }
             else
@@ -2619,8 +2617,8 @@ namespace allatro
             // Limits go back to display units in the order time/distance/range/speed, the order
             // that the loader expects.
             sw.Write("# " + fileLimitText + ":\t{0:0}/{1:0}/{2:0.0}/{3:0}\r\n",
-                                Setting.timeLimit, Setting.distLimit * (Setting.isEnglishUnit ? 3.28082919F : 1F),
-                                SENSOR_RANGES[gRangeIndex], Setting.speedLimit * (Setting.isEnglishUnit ? 2.23693180F : 3.6F)
+                                Setting.timeLimit, Setting.distLimit * (Setting.isEnglishUnit ? CONSTANT.METER_TO_FEET : 1F),
+                                SENSOR_RANGES[gRangeIndex], Setting.speedLimit * (Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH)
                                 );
             sw.Write("# " + fileZeroFactorText + ":\t{0:0.000}/{1:0.000}/{2:0.000}\r\n", bgLevel[0], bgLevel[1], bgLevel[2]);
             sw.Write("# " + fileGpsPortText + ": \t{0}\r\n", Setting.gpsPort);
@@ -3146,9 +3144,9 @@ namespace allatro
             timeGraph.yRanges = new float[,]
 				{
 					{ -SENSOR_RANGES[gRangeIndex], SENSOR_RANGES[gRangeIndex]},
-					{ 0F, (Setting.isEnglishUnit ? 2.23693180F : 3.6F) * Setting.speedLimit
+					{ 0F, (Setting.isEnglishUnit ? CONSTANT.MS_TO_MPH : CONSTANT.MS_TO_KPH) * Setting.speedLimit
 						},
-					{ 0F, (Setting.isEnglishUnit ? 3.28082919F : 1F) * Setting.distLimit},
+					{ 0F, (Setting.isEnglishUnit ? CONSTANT.METER_TO_FEET : 1F) * Setting.distLimit},
 					{ -SENSOR_RANGES[gRangeIndex],  SENSOR_RANGES[gRangeIndex]},
 				};
             timeGraph.scale = new float[]
@@ -3356,7 +3354,7 @@ namespace allatro
             v = unitTable[CURVE_TYPE.DISTANCE] * (distanceData[pos % dataBufSize] - baseDist);
             // Feet to miles is * 1/5280 (0.000189394); metres to km is / 1000. For example, 1320
             // ft shows "1320  .250".
-            distValueLabel.Text = String.Format(distFormat, (int)(v), Setting.isEnglishUnit ? v * 0.00018939393F : v / 1000);
+            distValueLabel.Text = String.Format(distFormat, (int)(v), Setting.isEnglishUnit ? v * CONSTANT.FEET_TO_MILE : v / 1000);
         }
 
         private void clearValues()

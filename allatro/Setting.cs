@@ -223,8 +223,8 @@ namespace allatro
 			new float[]{ 1.00f, 0.97f, 0.94f, 0.91f, 0.88f };
 		private static float[] brakingTriggerValues =
 			new float[]{ -0.01f, -0.05f, -0.10f };
-        private static float _acceTrigger = 0.10f;
-		private static float _brakingTrigger = -0.005f;
+        private static float _acceTrigger = HandheldPerformer.ACCE_TRIGGER_DEFAULT;
+		private static float _brakingTrigger = HandheldPerformer.BRAKE_TRIGGER_DEFAULT;
 		private static string _note;
 
 		private const float speedMaxMetric = 200;
@@ -2054,7 +2054,7 @@ namespace allatro
 			if( vehicleWeightTB.Text.Trim().Length == 0)
 				_vehicleWeight = -1f;
 			else
-				_vehicleWeight = (_isEnglishUnit?0.45359236f:1) * float.Parse(vehicleWeightTB.Text);
+				_vehicleWeight = (_isEnglishUnit?CONSTANT.POUND_TO_KG:1) * float.Parse(vehicleWeightTB.Text);
 			_timeLimit = float.Parse(limitTimeTB.Text);
 			// The weight above is converted using the unit flag as it stood before this line.
 			// unitEnglishRB_CheckedChanged normally keeps the flag in step with the radio button
@@ -2063,10 +2063,10 @@ namespace allatro
 
 			// Speed is stored in m/s. For example, 120 mph times 0.4470409 gives 53.6 m/s, and 200
 			// km/h times 0.2777778 gives 55.6 m/s.
-			_speedLimit = float.Parse(limitSpeedTB.Text) * (_isEnglishUnit?0.4470409f:0.2777778f);
+			_speedLimit = float.Parse(limitSpeedTB.Text) * (_isEnglishUnit?CONSTANT.MPH_TO_MS:CONSTANT.KPH_TO_MS);
 			// Distance is stored in metres. For example, 500 ft times 0.304801 gives 152.4 m,
 			// while metric input is kept as typed.
-			_distLimit = float.Parse(limitDistTB.Text) * (_isEnglishUnit?0.304801f:1);
+			_distLimit = float.Parse(limitDistTB.Text) * (_isEnglishUnit?CONSTANT.FEET_TO_METER:1);
 			// _fileFolder is set by Browse or by the folder check on closing.
 			_isAutoSave = autoSaveCB.Checked;
 			_promptAfterZeroing = promptAfterZeroingCB.Checked;
@@ -2135,13 +2135,13 @@ namespace allatro
 			unitMetricRB.Checked = !_isEnglishUnit;
 
 			vehicleWeightTB.Text = (_vehicleWeight<0||float.IsNaN(_vehicleWeight))?"":
-				string.Format("{0:0}",(_isEnglishUnit?2.2046227f:1)*_vehicleWeight);
+				string.Format("{0:0}",(_isEnglishUnit?CONSTANT.KG_TO_POUND:1)*_vehicleWeight);
 
 			limitTimeTB.Text = string.Format("{0:.0}",_timeLimit);
 			noteTB.Text = _note;
 			// Converts back from m/s for display: 53.6 m/s times 2.2369318 gives 120 mph.
-			limitSpeedTB.Text =	string.Format("{0:0}",_speedLimit * (_isEnglishUnit?2.2369318f:3.6f));
-			limitDistTB.Text = string.Format("{0:0}",_distLimit * (isEnglishUnit?3.2808292f:1));
+			limitSpeedTB.Text =	string.Format("{0:0}",_speedLimit * (_isEnglishUnit?CONSTANT.MS_TO_MPH:CONSTANT.MS_TO_KPH));
+			limitDistTB.Text = string.Format("{0:0}",_distLimit * (isEnglishUnit?CONSTANT.METER_TO_FEET:1));
 			promptAfterZeroingCB.Checked = _promptAfterZeroing;
 
 			autoSaveCB.Checked = _isAutoSave;
@@ -2568,7 +2568,7 @@ namespace allatro
 				ioByte[0] = (byte)(offset + i );
 				thisOK = DeviceIoControl(
 					deviceDescriptor,
-					7,
+					HandheldPerformer.IOCTL_GET_EEPROM,
 					ioByte,
 					1,
 					outByte,
@@ -2588,7 +2588,7 @@ namespace allatro
 				ioByte[0] = (byte)(offset + 4 + i );
 				thisOK = DeviceIoControl(
 					deviceDescriptor,
-					7,
+					HandheldPerformer.IOCTL_GET_EEPROM,
 					ioByte,
 					1,
 					outByte,

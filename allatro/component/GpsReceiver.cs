@@ -287,14 +287,14 @@ namespace allatro.component
                         gpsLastReading.latitude = lat;
                         gpsLastReading.longitude = lon;
                         // Knots to m/s. For example 10 knots is 5.1444 m/s.
-                        gpsLastReading.speed = speed * .51444f;
+                        gpsLastReading.speed = speed * CONSTANT.KNOT_TO_MS;
 
                         // The first valid fix since construction is kept as the start reading.
                         if (gpsSampleCount == 0)
                         {
                             gpsStartReading.latitude = lat;
                             gpsStartReading.longitude = lon;
-                            gpsStartReading.speed = speed * .51444f;
+                            gpsStartReading.speed = speed * CONSTANT.KNOT_TO_MS;
                         }
                         gpsSampleCount++;
 
@@ -317,7 +317,7 @@ namespace allatro.component
             float deltaLat = 69.1f * (lat2 - reading1.latitude);
             float deltaLon = (float)(69.1f * (lon2 - reading1.longitude) * Math.Cos(reading1.latitude / 57.3f));
 
-            return (float)(1609.34716796875 * Math.Sqrt(deltaLat * deltaLat + deltaLon * deltaLon));
+            return (float)(CONSTANT.MILE_TO_METER * Math.Sqrt(deltaLat * deltaLat + deltaLon * deltaLon));
         }
         #region Properties
         public GpsReceiverCallBack callBackFunc
