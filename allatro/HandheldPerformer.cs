@@ -1094,7 +1094,7 @@ namespace allatro
 			// false, such as lateral G, show a black label and a hidden curve.
 			foreach (CURVE_TYPE c in displayList.Keys)
 			{
-                ((Label)curveLabels[c]).ForeColor = (displayList[c] == true ? curveColors[c] : Color.Black);
+                curveLabels[c].ForeColor = (displayList[c] == true ? curveColors[c] : Color.Black);
                 timeGraph.graphOnOff(displayCurveList.IndexOf(c), displayList[c]);
 			}
 
@@ -2437,7 +2437,6 @@ namespace allatro
             }
 
 
-            DateTime dt = DateTime.Now;
             // Default name offered in the dialog, for example "007". Without the dialog, the name
             // chosen when the run started is used.
             String fileName = String.Format("{0:000}", fileNameIndex);
@@ -2483,7 +2482,6 @@ namespace allatro
         /// </summary>
         private void saveDataToFile()
         {
-            DateTime dt = DateTime.Now;
             long bp;
             int i, j;
 
@@ -2574,12 +2572,10 @@ namespace allatro
          */
         static private void saveSettingToFile(StreamWriter sw, bool saveWithData)
         {
-            System.DateTime tu;
             System.DateTime at;
             int i;
 
-            tu = DateTime.Now;
-            at = tu.ToLocalTime();
+            at = DateTime.Now.ToLocalTime();
 
             sw.Write("# Time:\t{0}/{1}/{2} {3:00}:{4:00}:{5:00}\r\n", at.Year, at.Month, at.Day, at.Hour, at.Minute, at.Second);
 
@@ -3312,7 +3308,6 @@ namespace allatro
             float totalLatG = 0;
             float totalSpeed = 0;
             float maxV = 0;
-            float t;
 
             if (isShowAverage)
             {
@@ -3348,8 +3343,7 @@ namespace allatro
                 maxSpValueLabel.Text = String.Format(speedFormat, unitTable[CURVE_TYPE.SPEED] * currentData.maxSpeed);
             }
 
-            t = timeStamp[pos % dataBufSize] - baseTime;
-            timeLabel.Text = String.Format(timeFormat, t);
+            timeLabel.Text = String.Format(timeFormat, timeStamp[pos % dataBufSize] - baseTime);
 
             v = unitTable[CURVE_TYPE.DISTANCE] * (distanceData[pos % dataBufSize] - baseDist);
             // Feet to miles is * 1/5280 (0.000189394); metres to km is / 1000. For example, 1320
@@ -3495,7 +3489,7 @@ namespace allatro
                                 currentData.G = (float)(Math.Sign(normalG) * Math.Sqrt(normalG * normalG + tmp[0] * tmp[0])) * zeroFactor;
                             }
                             else
-                                currentData.G = (float)normalG * zeroFactor;
+                                currentData.G = normalG * zeroFactor;
                         }
                         currentData.G *= pitchFactor;
                     }
@@ -3585,11 +3579,9 @@ namespace allatro
                             QueryPerformanceCounter(out startPerfTime);
                             continue;
                         }
-                        bool toStop = (distanceLimit > 0 && currentData.distance > distanceLimit) ||
+                        stopped = (distanceLimit > 0 && currentData.distance > distanceLimit) ||
                             (timeLimitInSample > 0 && (sampleCount + 1) >= timeLimitInSample) ||
 							(speedLimit > 0 ? currentData.speed > speedLimit : false);
-
-                        stopped = toStop;
 
 						brakingPeak = (currentMode == MODE.BRAKE) && (brakingPeak || gGdata[bp] < -0.2);
 						if (!brakingEnded)
@@ -3752,7 +3744,7 @@ namespace allatro
 
             CURVE_TYPE curveType = CURVE_TYPE.NONE;
             foreach (CURVE_TYPE type in curveLabels.Keys)
-                if (((Label)curveLabels[type]).Equals(selectedLabel))
+                if (curveLabels[type].Equals(selectedLabel))
                 {
                     curveType = type;
                     break;
@@ -3768,13 +3760,13 @@ namespace allatro
             Label selectedLabel = (Label)cm.SourceControl;
             CURVE_TYPE curveType = CURVE_TYPE.NONE;
             foreach (CURVE_TYPE type in curveLabels.Keys)
-                if (((Label)curveLabels[type]).Equals(selectedLabel))
+                if (curveLabels[type].Equals(selectedLabel))
                 {
                     curveType = type;
                     break;
                 }
             if (curveType != CURVE_TYPE.NONE)
-                ((MenuItem)(cm.MenuItems[0])).Text = displayList[curveType] ? "Hide" : "Show";
+                cm.MenuItems[0].Text = displayList[curveType] ? "Hide" : "Show";
         }
 
         private void fileExitMenu_Click(object sender, EventArgs e)

@@ -2329,9 +2329,7 @@ namespace allatro
 
 		private void gpsModelCB_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			int index = gpsModelCB.SelectedIndex;
-
-			switch( index )
+			switch( gpsModelCB.SelectedIndex )
 			{
 				case 0: // Holux GPSlim236
 					// Index 7 is "COM7". Rate index 1 is 4800 baud, parity 0 is None, stop bit 1

@@ -741,9 +741,7 @@ namespace allatro.component
             desc[1] = channel;
 
             int byteread;
-            bool ret = DeviceIoControl(deviceDescriptor, IOCTL_SET_GAIN_1, desc, 2, desc2, 0, out byteread, (IntPtr)0);
-            
-            return ret;
+            return DeviceIoControl(deviceDescriptor, IOCTL_SET_GAIN_1, desc, 2, desc2, 0, out byteread, (IntPtr)0);
             
         }
 

@@ -688,8 +688,7 @@ namespace allatro.component {
             float x, y;
             if (!float.TryParse(xTB.Text, out x) || !float.TryParse(yTB.Text, out y))
                 return;
-            float[] t = new float[]{x, y};
-            data[j].Add(t);
+            data[j].Add(new float[]{x, y});
             channelCB_SelectedIndexChanged(null, null);
         }
 

@@ -347,7 +347,7 @@ namespace allatro.component
 
         private void unitCB_SelectedIndexChanged(object sender, EventArgs e)
         {
-            unitTB.Enabled = (unitCB.SelectedIndex == allUnits.Length) ? true : false;
+            unitTB.Enabled = (unitCB.SelectedIndex == allUnits.Length);
             unitTB.BackColor = unitTB.Enabled ? Color.White : Color.Gray;
         }
 

@@ -565,8 +565,7 @@ namespace allatro.component
         private void typeCB_SelectedIndexChanged(object sender, EventArgs e)
         {
             // modifies the UI depending on the signal type selected
-            SIGNAL_TYPE type = signalTypes[typeCB.SelectedIndex];
-            switch (type)
+            switch (signalTypes[typeCB.SelectedIndex])
             {
                 // The parameter box means something different for each type. For Rectangular it is
                 // the duty fraction, for Triangular the fraction of the period spent rising, and

@@ -230,11 +230,10 @@ namespace allatro.component
 				linePts1 = new Point[totalSteps+1];
 			}
 
-			float amp, scale;
+			float amp;
 			foreach (int channel in displayList)
 			{
 				Pen pen = penTable[channel];
-				scale = 1;
 				for (int j = 0; j <= totalSteps; j++)
 				{
 					amp = 0;
@@ -256,7 +255,7 @@ namespace allatro.component
 					// X wraps modulo graphX. When a point lands on the last column, the graph is
 					// cleared after drawing and continues from the left edge.
 					linePts1[j].X = (int)((lastDrawPos / _xZoomFactor + (j-1)) % graphX);
-					linePts1[j].Y = yFromValueToCoor(channel, scale*amp / _xZoomFactor);
+					linePts1[j].Y = yFromValueToCoor(channel, amp / _xZoomFactor);
 					if (linePts1[j].X == graphX - 1)
 						toClearGraph = true;
 				}
@@ -811,7 +810,7 @@ namespace allatro.component
 			xSlideBox.Enabled = true;
 			ySlideBox.Enabled = true;
 
-			xZoomInBT.Enabled = xZoomInBT.Enabled = (_xZoomFactor != 1);
+			xZoomInBT.Enabled = (_xZoomFactor != 1);
 			xZoomOutBT.Enabled = (_xZoomFactor < 16);
 			yZoomInBT.Enabled = true;
 			yZoomOutBT.Enabled = true;
