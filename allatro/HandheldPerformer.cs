@@ -628,8 +628,8 @@ namespace allatro
         static int gRangeIndex = 0;
 
         /// <summary>
-        /// Replaced by timeLimitInSample in the constructor and after settings change. Every sample
-        /// array has this length.
+        /// Replaced by timeLimitInSample in the constructor and after settings change. The sample
+        /// arrays are at least this long.
         /// </summary>
         static int dataBufSize = 4000;
 
@@ -651,7 +651,7 @@ namespace allatro
         static string speedFormat = "{0:#0.0}";
         /// <summary>
         /// Distance label shows the whole small unit, then the large unit with three decimals. For
-        /// example, "1320  0.250" is feet and miles.
+        /// example, "1320  .250" is feet and miles.
         /// </summary>
         static string distFormat = "{0}  {1:#.000}";
 
@@ -2872,9 +2872,9 @@ namespace allatro
 
 
         /// <summary>
-        /// Worker thread. It zeroes the card (unless zeroing is off, or in inclinometer or
-        /// calibration mode), then runs the mode's start: wait for a trigger, count down, or start
-        /// at once.
+        /// Worker thread. It zeroes the card, then runs the mode's start: wait for a trigger, count
+        /// down, or start at once. With zeroing off, or in inclinometer or calibration mode, it
+        /// starts sampling at once.
         /// </summary>
         private void prepareToStart()
         {

@@ -74,8 +74,8 @@ namespace allatro
     }
 
     /// <summary>
-    /// Flags raised by worker threads and read by displayTimer_Tick on the UI thread. The timer
-    /// clears each flag before acting on it, so a request is handled once per raise.
+    /// Flags shared between threads. displayTimer_Tick clears afterGPSOpen, startAfterSave and
+    /// justStopped before acting on them; readData clears justStarted and gpsReadData gpsJustStart.
     /// </summary>
     static class ProgState
     {

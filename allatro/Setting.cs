@@ -431,7 +431,7 @@ namespace allatro
 
 		/// <summary>
 		/// Packs the five serial settings as one digit each, in the order port, baud, parity, data
-		/// bits, stop bits. For example, "75013" means COM7, 57600 baud, Parity.None, 8 data bits
+		/// bits, stop bits. For example, "75031" means COM7, 57600 baud, Parity.None, 8 data bits
 		/// and StopBits.One.
 		/// </summary>
 		public static string gpsPort

@@ -1,14 +1,11 @@
 namespace allatro
 {
     /// <summary>
-    /// IMAG device model information
+    /// IMAG device model information. Members have implicit values from 0 upward, so reordering
+    /// or inserting changes the stored number of every later model.
     /// </summary>
     public enum DEVICE_MODEL
     {
-        /// <summary>
-        /// Members have implicit values from 0 upward, so reordering or inserting changes the
-        /// stored number of every later model.
-        /// </summary>
         SIMULATOR, ACCE_2_V1, ACCE_3_V1, MAG_2_V1, MAG_3_V1, AD_V1, AD_VAR_V1, ACCE3_MAG3, TEMP_HUM
     }
 }
@@ -23,7 +20,7 @@ namespace allatro.component
         public int channelCount;       //number of channel exist in this device
         /// <summary>
         /// Indexed per channel, so its length is expected to match channelCount, as with
-        /// sensitivity and meaRanges.
+        /// sensitivity.
         /// </summary>
         public string[] unitNames;     //the physical quantified represented by analog input channel, m/sec2 or volts
         public float[] sensitivity;    //device sensitivity

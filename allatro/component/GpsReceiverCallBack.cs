@@ -3,12 +3,12 @@ using allatro;
 
 namespace allatro.component
 {
+    /// <summary>
+    /// START_OPEN and END_OPEN bracket the opening of the receiver; the meaning of paras
+    /// depends on the type.
+    /// </summary>
     public enum GR_CALLBACKTYPE
     {
-        /// <summary>
-        /// START_OPEN and END_OPEN bracket the opening of the receiver; the meaning of paras
-        /// depends on the type.
-        /// </summary>
         EXCEPTION, DATA_UPDATE, FORMAT_ERROR, START_OPEN, END_OPEN
     };
 

@@ -205,8 +205,8 @@ namespace allatro.component
             }
             else
             {
-                // The rise over the flat edge is _slide_w * tan(angle in radians). At 45 degrees
-                // with _slide_w 86 the rise is 86.
+                // The rise over the flat edge is _slide_w * tan(angle in radians). At 30 degrees
+                // with _slide_w 86 the rise is 49.
                 _tmp_y = (int)(_slide_w * Math.Tan((Math.PI * 2 * _incline) / 360));
                 // If the angle is under 90 degrees and the rise fits under the height cap, the
                 // shape is a triangle and the extra points collapse onto the tip. A rise that

@@ -153,7 +153,7 @@ namespace allatro.component
 
             gaugeBmpBase = new Bitmap(gaugePB.Width, gaugePB.Height);
             gaugeGraphBase = Graphics.FromImage(gaugeBmpBase);
-            // Renders the static scale once into a base bitmap. redraw copies it each time and
+            // Renders the static scale into a base bitmap. redraw copies it each time and
             // then adds the needle.
             drawFixPart(gaugeGraphBase);
 

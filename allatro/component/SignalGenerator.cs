@@ -467,8 +467,8 @@ namespace allatro.component
             }
             else
             {
-                // The signal is edited in place, then removed and appended, so a modified signal
-                // moves to the end of the channel's list.
+                // A copy of the signal is edited, the old entry removed and the copy appended, so a
+                // modified signal moves to the end of the channel's list.
                 sigTmp = _signals[chIdx][signalLB.SelectedIndex];
                 
                 // Modify the class members with the values supplied by user

@@ -6,8 +6,8 @@ using System.Drawing;
 namespace allatro.component
 {
 	/// <summary>
-	/// All state is held in static fields, so every TimeGraph instance shares the same bitmaps,
-	/// data, zoom and markers.
+	/// The bitmaps, data, zoom and markers are held in static fields, so every TimeGraph
+	/// instance shares them.
 	/// </summary>
 	public class TimeGraph : UserControl
 	{
