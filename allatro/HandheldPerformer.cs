@@ -606,7 +606,7 @@ namespace allatro
         {
         }
 
-        public readonly string[] supporedDevices = { "3-Axis Accelerometer 1.5/2/4/6g v1.0",
+        public readonly string[] supportedDevices = { "3-Axis Accelerometer 1.5/2/4/6g v1.0",
                                                      "3-Axis Mag/Accel Sensor Card v1.0"};
         /// <summary>
         /// Graph unit captions, indexed 0 for English units and 1 for metric. The order matches the
@@ -972,8 +972,8 @@ namespace allatro
             {
                 bool found = false;
                 // Device names are compared without regard to case. Any name not in
-                // supporedDevices brings up the continue-or-exit prompt.
-                foreach (string s in this.supporedDevices)
+                // supportedDevices brings up the continue-or-exit prompt.
+                foreach (string s in this.supportedDevices)
                 {
                     if (s.Equals(cfCardSource1.deviceName, StringComparison.CurrentCultureIgnoreCase))
                     {
