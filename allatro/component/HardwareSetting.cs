@@ -209,7 +209,8 @@ namespace allatro.component {
             foreach (int b in dataBitSet)
                 dataBitCB.Items.Add(b);
 
-            // This applies the default selections. init must run once before getAllSettings, since an empty combo box leaves SelectedIndex at -1.
+            // This applies the default selections. init must run once before getAllSettings, since
+            // an empty combo box leaves SelectedIndex at -1.
             resetBT_Click(null, null);
         }
 
