@@ -2443,8 +2443,9 @@ namespace allatro
 
             if (askFileName)
             {
-                saveDataFileName = askFileNameDialog(fileName);
-                if (saveDataFileName == null) return;
+                String name = askFileNameDialog(fileName);
+                if (name == null) return;
+                saveDataFileName = name;
             }
 
             waitBoxMessage = "Please Wait...\r\n\r\nSaving data to file";

@@ -411,7 +411,11 @@ namespace allatro.Tests
             App.Answer(App.WaitForMessage("Do you really want to exit?"), "Cancel");
             App.Expect(() => closing.Cancel);
 
-            App.SetField(typeof(HandheldPerformer), "dataStatus", DataStatus.SAVED);
+            // Saved, then Save Data As cancelled in its name dialog.
+            Save();
+            App.Click("fileSaveAsMenu");
+            App.Answer(App.WaitForMessage("already been saved"), "Yes");
+            App.Answer(App.WaitForForm(f => f.GetType().Name == "DialogForm"), "Cancel");
             Setting.saveConfigOnExit = true;
             Setting.vehicleId = "Exit car";
             try
